@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class PetSpawner : MonoBehaviour
+  	{
+	  public UnitProfile petProfile;
+  }
