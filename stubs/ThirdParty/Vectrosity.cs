@@ -1,0 +1,6 @@
+// Stand-in for the Vectrosity line-drawing library: four game files import the namespace but use none of its types,
+// so a placeholder type is all the `using Vectrosity;` needs.
+namespace Vectrosity
+{
+	internal static class NamespacePlaceholder { }
+}

@@ -1,0 +1,30 @@
+// Stand-in for UnityEngine.Debug (the log, to standard error), PropertyAttribute and
+// MultilineAttribute (inspector hints, no effect here).
+using System;
+
+namespace UnityEngine
+{
+	public class Debug
+	{
+		public static bool isDebugBuild { get { return false; } }
+
+		static void Write(string prefix, object message) { Console.Error.WriteLine(prefix + (message ?? "Null")); }
+		public static void Log(object message) { Write("", message); }
+		public static void LogWarning(object message) { Write("Warning: ", message); }
+		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
+		public static void LogError(object message) { Write("Error: ", message); }
+		public static void LogError(object message, Object context) { Write("Error: ", message); }
+		public static void LogException(Exception exception) { Write("Exception: ", exception); }
+		/// <summary>Nothing is drawn.</summary>
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+	}
+
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+	public abstract class PropertyAttribute : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class MultilineAttribute : PropertyAttribute
+	{
+		public MultilineAttribute() { }
+	}
+}
