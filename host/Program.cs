@@ -5,13 +5,14 @@ using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Internal;
+using Loop = UnityEngine.Internal.Engine;
 
 public static class Program
 {
 	public static int Main(string[] args)
 	{
 		SceneTable.Fill();
-		if (Engine.Scenes.Count > 0) Engine.LoadScene(0);
+		if (Loop.Scenes.Count > 0) Loop.LoadScene(0);
 		Run(Console.In, Console.Out);
 		return 0;
 	}
@@ -29,16 +30,16 @@ public static class Program
 			string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
 			switch (command)
 			{
-				case "frames": for (int i = int.Parse(arg); i > 0 && !Engine.QuitRequested; i--) Engine.Frame(); break;
+				case "frames": for (int i = int.Parse(arg); i > 0 && !Loop.QuitRequested; i--) Loop.Frame(); break;
 				case "wait":
 					float until = Time.time + float.Parse(arg, CultureInfo.InvariantCulture);
-					for (int guard = 0; Time.time < until && !Engine.QuitRequested && guard < 1000000; guard++) Engine.Frame();
+					for (int guard = 0; Time.time < until && !Loop.QuitRequested && guard < 1000000; guard++) Loop.Frame();
 					break;
-				case "key": Input.Press(Key(arg)); Engine.Frame(); break;
+				case "key": Input.Press(Key(arg)); Loop.Frame(); break;
 				case "hold": Input.Hold(Key(arg)); break;
 				case "release": Input.Release(Key(arg)); break;
-				case "click": TextScreen.Click(arg); Engine.Frame(); break;
-				case "type": TextScreen.Type(arg); Engine.Frame(); break;
+				case "click": TextScreen.Click(arg); Loop.Frame(); break;
+				case "type": TextScreen.Type(arg); Loop.Frame(); break;
 				case "mouse":
 					string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 					Input.SetMouse(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
@@ -47,7 +48,7 @@ public static class Program
 				case "quit": Quit(); return;
 				default: output.WriteLine("unknown command: " + command); break;
 			}
-			if (Engine.QuitRequested) { Quit(); return; }
+			if (Loop.QuitRequested) { Quit(); return; }
 		}
 		Quit();
 	}
@@ -59,8 +60,8 @@ public static class Program
 	{
 		for (int i = 0; i < 600; i++)
 		{
-			if (Engine.Quit()) return;
-			while (!Engine.QuitRequested && i++ < 600) Engine.Frame();
+			if (Loop.Quit()) return;
+			while (!Loop.QuitRequested && i++ < 600) Loop.Frame();
 		}
 	}
 }

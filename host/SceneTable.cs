@@ -4,16 +4,17 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Internal;
+using Loop = UnityEngine.Internal.Engine;
 
 public static class SceneTable
 {
 	public static void Fill()
 	{
-		Engine.Scenes.Clear();
+		Loop.Scenes.Clear();
 		Add("Splash", Splash);
 	}
 
-	static void Add(string name, Action build) { Engine.Scenes.Add(new KeyValuePair<string, Action>(name, build)); }
+	static void Add(string name, Action build) { Loop.Scenes.Add(new KeyValuePair<string, Action>(name, build)); }
 
 	/// <summary>Scene 0: the loading line, then the main menu.</summary>
 	static void Splash()

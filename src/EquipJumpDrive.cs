@@ -41,7 +41,7 @@ public class EquipJumpDrive : MonoBehaviour
 		return true;
 	}
 
-	public override void Main()
+	public virtual void Main()
 	{
 	}
 }

@@ -37,7 +37,7 @@ public class EventItemSpawner : MonoBehaviour
 		usePlayerInventory = true;
 	}
 
-	public override void Awake()
+	public virtual void Awake()
 	{
 		item = GetComponent<Item>();
 		if (subscribe)
@@ -50,7 +50,7 @@ public class EventItemSpawner : MonoBehaviour
 	/// Fires only for the subscribed event; every filter below returns early, so all must pass
 	/// before anything is given.
 	/// </summary>
-	public override void OnEvent(RegistrarEvent @event)
+	public virtual void OnEvent(RegistrarEvent @event)
 	{
 		if (@event.eventName != eventName)
 		{
@@ -163,7 +163,7 @@ public class EventItemSpawner : MonoBehaviour
 		}
 	}
 
-	public override void Main()
+	public virtual void Main()
 	{
 	}
 }

@@ -41,7 +41,7 @@ public class MasterMenu : MonoBehaviour {
 	[System.NonSerialized]
 	public static float fadedAlpha = 0.5f;
 
-	private GalaxyName galaxyName = null;
+	private GalaxyName galaxyName = GalaxyName.None;
 	
 	private bool verifyObliteration = false;
 	private string verifyString = string.Empty;
@@ -1545,7 +1545,7 @@ public class MasterMenu : MonoBehaviour {
 			if (didLoad) return;
 			if (doLoad) StartCoroutine( LaunchGame() );
 			else {
-			    InputDevice device = InputManager.ActiveDevice;
+			    InputDevice device = InControl.InputManager.ActiveDevice;
 			    InputControl ctrl = null;
 			    bool isEsc = false;
 			    if (Input.GetKeyDown(UnityEngine.KeyCode.Escape)) isEsc = true;

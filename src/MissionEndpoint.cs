@@ -186,7 +186,7 @@ public class MissionEndpoint : MonoBehaviour
 			// Adding research from mission reward
 			if (mission.rewardResearchAmount > 0)
 				playerInventory.AddResearch(mission.rewardResearchType,
-                                            mission.rewardResearchAmount, 0L);
+                                            mission.rewardResearchAmount, 0);
 
 			// Adding resources received
 			int i;
@@ -196,7 +196,7 @@ public class MissionEndpoint : MonoBehaviour
 			{
 				ResourceType resourceType = mission.rewardResourceType[i];
 				int amount = mission.rewardResourceAmount[i];
-				playerInventory.AddResource(resourceType, (float)amount, 0L);
+				playerInventory.AddResource(resourceType, (int)amount, 0);
 			}
 
 			// Adding metrics received

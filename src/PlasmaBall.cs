@@ -91,7 +91,7 @@ public class PlasmaBall : MonoBehaviour {
 			switch(scope) {
 			case DamageScope.Health: actualAmount = td.maxHealth; break;
 			case DamageScope.Shield: actualAmount = td.maxShield; break;
-			case DamageScope.Both:
+			case DamageScope.HealthAndShield:
 			default:
 				actualAmount = td.maxHealth + td.maxShield;
 				break;

@@ -18,15 +18,15 @@ public class Symbiosis : MonoBehaviour
 	{
 		// The slave's copy must carry Symbiosis. If it doesn't, it is recycled and the master gets
 		// nothing.
-		Item it = e.ApplyEffect(targetInv, timeToLive: e.timeToLive);
+		Item it = e.ApplyEffect(targetInv, ttl: e.timeToLive);
 		if (it) {
 			Symbiosis sy = it.GetComponent<Symbiosis>();
 			if (sy) sy.master = master;
 			else { it.Recycle(); return; }
 		} else return;
-		it = e.ApplyEffect(master.inventory, timeToLive: e.timeToLive);
+		it = e.ApplyEffect(master.inventory, ttl: e.timeToLive);
 		if (it) it.description = "Bending " + targetInv.name + " to your will... until they break (or timer runs out.) While bonded, your systems are linked.\n\n\"Easily dominated.\"";
-		it = Zigfrak.game.healthPack.ApplyEffect(targetInv, timeToLive: Zigfrak.game.healthPack.timeToLive, desc: "Symbiotic Healing");
+		it = Zigfrak.game.healthPack.ApplyEffect(targetInv, ttl: Zigfrak.game.healthPack.timeToLive, title: "Symbiotic Healing");
 	}
 	
 	private bool started = false;

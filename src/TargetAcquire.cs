@@ -1015,7 +1015,7 @@ public class TargetAcquire : MonoBehaviour
         yield return null;
         // The sort happens after the final yield and is published in one assignment, so readers
         // never see a half-sorted list.
-        newHateOrder.Sort(new Comparison<TargetInfo>(CompareHate));
+        newHateOrder.Sort(new Comparison<TargetInfo>((a, b) => CompareHate(a, b)));
         hateOrder = newHateOrder;
     }
 
@@ -1266,19 +1266,19 @@ public class TargetAcquire : MonoBehaviour
         else
             targetOrder = new List<TargetInfo>(hostileList);
         if (targetPref == TargetPref.Angle)
-            targetOrder.Sort(new Comparison<TargetInfo>(CompareAngle));
+            targetOrder.Sort(new Comparison<TargetInfo>((a, b) => CompareAngle(a, b)));
         else if (targetPref == TargetPref.Distance)
-            targetOrder.Sort(new Comparison<TargetInfo>(CompareDistance));
+            targetOrder.Sort(new Comparison<TargetInfo>((a, b) => CompareDistance(a, b)));
         else if (targetPref == TargetPref.Velocity)
-            targetOrder.Sort(new Comparison<TargetInfo>(CompareVelocity));
+            targetOrder.Sort(new Comparison<TargetInfo>((a, b) => CompareVelocity(a, b)));
         else if (targetPref == TargetPref.Health)
-            targetOrder.Sort(new Comparison<TargetInfo>(CompareHealth));
+            targetOrder.Sort(new Comparison<TargetInfo>((a, b) => CompareHealth(a, b)));
         else if (targetPref == TargetPref.Name)
-            targetOrder.Sort(new Comparison<TargetInfo>(CompareName));
+            targetOrder.Sort(new Comparison<TargetInfo>((a, b) => CompareName(a, b)));
         else if (targetPref == TargetPref.HealthPct)
-            targetOrder.Sort(new Comparison<TargetInfo>(CompareHealthPct));
+            targetOrder.Sort(new Comparison<TargetInfo>((a, b) => CompareHealthPct(a, b)));
         else
-            targetOrder.Sort(new Comparison<TargetInfo>(CompareAngle));
+            targetOrder.Sort(new Comparison<TargetInfo>((a, b) => CompareAngle(a, b)));
         if (targetPref == TargetPref.Smart)
             yield return StartCoroutine(RefreshSmartTargetList());
     }
@@ -1293,7 +1293,7 @@ public class TargetAcquire : MonoBehaviour
         if (targetOrder == null)
             yield break;
         List<TargetInfo> sortedList = new List<TargetInfo>(targetOrder);
-        sortedList.Sort(new Comparison<TargetInfo>(CompareAngle));
+        sortedList.Sort(new Comparison<TargetInfo>((a, b) => CompareAngle(a, b)));
         int i = 0;
         var enumerator = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(sortedList);
         while (enumerator.MoveNext())
@@ -1304,7 +1304,7 @@ public class TargetAcquire : MonoBehaviour
             i++;
         }
         yield return null;
-        sortedList.Sort(new Comparison<TargetInfo>(CompareDistance));
+        sortedList.Sort(new Comparison<TargetInfo>((a, b) => CompareDistance(a, b)));
         i = 0;
         var enumerator2 = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(sortedList);
         while (enumerator2.MoveNext())
@@ -1317,7 +1317,7 @@ public class TargetAcquire : MonoBehaviour
         yield return null;
         if (myRigidbody)
         {
-            sortedList.Sort(new Comparison<TargetInfo>(CompareVelocity));
+            sortedList.Sort(new Comparison<TargetInfo>((a, b) => CompareVelocity(a, b)));
             i = 0;
             var enumerator3 = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(sortedList);
             while (enumerator3.MoveNext())
@@ -1331,7 +1331,7 @@ public class TargetAcquire : MonoBehaviour
         yield return null;
         if (sortedList == null)
             yield break;
-        sortedList.Sort(new Comparison<TargetInfo>(CompareHealth));
+        sortedList.Sort(new Comparison<TargetInfo>((a, b) => CompareHealth(a, b)));
         i = 0;
         var enumerator4 = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(sortedList);
         while (enumerator4.MoveNext())
@@ -1342,7 +1342,7 @@ public class TargetAcquire : MonoBehaviour
             i++;
         }
         yield return null;
-        sortedList.Sort(new Comparison<TargetInfo>(CompareSmart));
+        sortedList.Sort(new Comparison<TargetInfo>((a, b) => CompareSmart(a, b)));
         targetOrder = sortedList;
         if ((target != null) && (myTransform == Zigfrak.player))
         {

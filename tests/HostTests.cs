@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine.Internal;
+using Loop = UnityEngine.Internal.Engine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,7 +11,7 @@ public class HostTests
 	public static string Play(string commands)
 	{
 		SceneTable.Fill();
-		Engine.LoadScene(0);
+		Loop.LoadScene(0);
 		var output = new StringWriter();
 		Program.Run(new StringReader(commands), output);
 		return output.ToString();

@@ -19,7 +19,14 @@ namespace Boomlagoon.JSON
 		public static implicit operator JSONValue(JSONObject obj) => new JSONValue(obj);
 		public static implicit operator JSONValue(JSONArray array) => new JSONValue(array);
 
-		internal JsonNode ToNode() => value switch { JSONObject o => o.ToNode(), JSONArray a => a.ToNode(), string s => JsonValue.Create(s), _ => null };
+		internal JsonNode ToNode() => value switch { JSONObject o => o.ToNode(), JSONArray a => a.ToNode(), string s => StringNode(s), _ => null };
+
+		/// <summary>A string is written as given, between quotes, so text the caller escaped is read back once.</summary>
+		static JsonNode StringNode(string s)
+		{
+			try { return JsonNode.Parse("\"" + s + "\""); }
+			catch (JsonException) { return JsonValue.Create(s); }
+		}
 
 		public override string ToString() => ToNode()?.ToJsonString(Options) ?? "null";
 

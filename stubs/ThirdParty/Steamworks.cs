@@ -24,5 +24,8 @@ namespace Steamworks
 		public static long GetFileTimestamp(string pchFile) => 0;
 		public static bool IsCloudEnabledForAccount() => false;
 		public static bool IsCloudEnabledForApp() => false;
+		public static bool FileWrite(string pchFile, byte[] pvData, int cubData) => false;
+		public static int GetFileSize(string pchFile) => 0;
+		public static int FileRead(string pchFile, byte[] pvData, int cubDataToRead) => 0;
 	}
 }

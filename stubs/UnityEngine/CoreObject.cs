@@ -23,7 +23,7 @@ namespace UnityEngine
 		internal virtual string GetName() { return objectName ?? ""; }
 		internal virtual void SetName(string value) { objectName = value; }
 		public int GetInstanceID() { return instanceId; }
-		public override string ToString() { return name + " (" + GetType().Name + ")"; }
+		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		static bool IsNull(Object o) { return (object)o == null || o.destroyed; }
 		public static bool operator ==(Object x, Object y)
@@ -212,12 +212,33 @@ namespace UnityEngine
 		{
 			if (type == typeof(Transform)) return transformField;
 			var c = (Component)Activator.CreateInstance(type, true);
+			if (c is MonoBehaviour) SerializedDefaults(c, 0);
 			c.gameObjectField = this;
 			components.Add(c);
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
 				if (r.requiredType != null && GetComponent(r.requiredType) == null) AddComponentInternal(r.requiredType);
 			if (activeInHierarchy) Engine.Added(c);
 			return c;
+		}
+
+		/// <summary>As the engine serializes them, null public strings, arrays, lists and [Serializable] classes start empty.</summary>
+		static void SerializedDefaults(object o, int depth)
+		{
+			for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsNotSerialized || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(o) != null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(o, "");
+					else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+					else if (depth < 7 && ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != typeof(object).Assembly && !ft.Assembly.GetName().Name.StartsWith("System") && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object v = Activator.CreateInstance(ft);
+						f.SetValue(o, v);
+						SerializedDefaults(v, depth + 1);
+					}
+				}
 		}
 
 		public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }

@@ -1,0 +1,11 @@
+/// <summary>
+/// The main camera's view.
+/// </summary>
+public enum CameraMode
+{
+	Player,
+	Weapon,
+	Tactical,
+	Cinema,
+	Attract
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// The kind of damage; None is untyped.
+/// </summary>
+public enum DamageType
+{
+	None,
+	Kinetic,
+	Thermal,
+	Electro,
+	Nuclear,
+	Strange
+}

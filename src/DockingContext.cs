@@ -1,0 +1,7 @@
+/// <summary>
+/// The vendor window shown while docked.
+/// </summary>
+public enum DockingContext
+{
+	Missions
+}

@@ -1,0 +1,13 @@
+/// <summary>
+/// A unit's docking progress; None when free.
+/// </summary>
+public enum DockingState
+{
+	None,
+	Initiating,
+	Confirming,
+	Docking,
+	Docked,
+	Undocking,
+	Symbiosis
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The equipped-items page shown.
+/// </summary>
+public enum EquippedContext
+{
+	Weapons
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// The device the player last used.
+/// </summary>
+public enum InputSource
+{
+	KeyboardAndMouse,
+	Gamepad
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The inventory page shown.
+/// </summary>
+public enum InventoryContext
+{
+	Inventory,
+	Templates,
+	Stats
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// What an Interactable turns into when used.
+/// </summary>
+public enum ReplacementObjectType
+{
+	Prefab,
+	Pickup,
+	CombatUnit
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// A weapon port's class; None matches every port.
+/// </summary>
+public enum WeaponPortClass
+{
+	None,
+	Primary,
+	Grenade,
+	Drone
+}
