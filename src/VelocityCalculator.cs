@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Where and when a shot (or the ship itself) meets a moving target. Velocities come from the
-/// rigidbodies, or for a transform without one from its positions over the last fixed steps.
+/// rigidbodies, or for a transform without one from its movement over the last frame.
 /// </summary>
 [Serializable]
 public class VelocityCalculator : MonoBehaviour
@@ -31,9 +31,9 @@ public class VelocityCalculator : MonoBehaviour
 	[NonSerialized] private Vector3 lastSourcePos, lastTargetPos, sourceVelocity, targetVelocity;
 
 	/// <summary>
-	/// Velocities of transforms without a rigidbody, from their movement over one fixed step.
+	/// Velocities of transforms without a rigidbody, from their movement over one frame.
 	/// </summary>
-	public virtual void FixedUpdate()
+	public virtual void LateUpdate()
 	{
 		Track(sourceTransform, ref trackedSource, ref lastSourcePos, ref sourceVelocity);
 		Track(targetTransform, ref trackedTarget, ref lastTargetPos, ref targetVelocity);
@@ -43,7 +43,7 @@ public class VelocityCalculator : MonoBehaviour
 	{
 		if (!t) { tracked = null; velocity = Vector3.zero; return; }
 		Vector3 pos = t.position;
-		velocity = t == tracked && Time.fixedDeltaTime > 0 ? (pos - lastPos) / Time.fixedDeltaTime : Vector3.zero;
+		velocity = t == tracked && Time.deltaTime > 0 ? (pos - lastPos) / Time.deltaTime : Vector3.zero;
 		tracked = t;
 		lastPos = pos;
 	}

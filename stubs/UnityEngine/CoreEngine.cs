@@ -268,7 +268,8 @@ namespace UnityEngine.Internal
 		{
 			if (c is MonoBehaviour m) Later(() => Awaken(m));
 		}
-		static void Later(Action a) { if (building > 0) awakeQueue.Add(a); else a(); }
+		/// <summary>Runs a after the Awakes of the objects being built (now, if nothing is).</summary>
+		internal static void Later(Action a) { if (building > 0) awakeQueue.Add(a); else a(); }
 		internal static void FlushAwake()
 		{
 			if (building > 0) return;
@@ -348,7 +349,7 @@ namespace UnityEngine.Internal
 				IEnumerator top = co.stack.Peek();
 				bool more;
 				try { more = top.MoveNext(); }
-				catch (Exception e) { Debug.LogException(e); more = false; co.stack.Clear(); }
+				catch (Exception e) { Debug.LogException(e); coroutines.Remove(co); return; }
 				if (!more) { co.stack.Pop(); continue; }
 				object y = top.Current;
 				if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
