@@ -83,7 +83,7 @@ public static class SceneTable
 		go.AddComponent<AudioSource>();
 		var menu = Art(go.AddComponent<CharacterMenu>());
 		menu.fallbackUnit = Load<UnitProfile>("UnitProfile/Scout");
-		menu.startingItems = new[] { "Pulse Cannon", "Pulse Ammo", "Basic Shield", "Ion Engine", "Hyperdrive" }.Select(n => Load<Item>("items/" + n)).Where(i => i).ToArray();
+		menu.startingItems = new Item[0];
 		menu.altStartingItems = new Item[0];
 	}
 
