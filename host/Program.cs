@@ -40,6 +40,7 @@ public static class Program
 				case "release": Input.Release(Key(arg)); break;
 				case "click": TextScreen.Click(arg); Loop.Frame(); break;
 				case "type": TextScreen.Type(arg); Loop.Frame(); break;
+				case "add": SceneTable.AddTool(arg); Loop.Frame(); break;
 				case "mouse":
 					string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 					Input.SetMouse(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));

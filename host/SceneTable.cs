@@ -11,6 +11,8 @@ using Loop = UnityEngine.Internal.Engine;
 public static class SceneTable
 {
 	public const string Galaxy = "Nautilus";
+	/// <summary>The layer of the galaxy map's objects (the star prefabs'; XMLSpawn puts its copies there too), which the galaxy camera sees.</summary>
+	public const int GalaxyLayer = 8;
 
 	public static void Fill()
 	{
@@ -61,19 +63,27 @@ public static class SceneTable
 		go.AddComponent<Splash>().gooeyText = go.AddComponent<GUIText>();
 	}
 
-	/// <summary>Scene 1: the main menu of the DRM-free build.</summary>
+	/// <summary>Scene 1: the main menu of the DRM-free build (or the build GAME_DISTRIBUTOR names: Demo, Steam).</summary>
 	static void MasterMenuScene()
 	{
 		var go = Obj("Master Menu");
 		go.AddComponent<AudioSource>();
 		go.AddComponent<AboutScreen>();
 		var menu = Art(go.AddComponent<MasterMenu>());
-		menu.distributor = Distributor.DRMFree;
+		menu.distributor = (Distributor)Enum.Parse(typeof(Distributor), Environment.GetEnvironmentVariable("GAME_DISTRIBUTOR") ?? "DRMFree");
 		menu.options = go.AddComponent<Options>();
 		menu.version = "1.0";
 		menu.majorVersion = "1";
 		menu.is64Bit = true;
 		menu.logoRect = new Rect(0, 0, 512, 128);
+		CommandKeys();
+	}
+
+	/// <summary>The command items, whose names InputManager binds to keys, and the key bindings loaded after the scene's Awakes.</summary>
+	static void CommandKeys()
+	{
+		Obj("Command Console").AddComponent<CommandConsole>().slots = Resources.LoadAll("items", typeof(Item)).Cast<Item>().Where(i => i.type == ItemType.Command).ToArray();
+		Loop.Later(() => InputManager.current.Load());
 	}
 
 	/// <summary>Scene 2: ship select, with the starter ship and what a new pilot starts with.</summary>
@@ -106,6 +116,7 @@ public static class SceneTable
 		actionCam.SetActive(false);
 		Camera systemCam = Obj("System Camera").AddComponent<Camera>(), galaxyCam = Obj("Galaxy Camera").AddComponent<Camera>(), transitionCam = Obj("Transition Camera").AddComponent<Camera>();
 		foreach (Camera c in new[] { systemCam, galaxyCam, transitionCam }) c.enabled = false;
+		galaxyCam.cullingMask = 1 << GalaxyLayer;
 		var controller = rig.AddComponent<CameraController>();
 		controller.actionCamera = actionCam.AddComponent<Camera>();
 		var pm = rig.AddComponent<PositionManager>();
@@ -141,18 +152,17 @@ public static class SceneTable
 		missionArea.SetActive(false);
 		zig.missionAreaInteract = missionArea.transform;
 		zig.thrustEffect = Load<Transform>("prefabs/Thrust Effect");
-		zig.jumpEffect = zig.jumpOutEffect = zig.wormholePrefab = zig.smallCollisionPrefab = zig.midCollisionPrefab = zig.largeCollisionPrefab = zig.ghoulInteract = Load<Transform>("prefabs/Sector Marker");
+		zig.wormholePrefab = Load<Transform>("prefabs/Wormhole");
+		zig.jumpEffect = zig.jumpOutEffect = zig.smallCollisionPrefab = zig.midCollisionPrefab = zig.largeCollisionPrefab = zig.ghoulInteract = Load<Transform>("prefabs/Sector Marker");
 		foreach (FieldInfo f in typeof(Zigfrak).GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == typeof(Item)))
 			f.SetValue(zig, Load<Item>("items/" + ItemNames.GetValueOrDefault(f.Name, f.Name)));
 		zig.red = new Color(1, 0.2f, 0.2f); zig.orange = new Color(1, 0.5f, 0); zig.yellow = new Color(1, 0.92f, 0.016f); zig.green = new Color(0.2f, 1, 0.2f);
 		zig.cyan = new Color(0, 1, 1); zig.blue = new Color(0.2f, 0.4f, 1); zig.indigo = new Color(0.3f, 0, 0.5f); zig.magenta = new Color(1, 0, 1);
-		Loop.Later(zig.Main);
 
 		Obj("Registrar").AddComponent<Registrar>();
 		Obj("Command Toolbar").AddComponent<CommandToolbar>();
-		Obj("Command Console").AddComponent<CommandConsole>().slots = Resources.LoadAll("items", typeof(Item)).Cast<Item>().Where(i => i.type == ItemType.Command).ToArray();
-		Loop.Later(() => InputManager.current.Load());
-		Obj("Skills").AddComponent<Skills>();
+		CommandKeys();
+		UnityEngine.Object.Instantiate(Load<GameObject>("prefabs/Skills")).name = "Skills";
 		Obj("Control Target").AddComponent<ControlTarget>().applyThrust = false;
 		Art(Obj("Status Console").AddComponent<StatusConsole>());
 		Art(Obj("Target Box").AddComponent<TargetBox>()).targets = new TakeDamage[0];
@@ -162,8 +172,9 @@ public static class SceneTable
 		Obj("Galaxy Loader").AddComponent<GalaxyLoader>();
 		Obj("System");
 		var services = Obj("Services");
-		foreach (Type t in new[] { typeof(HideCursor), typeof(PatternBuffer), typeof(StationaryUnitSpawner), typeof(Fader), typeof(Smoker), typeof(Voiceover), typeof(Discomb), typeof(SubtitleConsole), typeof(CombatConsole) })
+		foreach (Type t in new[] { typeof(HideCursor), typeof(PatternBuffer), typeof(StationaryUnitSpawner), typeof(Fader), typeof(Smoker), typeof(Voiceover), typeof(Discomb), typeof(ProductionPipeline), typeof(SubtitleConsole), typeof(CombatConsole) })
 			if (typeof(Component).IsAssignableFrom(t)) services.AddComponent(t);
+		services.AddComponent<ContinueGame>().respawnEffects = new Item[0];
 	}
 
 	/// <summary>Zigfrak's item fields whose content item is named otherwise than the field.</summary>
@@ -177,10 +188,24 @@ public static class SceneTable
 		{ "overshieldPack", "Overshield Pack" },
 	};
 
-	/// <summary>The galaxy map: only the places the code names, from src/Resources/galaxy/.</summary>
+	/// <summary>The `add` command: an object with the named script (a tool such as ItemExporter) in the running game, woken at
+	/// once; the content items it may read get the blank art a scene gives.</summary>
+	public static void AddTool(string type)
+	{
+		foreach (Item item in Resources.LoadAll("items", typeof(Item))) Art(item);
+		Obj(type).AddComponent(Loop.FindType(type));
+	}
+
+	/// <summary>The galaxy map: the places the code names, from src/Resources/galaxy/, and the rest made by the
+	/// game's own generators there, from a fixed seed so every load makes the same galaxy (as a baked scene would).</summary>
 	static void GalaxyMap()
 	{
 		var map = UnityEngine.Object.Instantiate(Load<GameObject>("galaxy/" + Galaxy));
 		map.name = Galaxy;
+		UnityEngine.Random.Seed(1);
+		foreach (GalaxyMaker maker in map.GetComponentsInChildren<GalaxyMaker>()) maker.Generate();
+		foreach (SplatObjectNamer namer in map.GetComponentsInChildren<SplatObjectNamer>()) namer.Generate();
+		// An XMLSpawn's file is named from the content folder, as the engine's are from the project folder.
+		foreach (XMLSpawn spawn in map.GetComponentsInChildren<XMLSpawn>()) spawn.xmlPath = System.IO.Path.Combine(Loop.ResourcesDir, spawn.xmlPath);
 	}
 }

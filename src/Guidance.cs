@@ -265,8 +265,9 @@ public class Guidance : MonoBehaviour
                 else
                 {
                     // Without virtual joystick or sticky weapons the unit follows the camera
-                    // directly; otherwise input turns it.
-                    if (!Options.virtualJoystick && !Zigfrak.game.cameraController.stickyWeapons)
+                    // directly, except while keyboard steering makes the camera follow the unit;
+                    // otherwise input turns it.
+                    if (!Options.virtualJoystick && !Zigfrak.game.cameraController.stickyWeapons && Time.time >= CameraController.keyboardTorqueTimer)
                     {
                         wantRotation2 = Quaternion.LookRotation(cameraController.transform.forward, cameraController.transform.up);
                     }

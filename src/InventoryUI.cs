@@ -304,11 +304,12 @@ public class InventoryUI : MonoBehaviour
 		if (escapeToShipyard && !leaving) {
 			GUILayout.Label("Return to the shipyard?");
 			if (GUILayout.Button("Go to shipyard")) {
-				// As the Exit command leaves: position saved, time resumed, the ship-select scene loaded.
+				// Position saved and time resumed as the Exit command does, but the ship-select scene is
+				// added over the running game, so CharacterMenu switches ships without a reload.
 				leaving = true;
 				SaveGame.SavePrefs();
 				Zigfrak.ResumeGame();
-				Application.LoadLevelAsync(2);
+				Application.LoadLevelAdditiveAsync(2);
 			} else if (GUILayout.Button("Stay here")) escapeToShipyard = false;
 		}
 	}
@@ -342,12 +343,16 @@ public class InventoryUI : MonoBehaviour
 		if (shown) {
 			GUILayout.Label(shown.name + " (" + shown.DisplayQuality() + " " + shown.type + (shown.stackSize > 1 ? ", " + shown.stackIndex + " charges" : string.Empty) + ")");
 			if (!string.IsNullOrEmpty(shown.description)) GUILayout.Label(shown.description);
-			if (GUILayout.Button("Close " + shown.name)) Inventory.inspectItem = null;
+			GUILayout.Label("Level " + shown.requireLevel + ", durability " + shown.Durability() + "%, cooldown " + shown.Cooldown() + "s" + (shown.type == ItemType.Weapon ? ", damage " + shown.Damage() : string.Empty) + ", sells for " + Price(shown.SellPrice(), shown.currencyType));
+			if (shown.canDiscomb && shown.owner == Zigfrak.player && GUILayout.Button("Discombobulate " + shown.name)) {
+				Inventory.inspectItem = null;
+				ProductionPipeline.Add(shown);
+			} else if (GUILayout.Button("Close " + shown.name)) Inventory.inspectItem = null;
 		}
 		Mission m = pendingMission;
 		if (m) {
 			GUILayout.Label("Mission offered: " + m.name);
-			if (m.GetItem() && !string.IsNullOrEmpty(m.GetItem().description)) GUILayout.Label(m.GetItem().description);
+			if (m.GetItem() && !string.IsNullOrEmpty(m.GetItem().description)) GUILayout.Label(Inventory.ReplaceTokens(m.GetItem().description));
 			if (GUILayout.Button("Accept " + m.name)) AcceptMission(m);
 			else if (GUILayout.Button("Decline " + m.name)) pendingMission = null;
 		}
@@ -401,7 +406,7 @@ public class InventoryUI : MonoBehaviour
 		} else if (GUILayout.Button("Close save")) SaveGame.drawGUI = false;
 	}
 
-	/// <summary>The specs, and the chosen spec's skills: learned, learnable, or locked.</summary>
+	/// <summary>The specs, and the chosen spec's skills: learned, learnable, or locked (learning one says why not).</summary>
 	void DrawSpecs(CombatUnit unit)
 	{
 		GUILayout.Label("Spec points: " + unit.kc.GetMetric(Metric.SpecPoint) + ", skill points: " + unit.kc.GetMetric(Metric.SkillPoint));
@@ -413,8 +418,7 @@ public class InventoryUI : MonoBehaviour
 				if (!skill) continue;
 				string title = drawSpec + " " + slot + ": " + skill.Name();
 				if (unit.HasSkillSlot(drawSpec, slot)) GUILayout.Label(title + " (learned)");
-				else if (!unit.CanLearnSkill(drawSpec, slot, false)) GUILayout.Label(title + " (locked)");
-				else if (GUILayout.Button("Learn " + title)) unit.LearnSkill(drawSpec, slot);
+				else if (GUILayout.Button("Learn " + title + (unit.CanLearnSkill(drawSpec, slot, false) ? string.Empty : " (locked)"))) unit.LearnSkill(drawSpec, slot);
 			}
 		if (GUILayout.Button("Close specs")) {
 			drawSpecs = false;
@@ -469,12 +473,14 @@ public class InventoryUI : MonoBehaviour
 	void DrawInventory(Inventory inv)
 	{
 		KillCount kc = Zigfrak.playerKC;
+		GUILayout.Label(inventoryContext + ", " + Price(kc.GetCurrency(CurrencyType.Trade), CurrencyType.Trade));
 		if (inventoryContext == InventoryContext.Stats) {
 			foreach (Metric metric in Enum.GetValues(typeof(Metric)))
 				if (metric != Metric.None) GUILayout.Label(metric + ": " + string.Format(numberFormat, kc.GetMetric(metric)));
 			foreach (CurrencyType currency in Enum.GetValues(typeof(CurrencyType)))
 				if (currency != CurrencyType.None) GUILayout.Label(Price(kc.GetCurrency(currency), currency));
-			if (GUILayout.Button("Back to shipyard")) escapeToShipyard = true;
+			// The shipyard has a choice only with two ships or more (CharacterMenu enters at once with one).
+			if (CharacterMenu.shipyardMembers != null && CharacterMenu.shipyardMembers.Count > 1 && GUILayout.Button("Back to shipyard")) escapeToShipyard = true;
 		} else if (inventoryContext == InventoryContext.Templates) {
 			foreach (Item item in Zigfrak.game.playerTemplates.Slots())
 				if (item && item.subItem && GUILayout.Button("Craft " + item.subItem.name)) QuickUse(item);
@@ -484,6 +490,7 @@ public class InventoryUI : MonoBehaviour
 			foreach (Item item in inv.Slots()) {
 				if (!item || item.hidden || item.type == ItemType.Mission) continue;
 				string n = item.name;
+				GUILayout.Label(n + ", level " + item.requireLevel + (item.stackSize > 1 ? ", " + item.stackIndex + " charges" : string.Empty));
 				if (GUILayout.Button("Use " + n)) QuickUse(item);
 				else if (Array.IndexOf(equipTypes, item.type) >= 0 && GUILayout.Button("Equip " + n)) Equip(item);
 				else if (GUILayout.Button("Jettison " + n)) inv.JettisonItem(item);
@@ -498,6 +505,9 @@ public class InventoryUI : MonoBehaviour
 
 	void DrawEquipped(Inventory inv)
 	{
+		TakeDamage td = inv.combatUnit ? inv.combatUnit.td : null;
+		if (td) GUILayout.Label("Hull " + (int)td.health + "/" + (int)td.maxHealth + ", shield " + (int)td.shield + "/" + (int)td.maxShield);
+		for (int l = 1; l <= 2; l++) if (GUILayout.Button("Save loadout " + l)) Loadout.SaveLoadout(l);
 		int n = 0;
 		if (inv.weaponPorts != null)
 			foreach (WeaponPort port in inv.weaponPorts) DrawPort(inv, "Weapon " + ++n, port.item);
@@ -520,9 +530,13 @@ public class InventoryUI : MonoBehaviour
 
 	void DrawObjectives(Inventory inv)
 	{
-		foreach (Mission m in inv.missions.ToArray())
-			if (m && GUILayout.Button("Objective " + m.name + (string.IsNullOrEmpty(m.progressString) ? string.Empty : ": " + m.progressString.Replace("\n", "; "))))
+		foreach (Mission m in inv.missions.ToArray()) {
+			if (!m) continue;
+			MissionTimer timer = m.GetComponent<MissionTimer>();
+			string state = m.missionState + (timer && timer.expires != 0 ? ", " + TimeRemainingLabel(timer.expires - Time.time) + " left" : string.Empty);
+			if (GUILayout.Button("Objective " + m.name + " (" + state + ")" + (string.IsNullOrEmpty(m.progressString) ? string.Empty : ": " + m.progressString.Replace("\n", "; "))))
 				SetInspectMission(m);
+		}
 	}
 
 	/// <summary>
@@ -538,12 +552,17 @@ public class InventoryUI : MonoBehaviour
 			Item item = toolbar.items[i];
 			if (!placing && !item) continue;
 			string key = i < InputManager.toolbarKeysAsStrings.Count ? InputManager.toolbarKeysAsStrings[i] : string.Empty;
-			if (!GUILayout.Button((key != string.Empty ? key : "Slot " + (i + 1)) + " " + (item ? item.name : "empty"))) continue;
+			string state = !item ? " empty" : " " + item.name + (item.stackSize > 1 ? " x" + item.stackIndex : string.Empty) + (item.IsCooldownOver() ? string.Empty : " (" + TimeRemainingLabel(item.CooldownRemaining()) + ")");
+			if (!GUILayout.Button((key != string.Empty ? key : "Slot " + (i + 1)) + state)) continue;
 			if (placing) {
 				toolbar.AddAtIndex(placing, i);
 				placing = null;
 			} else QuickUse(item);
 			break;
 		}
+		foreach (Item effect in Zigfrak.playerInventory.effects)
+			if (effect && effect.gameObject.activeInHierarchy && !effect.hidden)
+				GUILayout.Label("Effect " + effect.name + (effect.stackIndex != 0 ? " x" + effect.stackIndex : string.Empty) + (effect.timeToLive != 0 ? " " + TimeRemainingLabel(effect.TimeToLive()) : string.Empty)
+					+ (string.IsNullOrEmpty(effect.description) ? string.Empty : ": " + effect.description));
 	}
 }

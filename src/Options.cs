@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
 
@@ -101,6 +102,10 @@ public class Options : MonoBehaviour
 	private Pass pass;
 	[NonSerialized]
 	private bool changed;
+	[NonSerialized]
+	private Action<KeyCode> bind;
+	[NonSerialized]
+	private string bindLabel;
 
 	/// <summary>
 	/// Opens the options file and takes every setting it holds; the rest keep their defaults.
@@ -113,6 +118,7 @@ public class Options : MonoBehaviour
 		cloudEnabledForAccount = SteamManager.Initialized && SteamRemoteStorage.IsCloudEnabledForAccount();
 		cloudEnabledForApplication = SteamManager.Initialized && SteamRemoteStorage.IsCloudEnabledForApp();
 		Settings(Pass.Load);
+		Zigfrak.UpdateScaledScreenSize();
 	}
 
 	/// <summary>
@@ -139,9 +145,54 @@ public class Options : MonoBehaviour
 		Settings(Pass.Draw);
 		if (changed)
 			Commit();
+		KeyBindings();
 		if (GUILayout.Button("Done"))
 			drawGUI = false;
 		GUILayout.EndArea();
+	}
+
+	/// <summary>
+	/// Keeps the settings changed off this screen (the new pilot's difficulty) when the menu goes.
+	/// </summary>
+	public virtual void OnDestroy()
+	{
+		if (prefs != null)
+			Commit();
+	}
+
+	/// <summary>
+	/// The key bindings, once InputManager has loaded them: a button each shows its key; after a
+	/// click the next key pressed takes its place, and the bindings are saved to their prefs file.
+	/// </summary>
+	private void KeyBindings()
+	{
+		if (InputManager.prefs == null)
+			return;
+		if (bind != null) {
+			GUILayout.Label("Press a key for " + bindLabel);
+			foreach (KeyCode k in Enum.GetValues(typeof(KeyCode)))
+				if (k != KeyCode.None && Input.GetKeyDown(k)) {
+					bind(k);
+					bind = null;
+					InputManager.SaveKeys();
+					InputManager.prefs.Save();
+					break;
+				}
+			return;
+		}
+		foreach (var pair in InputManager.positiveLabels) Bind(pair.Value, InputManager.keys, pair.Key);
+		foreach (var pair in InputManager.negativeLabels) Bind(pair.Value, InputManager.negKeys, pair.Key);
+		foreach (string command in new List<string>(InputManager.commandKeys.Keys)) Bind(command, InputManager.commandKeys, command);
+	}
+
+	private void Bind<T>(string label, Dictionary<T, KeyCode> table, T name)
+	{
+		KeyCode key;
+		table.TryGetValue(name, out key);
+		if (GUILayout.Button(label + ": " + key)) {
+			bindLabel = label;
+			bind = k => table[name] = k;
+		}
 	}
 
 	/// <summary>

@@ -283,7 +283,7 @@ public class PositionManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The places within jump range, nearest first, for the star map.
+	/// Every other place, nearest first, for the star map.
 	/// </summary>
 	public virtual void UpdateJumpTargets()
 	{
@@ -291,7 +291,7 @@ public class PositionManager : MonoBehaviour
 			BuildIndex();
 		jumpTargets.Clear();
 		foreach (Transform t in areaIndex.Values)
-			if (t && t != lastTarget && JumpDistance(t) <= jumpRange)
+			if (t && t != lastTarget)
 				jumpTargets.Add(t);
 		jumpTargets.Sort((a, b) => JumpDistance(a).CompareTo(JumpDistance(b)));
 	}
@@ -410,8 +410,10 @@ public class PositionManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The star map: the current place, then a button for each place in range at this zoom level
-	/// (a nameplate shows from its zoomLevel on); a click makes it the jump target.
+	/// The star map: the current place and its sector's owner, then a button for each place in view
+	/// at this zoom level (a nameplate shows from its zoomLevel on, within the level's orthoSize),
+	/// with its distance, whether it is out of range, and for a system its owner once discovered; a
+	/// click makes it the jump target.
 	/// </summary>
 	public virtual void OnGUI()
 	{
@@ -419,15 +421,17 @@ public class PositionManager : MonoBehaviour
 			return;
 		Zigfrak.UpdateGUIMatrix();
 		GUILayout.BeginArea(new Rect(20, 20, 400, Zigfrak.guiHeight - 40));
-		GUILayout.Label("Star Map: " + (lastTarget ? lastTarget.name : "?") + " (zoom " + zoomLevel + ", jump range " + jumpRange + ")");
+		GUILayout.Label("Star Map: " + (lastTarget ? lastTarget.name : "?") + (currentSystem ? " in " + currentSystem.name + " (" + areaFaction + ")" : string.Empty) + ", zoom " + zoomLevel + ", jump range " + jumpRange);
 		foreach (Transform t in jumpTargets)
 		{
 			if (!t)
 				continue;
 			Nameplate plate = t.GetComponent<Nameplate>();
-			if (plate && plate.zoomLevel > zoomLevel && t != jumpTarget)
+			float distance = JumpDistance(t);
+			if (t != jumpTarget && ((plate && plate.zoomLevel > zoomLevel) || distance > orthoSizes[Mathf.Clamp(zoomLevel, 0, orthoSizes.Length - 1)]))
 				continue;
-			if (GUILayout.Button((t == jumpTarget ? "> " : string.Empty) + t.name + " (" + Mathf.RoundToInt(JumpDistance(t)) + ")"))
+			Sector sector = t.GetComponent<Sector>();
+			if (GUILayout.Button((t == jumpTarget ? "> " : string.Empty) + t.name + " (" + Mathf.RoundToInt(distance) + (distance > jumpRange ? ", out of range)" : ")") + (sector ? " " + (sector.discovered ? sector.faction.ToString() : "unexplored") : string.Empty)))
 			{
 				SetJumpTarget(t);
 				SetMapPosition();

@@ -46,8 +46,10 @@ public class Registrar : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Delivers the event to each live subscriber, then to obj1 and obj2 themselves; each object
-	/// hears it once. Destroyed subscribers are dropped. False while the registrar is not running.
+	/// Delivers the event to each live subscriber and its active children (as BroadcastMessage does,
+	/// so the items and missions an inventory holds hear its events), then to obj1 and obj2
+	/// themselves; each object hears it once. Destroyed subscribers are dropped. False while the
+	/// registrar is not running.
 	/// </summary>
 	public virtual bool Throw(RegistrarEvent e)
 	{
@@ -58,7 +60,11 @@ public class Registrar : MonoBehaviour
 		if (subscribers.TryGetValue(e.eventName, out list))
 		{
 			list.RemoveAll(go => !go);
-			heard.AddRange(list);
+			var seen = new HashSet<GameObject>();
+			foreach (GameObject go in list)
+				foreach (Transform t in go.GetComponentsInChildren<Transform>())
+					if (seen.Add(t.gameObject))
+						heard.Add(t.gameObject);
 		}
 		if (e.obj1 && !heard.Contains(e.obj1))
 			heard.Add(e.obj1);

@@ -13,7 +13,7 @@ public class Screenshot : MonoBehaviour
     {
         var time = DateTime.Now.ToString("yyyyMMdd-HHmmss");
         var png =
-            Environment.GetFolderPath(System.Environment.SpecialFolder.MyPictures)
+            Environment.GetFolderPath(System.Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.Create)
             +"/Zigfrak_"+time+".png"
             ;
         Application.CaptureScreenshot(png);

@@ -13,14 +13,15 @@ public class HostTests
 		return dir;
 	}
 
-	/// <summary>Runs the start with the commands and returns what it printed to standard output.</summary>
-	public static string Play(string commands, string dataFolder = null)
+	/// <summary>Runs the start with the commands (for the build distributor, if given) and returns what it printed to standard output.</summary>
+	public static string Play(string commands, string dataFolder = null, string distributor = null)
 	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
 		};
 		info.Environment["GAME_DATA_DIR"] = dataFolder ?? NewDataFolder();
+		if (distributor != null) info.Environment["GAME_DISTRIBUTOR"] = distributor;
 		using (Process p = Process.Start(info))
 		{
 			p.ErrorDataReceived += (s, e) => { };

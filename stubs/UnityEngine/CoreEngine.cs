@@ -278,7 +278,8 @@ namespace UnityEngine.Internal
 		static void Awaken(MonoBehaviour m)
 		{
 			if (m.destroyed || !m.gameObject.activeInHierarchy) return;
-			if (!m.awoken) { m.awoken = true; Call(m, "Awake"); }
+			// A UnityScript script's code outside functions (its Main) runs when it is loaded, after Awake.
+			if (!m.awoken) { m.awoken = true; Call(m, "Awake"); Call(m, "Main"); }
 			if (m.enabled && !m.destroyed && m.gameObject.activeInHierarchy) Call(m, "OnEnable");
 		}
 		internal static void Activated(GameObject go)

@@ -56,7 +56,10 @@ namespace UnityEngine
 				if (type.IsInstanceOfType(go)) found.Add(go);
 				foreach (Component c in go.components) if (!c.destroyed && type.IsInstanceOfType(c)) found.Add(c);
 			}
-			return found.ToArray();
+			// The array is of the asked type, as the engine's is, so `as Transform[]` works.
+			var array = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Count);
+			found.CopyTo(array);
+			return array;
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null); }
@@ -257,7 +260,10 @@ namespace UnityEngine
 		{
 			var list = new List<Component>();
 			CollectInChildren<object>(t, false, x => list.Add((Component)x));
-			return list.ToArray();
+			// The array is of the asked type, so callers may cast it to that type's array.
+			var array = (Component[])Array.CreateInstance(typeof(Component).IsAssignableFrom(t) ? t : typeof(Component), list.Count);
+			list.CopyTo(array);
+			return array;
 		}
 		void CollectInChildren<T>(Type type, bool includeInactive, Action<T> add)
 		{

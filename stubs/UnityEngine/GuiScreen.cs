@@ -28,6 +28,7 @@ namespace UnityEngine.Internal
 	{
 		static List<string> drawing = new List<string>();
 		static string click, typed;
+		static int skip = -1;
 
 		/// <summary>The lines of the last finished frame.</summary>
 		public static List<string> Lines { get; private set; } = new List<string>();
@@ -52,8 +53,14 @@ namespace UnityEngine.Internal
 			click = typed = null;
 		}
 
-		/// <summary>The first clickable control drawn next whose text contains t gets a click.</summary>
-		public static void Click(string t) { click = t ?? ""; }
+		/// <summary>The first clickable control drawn next whose text contains t gets a click; "#N t": the Nth whose text is t.</summary>
+		public static void Click(string t)
+		{
+			click = t ?? "";
+			skip = -1;
+			int space = (click + " ").IndexOf(' '), n;
+			if (click.StartsWith("#") && int.TryParse(click.Substring(1, space - 1), out n) && n > 0) { skip = n - 1; click = click.Substring(Math.Min(space + 1, click.Length)); }
+		}
 
 		/// <summary>The first text field drawn next takes the text t.</summary>
 		public static void Type(string t) { typed = t ?? ""; }
@@ -63,7 +70,7 @@ namespace UnityEngine.Internal
 		/// <summary>Whether a clickable control with this text takes the pending click; the mouse then hovers it.</summary>
 		internal static bool Hit(string text, string tooltip)
 		{
-			if (click == null || (text ?? "").IndexOf(click, StringComparison.Ordinal) < 0) return false;
+			if (click == null || (skip < 0 ? (text ?? "").IndexOf(click, StringComparison.Ordinal) < 0 : (text ?? "") != click || skip-- > 0)) return false;
 			click = null;
 			GUI.tooltip = tooltip ?? "";
 			return true;

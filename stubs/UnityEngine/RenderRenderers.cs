@@ -55,10 +55,10 @@ namespace UnityEngine
 		bool own;
 
 		public Mesh sharedMesh { get { return shared; } set { shared = value; own = false; } }
-		/// <summary>This filter's own mesh: a shared one is copied on first access.</summary>
+		/// <summary>This filter's own mesh: a shared one is copied on first access; with none, a new empty one.</summary>
 		public Mesh mesh
 		{
-			get { if (!own && shared != null) { shared = shared.Copy(); own = true; } return shared; }
+			get { if (!own) { shared = shared != null ? shared.Copy() : new Mesh(); own = true; } return shared; }
 			set { shared = value; own = value != null; }
 		}
 	}

@@ -1,12 +1,15 @@
 // Stand-in for UnityEngine.Debug (the log, to standard error), PropertyAttribute and
 // MultilineAttribute (inspector hints, no effect here).
 using System;
+using System.Diagnostics;
+using System.Reflection;
 
 namespace UnityEngine
 {
 	public class Debug
 	{
-		public static bool isDebugBuild { get { return false; } }
+		/// <summary>A development build: the engine stand-in itself was built for debugging (the Debug configuration).</summary>
+		public static bool isDebugBuild { get; } = typeof(Debug).Assembly.GetCustomAttribute<DebuggableAttribute>()?.IsJITOptimizerDisabled == true;
 
 		static void Write(string prefix, object message) { Console.Error.WriteLine(prefix + (message ?? "Null")); }
 		public static void Log(object message) { Write("", message); }
