@@ -45,19 +45,29 @@ public class EffectTests
 	}
 
 	[Fact]
-	public void DisruptorBurnsTheLockedHostileThePaintStacksAndTheBurnsEndRushesThePilotAndPlasmaBurnsAllNear()
+	public void DisplacerJumpsTowardTheHostileTheDisruptorBurnsItThePaintStacksAndPlasmaBurnsAllNear()
 	{
-		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F10\nframes 60\nscreen\n"
+		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F7\nframes 2\nscreen\nkey F10\nframes 60\nscreen\n"
 			+ "key I\nframes 1\nclick Use Plasma Orb\nframes 1\nkey I\nframes 30\nscreen\nkey F8\nframes 30\nscreen\nwait 5\nscreen\n");
-		Assert.Contains("Label: Laser Burn (Raider)", s[0]);
-		Assert.Matches(@"Label: 4\d \(Raider\)", s[0]);
-		Assert.Contains("Label: Effect Cooldown: Ion Disruptor 4s: Destroying «Raider» will clear this cooldown.", s[0]);
-		Assert.Matches(@"Label: \d+ \(Hunter Marauder\)", s[1]);
-		Assert.Contains("Label: Effect Plasma Ball 10s", s[1]);
-		Assert.Contains("Label: Effect Polymorph 15s", s[2]);
-		Assert.DoesNotContain("requires a hostile target", s[2]);
-		Assert.Matches("Label: Effect Hunter's Mark x[1-9]\\d*: ", s[0]);
-		Assert.Contains("Label: Effect Hunter's Rush ", s[3]);
+		Assert.Matches(@"Label: Raider\nLabel: d: 9\.\dK", s[0]);
+		Assert.Contains("Label: Laser Burn (Raider)", s[1]);
+		Assert.Matches(@"Label: 4\d \(Raider\)", s[1]);
+		Assert.Contains("Label: Effect Cooldown: Ion Disruptor 4s: Destroying «Raider» will clear this cooldown.", s[1]);
+		Assert.Matches("Label: Effect Hunter's Mark x[1-9]\\d*: ", s[1]);
+		Assert.Matches(@"Label: \d+ \(Hunter Marauder\)", s[2]);
+		Assert.Contains("Label: Effect Plasma Ball 10s", s[2]);
+		Assert.Contains("Label: Effect Polymorph 15s", s[3]);
+		Assert.DoesNotContain("requires a hostile target", s[3]);
+		Assert.Contains("Label: Effect Hunter's Rush ", s[4]);
+	}
+
+	[Fact]
+	public void MassInfectionTurnsEveryXenoidShipSymbioid()
+	{
+		string[] s = Bought(Buy("Gadget Crate"), "wait 40\nkey I\nframes 1\nclick Use Infection Vial\nframes 1\nkey I\nwait 4\nscreen\n");
+		Assert.Contains("Label: Raider becomes infected by\nLabel:  [\nButton: Symbioid Virus", s[0]);
+		Assert.Contains("Label: Hunter Marauder becomes infected by", s[0]);
+		Assert.Contains("Label: Infected Raider\n", s[0]);
 	}
 
 	[Fact]
@@ -68,6 +78,15 @@ public class EffectTests
 		Assert.Contains("Label: Effect Pack Bond x1: +5% damage per pet; at your last chance a pet dies in your place.", s[0]);
 		Assert.Contains("Label: Unequipped Pet:", s[1]);
 		Assert.DoesNotContain("Pack Bond", s[1]);
+	}
+
+	[Fact]
+	public void PetFightsBesideAnUnarmedPilotClosingOnTheHostile()
+	{
+		string[] s = Bought(Buy("Wingman Crate"), "wait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 40\nrelease W\nscreen\nkey I\nframes 1\nscreen\n");
+		Assert.Matches(@"Label: [1-9]\d+ \(Raider\)", s[0]);
+		Assert.Contains("Label: Weapon 1: empty", s[1]);
+		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[1]);
 	}
 
 	[Fact]
