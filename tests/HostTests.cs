@@ -13,19 +13,26 @@ public class HostTests
 		return dir;
 	}
 
-	/// <summary>Runs the start with the commands (for the build distributor, if given) and returns what it printed to standard output.</summary>
-	public static string Play(string commands, string dataFolder = null, string distributor = null)
+	/// <summary>Starts the start in the data folder with the extra environment, its standard error drained.</summary>
+	public static Process Start(string dataFolder, params (string name, string value)[] environment)
 	{
 		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
 		};
-		info.Environment["GAME_DATA_DIR"] = dataFolder ?? NewDataFolder();
-		if (distributor != null) info.Environment["GAME_DISTRIBUTOR"] = distributor;
-		using (Process p = Process.Start(info))
+		info.Environment["GAME_DATA_DIR"] = dataFolder;
+		foreach (var (name, value) in environment) info.Environment[name] = value;
+		Process p = Process.Start(info);
+		p.ErrorDataReceived += (s, e) => { };
+		p.BeginErrorReadLine();
+		return p;
+	}
+
+	/// <summary>Runs the start with the commands (and the extra environment) and returns what it printed to standard output.</summary>
+	public static string Play(string commands, string dataFolder = null, params (string name, string value)[] environment)
+	{
+		using (Process p = Start(dataFolder ?? NewDataFolder(), environment))
 		{
-			p.ErrorDataReceived += (s, e) => { };
-			p.BeginErrorReadLine();
 			p.StandardInput.Write(commands);
 			p.StandardInput.Close();
 			string output = p.StandardOutput.ReadToEnd();

@@ -106,7 +106,7 @@ public class MenuTests
 		Assert.DoesNotContain("zigfrak.hash", Read(dir, "PlayerPrefs.txt"));
 		foreach (string build in new[] { "Steam", "Demo" })
 		{
-			screen = Play("frames 120\nscreen\n", null, build);
+			screen = Play("frames 120\nscreen\n", null, ("GAME_DISTRIBUTOR", build));
 			Assert.Contains("Box: Failed to load Steam...", screen);
 			Assert.DoesNotContain("Main Menu", screen);
 		}

@@ -17,14 +17,7 @@ public class MiniGameTests
 		/// <summary>A new pilot docks at Deep Forward A and buys the game; ready says when its screen is up.</summary>
 		public Session(string game, string ready)
 		{
-			var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
-			{
-				RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-			};
-			info.Environment["GAME_DATA_DIR"] = HostTests.NewDataFolder();
-			p = Process.Start(info);
-			p.ErrorDataReceived += (s, e) => { };
-			p.BeginErrorReadLine();
+			p = HostTests.Start(HostTests.NewDataFolder());
 			Until(HostTests.NewGame + "key F", s => s.Any(l => l.StartsWith("Button: Buy " + game + " (")));
 			Until("click Buy " + game, s => s.Contains(ready));
 		}

@@ -17,14 +17,7 @@ public class ShipyardTests
 
 		public Session(string dataFolder)
 		{
-			var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
-			{
-				RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-			};
-			info.Environment["GAME_DATA_DIR"] = dataFolder;
-			p = Process.Start(info);
-			p.ErrorDataReceived += (s, e) => { };
-			p.BeginErrorReadLine();
+			p = HostTests.Start(dataFolder);
 		}
 
 		public string Do(string commands)

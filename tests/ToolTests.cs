@@ -23,21 +23,7 @@ public class ToolTests
 	public void ItemExporterAddedInTheGameWritesTheItemsAndUnitsAsJson()
 	{
 		string config = HostTests.NewDataFolder();
-		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
-		{
-			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-		};
-		info.Environment["GAME_DATA_DIR"] = HostTests.NewDataFolder();
-		info.Environment["XDG_CONFIG_HOME"] = config;
-		using (Process p = Process.Start(info))
-		{
-			p.ErrorDataReceived += (s, e) => { };
-			p.BeginErrorReadLine();
-			p.StandardInput.Write(HostTests.NewGame + "add ItemExporter\n");
-			p.StandardInput.Close();
-			p.StandardOutput.ReadToEnd();
-			p.WaitForExit();
-		}
+		HostTests.Play(HostTests.NewGame + "add ItemExporter\n", null, ("XDG_CONFIG_HOME", config));
 		string json = Path.Combine(config, "json");
 		JsonElement Data(string file) => JsonDocument.Parse(File.ReadAllText(Path.Combine(json, file))).RootElement.GetProperty("aaData");
 		var items = Data("Item.json").EnumerateArray().Select(i => i.GetProperty("name").GetString()).ToList();
