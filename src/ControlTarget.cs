@@ -222,7 +222,7 @@ public class ControlTarget : MonoBehaviour
 			flag = GUIUtility.hotControl == 0;
 		}
 		bool assigningWeaponGroup = flag;
-		if (target == null || (!target.autopilot.engaged && (target.td.IsUnitDisabled() || LookAtTarget.IsLooking())))
+		if (target == null || ((target.autopilot == null || !target.autopilot.engaged) && (target.td.IsUnitDisabled() || LookAtTarget.IsLooking())))
 		{
 			mouseX = 0;
 			mouseY = 0;

@@ -100,7 +100,7 @@ public class DamageModFromCounter : MonoBehaviour {
     if(CounterManager.counters != null && CounterManager.counters.ContainsKey(key))
       cnt = CounterManager.counters[key].Count;
     item.hidden = cnt == 0;
-    item.stackIndex = cnt;
+    item.stackIndex = count = cnt;
     UpdateDamageModifier();
   }
 

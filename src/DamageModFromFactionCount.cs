@@ -2,7 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Counts units of a faction and shows the count as the item's stack index.
+/// Scales damage, crit and bonus modifiers by the number of units of a faction, shown as the item's
+/// stack index.
 /// </summary>
 public class DamageModFromFactionCount : MonoBehaviour {
 
@@ -107,6 +108,7 @@ public class DamageModFromFactionCount : MonoBehaviour {
     }
     item.hidden = count == 0;
     item.stackIndex = count;
+    UpdateDamageModifier();
   }
 
 }

@@ -111,7 +111,7 @@ public class SymbioidVirus : MonoBehaviour
 		if (applyMutator != null) unit.Mutate(applyMutator);
 		if (useSymbiosis && unit.dock.targetDock && unit.dock.isSlave) {
 			// When the master is the leader, the slave is freed instead of bonded.
-			if (useController && unit.dock.targetDock && controller.transform == unit.dock.targetDock.transform) {
+			if (useController && unit.dock.targetDock && controller != null && controller.transform == unit.dock.targetDock.transform) {
 				unit.disabler.EnableUnit();
 				unit.dock.targetDock.SetUndocked();
 			} else {

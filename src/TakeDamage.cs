@@ -154,6 +154,7 @@ public class TakeDamage : MonoBehaviour
 	public DamageType damageType;
 	DamageType originalDamageType;
 	public Item debuff;
+	Item originalDebuff;
 	public float debuffChance;
 	public float baseDebuffChance = 0.5f;
 	public float baseCritChance = 0.15f;
@@ -197,6 +198,7 @@ public class TakeDamage : MonoBehaviour
 	{
 		originalName = System.Text.RegularExpressions.Regex.Replace (this.name, @"\(Clone\)$", string.Empty);
 		originalDamageType = damageType;
+		originalDebuff = debuff;
 		originalWreckPrefab = wreckPrefab;
 		wasProjectile = isProjectile;
 		wasMissionLootOnly = missionLootOnly;
@@ -239,6 +241,7 @@ public class TakeDamage : MonoBehaviour
 		if (ta && unit)
 			ta.targetable = true;
 		damageType = originalDamageType;
+		debuff = originalDebuff;
 		unkillable = false;
 		degrade = false;
 		missionLootOnly = wasMissionLootOnly;

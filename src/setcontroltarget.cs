@@ -27,7 +27,7 @@ public class SetControlTarget : MonoBehaviour
             return;
         }
         // With no target, control goes back to the player's own unit.
-        var unit = Zigfrak.playerTA.target == null ? Zigfrak.playerUnit : Zigfrak.playerTA.target.GetComponent<CombatUnit>();
+        var unit = Zigfrak.playerDelegate.ta.target == null ? Zigfrak.playerUnit : Zigfrak.playerDelegate.ta.target.GetComponent<CombatUnit>();
         ControlTarget.current.SetTarget(unit);
     }
 

@@ -107,6 +107,30 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void TheRaidersCrateOverItsLimitTurnsIntoCreditsAndTheCratesArmorBoostFitsArmor()
+	{
+		string[] s = Screens(Play(Resume + Equip + "hold Space\n" + Times(40, "key Home\nframes 59\nscreen\n") + "release Space\nkey F11\nframes 1\nscreen\nclick Use Supply Crate\nframes 2\nscreen\n", Pilot("s\tinventory.40.name\tSupply Crate")));
+		Assert.Contains(s.Take(40), x => x.Contains("Label: You can't have more than 1\nLabel:  [\nButton: Supply Crate"));
+		Assert.Single(Regex.Matches(s[40], "Label: Supply Crate, level 1"));
+		// The Raider's credits come to at most 24; the rest is the crate's price.
+		Assert.InRange(int.Parse(Regex.Match(s[40], "Label: Inventory, (\\d+) Credits").Groups[1].Value), 60, 200);
+		Assert.Contains("Label: Armor: empty", s[40]);
+		Assert.Contains("Label: Equipped Armor:\nLabel:  [\nButton: Hull Plating", s[41]);
+		Assert.Contains("Button: Unequip Hull Plating (Armor)", s[41]);
+	}
+
+	[Fact]
+	public void HitsDrainTheShieldThenWornArmorUntilItBreaksThenTheHull()
+	{
+		string dir = Pilot("i\tmetric.Level\t12", "s\tarmorport.name\tHull Plating", "f\tarmorport.durability\t300");
+		var state = Screens(Play(Resume + "key F11\nclick Equip Basic Shield\nkey F11\nwait 55\n" + Times(25, "key F11\nframes 1\nscreen\nkey F11\nframes 58\n"), dir))
+			.Select(x => Regex.Match(x, "Hull (\\d+)/(\\d+), shield (\\d+)/750\n(.*\n)*?(Button: Unequip Hull Plating|Label: Armor: empty)")).Where(m => m.Success)
+			.Select(m => (hull: int.Parse(m.Groups[1].Value), max: int.Parse(m.Groups[2].Value), shield: int.Parse(m.Groups[3].Value), armor: m.Groups[5].Value.StartsWith("Button"))).ToList();
+		int shieldHit = state.FindIndex(x => x.shield < 750), shieldDown = state.FindIndex(x => x.shield == 0), broken = state.FindIndex(x => !x.armor), hullHit = state.FindIndex(x => x.hull < x.max);
+		Assert.True(0 < shieldHit && shieldHit < shieldDown && shieldDown < broken && broken <= hullHit, string.Join(",", shieldHit, shieldDown, broken, hullHit));
+	}
+
+	[Fact]
 	public void ShieldsTakeTheHitFirstTheRestFallsOnTheHullAndAShieldResistsItsDamageType()
 	{
 		var td = new GameObject("Hull").AddComponent<TakeDamage>();

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -42,16 +44,20 @@ public class EffectTests
 		Assert.Contains("Label: Your ship has been disabled", s[3]);
 		Assert.Contains("Label: Cloaking Device Fades! (Maverick)", s[3]);
 		Assert.Matches(@"Label: Effect EMP Pulse (5|6|7|8|9|10)s", s[3]);
+		Assert.Contains("Label: Effect Hunter's Mark 10s: +25% damage.", s[3]);
 	}
 
 	[Fact]
-	public void DisplacerJumpsTowardTheHostileTheDisruptorBurnsItThePaintStacksAndPlasmaBurnsAllNear()
+	public void DisplacerJumpsTowardTheHostileTheDisruptorBurnsItAndItsNeighbourThePaintStacksAndPlasmaBurnsAllNear()
 	{
 		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F7\nframes 2\nscreen\nkey F10\nframes 60\nscreen\n"
 			+ "key I\nframes 1\nclick Use Plasma Orb\nframes 1\nkey I\nframes 30\nscreen\nkey F8\nframes 30\nscreen\nwait 5\nscreen\n");
 		Assert.Matches(@"Label: Raider\nLabel: d: 9\.\dK", s[0]);
 		Assert.Contains("Label: Laser Burn (Raider)", s[1]);
-		Assert.Matches(@"Label: 4\d \(Raider\)", s[1]);
+		Assert.Matches(@"Label: \d+ \(Raider\)", s[1]);
+		Assert.Contains("Label: Laser Burn (Hunter Marauder)", s[1]);
+		Assert.Contains("Label: Effect Cruelty x2: ", s[1]);
+		Assert.Contains("Label: Effect Predator: ", s[1]);
 		Assert.Contains("Label: Effect Cooldown: Ion Disruptor 4s: Destroying «Raider» will clear this cooldown.", s[1]);
 		Assert.Matches("Label: Effect Hunter's Mark x[1-9]\\d*: ", s[1]);
 		Assert.Matches(@"Label: \d+ \(Hunter Marauder\)", s[2]);
@@ -59,6 +65,8 @@ public class EffectTests
 		Assert.Contains("Label: Effect Polymorph 15s", s[3]);
 		Assert.DoesNotContain("requires a hostile target", s[3]);
 		Assert.Contains("Label: Effect Hunter's Rush ", s[4]);
+		Assert.DoesNotContain("Cruelty", s[4]);
+		Assert.DoesNotContain("Predator", s[4]);
 	}
 
 	[Fact]
@@ -107,12 +115,68 @@ public class EffectTests
 	}
 
 	[Fact]
-	public void TractorDropsTheCloakAndPullsLooseCargoBackAboard()
+	public void TractorDropsTheCloakAndPullsLooseCargoBackAboardLeavingAMineWhereItWas()
 	{
-		string[] s = Bought(Buy("Gadget Crate"), "hold W\nwait 4\nrelease W\nwait 8\nkey I\nframes 1\nclick Jettison Ricochet Drive\nframes 1\nkey I\nwait 2\nkey F9\nframes 30\nscreen\nwait 5\nscreen\n");
+		string[] s = Bought(Buy("Gadget Crate"), "hold W\nwait 4\nrelease W\nwait 8\nkey I\nframes 1\nclick Jettison Ricochet Drive\nframes 1\nkey I\nwait 2\nkey F9\nframes 30\nscreen\nwait 5\nscreen\nkey F4\nframes 2\nscreen\n");
 		Assert.Contains("Label: Cloaking Device Fades! (Maverick)", s[0]);
 		Assert.Contains("Label: Effect Cooldown: Tractor Beam 5s", s[0]);
 		Assert.Contains("Label: Added Payload:", s[1]);
+		Assert.Contains("Label: Activated Remote Mine(Clone)", s[2]);
+	}
+
+	static string Times(int n, string commands) { return string.Concat(System.Linq.Enumerable.Repeat(commands, n)); }
+
+	[Fact]
+	public void MomentumDrainsWhileStillAndTheAfterburnerRepairsTheEngineItWearsUntilTheHeatDisablesTheShip()
+	{
+		string[] s = Bought(Buy("Gadget Crate"), "screen\nhold W\nhold LeftShift\nwait 12\nscreen\nwait 9\nscreen\n");
+		Assert.Matches("Label: Effect Momentum x[1-9]0: Speed builds damage", s[0]);
+		Assert.Matches(@"Label: Effect Momentum \d+s: \+25% damage\.", s[0]);
+		Assert.DoesNotContain("Effect Momentum x", s[1]);
+		Assert.Contains("Label: Effect Afterburner: Boost heat raises damage", s[1]);
+		Assert.Matches(@"Label: Effect Afterburner \d+s: Repairing damage to your Ion Engine", s[1]);
+		Assert.Contains("Label: Your ship has been disabled", s[2]);
+		Assert.DoesNotContain("Effect Afterburner:", s[2]);
+		Assert.Matches(@"Label: Effect Hunter's Mark \d+s: \+25% damage\.", s[2]);
+	}
+
+	[Fact]
+	public void IonCannonCritsShockAndRushTheStimmedCritAmpsAndTheKillRepairsAndLeavesMines()
+	{
+		string[] s = Bought("click Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + Buy("Combat Stims") + Buy("Ion Cannon"),
+			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(48, "key Home\nframes 59\n")
+			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\nkey Tab\n" + Times(12, "key Home\nframes 59\nscreen\n") + "release Space\nkey F4\nframes 2\nscreen\n");
+		Assert.Contains(s, x => x.Contains("Label: Amp! (Maverick)"));
+		Assert.Contains(s, x => x.Contains("Label: Effect Ion Cannon 10s: +25% damage."));
+		Assert.Contains(s, x => x.Contains("Label: Raider Destroyed"));
+		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: Effect Hunter's Mark \d+s: Repairing damage to your "));
+		Assert.Matches("Label: Activated [2-9] remote bombs", s[12]);
+	}
+
+	[Fact]
+	public void ADisabledShipInfectedAsThePilotDocksEntersSymbiosisWithThePilot()
+	{
+		using (var p = HostTests.Start(HostTests.NewDataFolder()))
+		{
+			Func<string, string> Do = commands =>
+			{
+				p.StandardInput.Write(commands + "screen\n");
+				p.StandardInput.Flush();
+				var lines = new List<string>();
+				for (string l; (l = p.StandardOutput.ReadLine()) != null && l != "--";) lines.Add(l);
+				return string.Join("\n", lines);
+			};
+			Do(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + "key I\nframes 1\nkey G\nwait 6\n"
+				+ "key M\nframes 3\nclick Drift Yard\nkey M\nwait 10\nkey J\nwait 20\nkey F11\nframes 5\nclick Equip Pulse Cannon\nclick Port 1\nkey F11\nframes 5\nkey Tab\nframes 5\nkey Home\nwait 3\n");
+			for (int i = 0; i < 60 && !Do("hold Space\nwait 1.5\nrelease Space\nwait 0.5\n").Contains("[Disabled]"); i++) { }
+			string s = Do("key I\nframes 1\nclick Use Infection Vial\nframes 1\nkey I\nkey G\nwait 4\n");
+			p.StandardInput.Close();
+			p.StandardOutput.ReadToEnd();
+			Assert.Contains("Label: Maverick infects Rogue Corvette with", s);
+			Assert.Contains("Label: Entering symbiosis with Infected Rogue Corvette", s);
+			Assert.Contains("Label: Symbiotic Healing (Infected Rogue Corvette)", s);
+			Assert.Matches(@"Label: Effect Symbiotic Healing \d+s: Bending Infected Rogue Corvette to your will", s);
+		}
 	}
 
 	[Fact]
@@ -137,5 +201,214 @@ public class EffectTests
 		Assert.Equal(1f, unit.td.DamageModifier(DamageType.Electro), 3);
 		Assert.Equal(1.2f, unit.td.DamageModifier(DamageType.Thermal), 3);
 		Assert.Equal(1f, unit.td.CritChanceModifier(DamageType.Kinetic), 3);
+	}
+}
+
+/// <summary>The rules the effect components rest on, run on units made here (no frames run).</summary>
+[Collection("Engine in this process")]
+public class EffectRuleTests
+{
+	/// <summary>A unit of 1000 hull with a rigidbody, thrust, targeting and inventory.</summary>
+	static CombatUnit Unit(string name)
+	{
+		var unit = new GameObject(name).AddComponent<CombatUnit>();
+		unit.td = unit.gameObject.AddComponent<TakeDamage>();
+		unit.td.maxHealth = unit.td.health = 1000;
+		unit.gameObject.AddComponent<Rigidbody>();
+		unit.thrust = unit.gameObject.AddComponent<VectorThrust>();
+		unit.ta = unit.gameObject.AddComponent<TargetAcquire>();
+		unit.inventory = unit.gameObject.AddComponent<Inventory>();
+		unit.inventory.combatUnit = unit;
+		return unit;
+	}
+
+	/// <summary>An effect item carrying the component, applied to the unit.</summary>
+	static T Applied<T>(CombatUnit unit) where T : Component
+	{
+		T c = new GameObject(typeof(T).Name).AddComponent<Item>().gameObject.AddComponent<T>();
+		c.SendMessage("ApplyToUnit", unit);
+		return c;
+	}
+
+	static float Damage(CombatUnit unit) { return unit.td.DamageModifier(DamageType.Thermal); }
+
+	[Fact]
+	public void DamageModsFromTheUnitsOwnStateAddTheirShareWhileItHoldsAndTakeItBackAfter()
+	{
+		CombatUnit unit = Unit("Pilot");
+		var body = unit.GetComponent<Rigidbody>();
+		var stat = Applied<DamageModFromStat>(unit);
+		stat.useShield = false;
+		unit.td.health = 300;
+		stat._SlowUpdate();
+		Assert.Equal(1 + 0.7f * 0.25f, Damage(unit), 3);
+		unit.td.health = 1000;
+		stat._SlowUpdate();
+		Assert.Equal(1, Damage(unit), 3);
+		var velocity = Applied<DamageModFromVelocity>(unit);
+		velocity._SlowUpdate();
+		Assert.True(velocity.GetComponent<Item>().isDebuff);
+		Assert.Equal(1 - 0.05f, Damage(unit), 3);
+		body.velocity = new Vector3(0, 0, 15000);
+		velocity._SlowUpdate();
+		velocity._SlowUpdate();
+		Assert.Equal(1 + 2 * 0.0125f, Damage(unit), 3);
+		velocity.OnDisable();
+		var drift = Applied<DamageModFromDrift>(unit);
+		drift.maxAmount = 0.4;
+		body.velocity = new Vector3(11250, 0, 0);
+		drift._SlowUpdate();
+		Assert.Equal(1.2f, Damage(unit), 3);
+		body.velocity = Vector3.zero;
+		drift._SlowUpdate();
+		var boost = Applied<DamageModFromBoost>(unit);
+		unit.thrust.overheatAmount = 0.5f;
+		boost._SlowUpdate();
+		Assert.Equal(1.625f, Damage(unit), 3);
+		boost.OnDisable();
+		Assert.Equal(1, Damage(unit), 3);
+	}
+
+	[Fact]
+	public void DamageModsFromWhatIsAroundCountItOrWaitForItAndTakeItBackAfter()
+	{
+		CombatUnit unit = Unit("Pilot"), target = Unit("Target");
+		Item burn = Applied<DamageOverTime>(target).GetComponent<Item>(), buff = Applied<DamageMod>(target).GetComponent<Item>();
+		burn.isDebuff = true;
+		burn.timeToLive = buff.timeToLive = 5;
+		burn.SetDamageType(DamageType.Thermal);
+		var debuffs = Applied<DamageModFromDebuffCount>(unit);
+		debuffs.AddEffect(burn);
+		debuffs.AddEffect(burn);
+		debuffs.AddEffect(buff);
+		Assert.Equal(1.05f, Damage(unit), 3);
+		debuffs.RemoveEffect(burn);
+		Assert.Equal(1, Damage(unit), 3);
+		unit.petController = unit.gameObject.AddComponent<PetController>();
+		var counter = Applied<DamageModFromCounter>(unit);
+		counter.key = "Drones";
+		CounterManager.counters["Drones"] = new List<GameObject> { new GameObject(), new GameObject() };
+		counter._SlowUpdate();
+		Assert.Equal(1.1f, Damage(unit), 3);
+		CounterManager.counters.Remove("Drones");
+		counter._SlowUpdate();
+		var factions = Applied<DamageModFromFactionCount>(unit);
+		factions.faction = target.ta.faction = Faction.Guardian;
+		factions.ignoreProjectiles = false;
+		TargetAcquire.AddTarget(target.ta);
+		var skill = new GameObject("Skill").AddComponent<Skill>();
+		skill.effect = buff;
+		factions.OnEvent(new RegistrarEvent(ZigEvent.UsedActionSkill, unit.gameObject, skill.gameObject));
+		factions._SlowUpdate();
+		Assert.Equal(1.05f, Damage(unit), 3);
+		factions.OnDisable();
+		TargetAcquire.RemoveTarget(target.ta);
+		target.inventory.effects.Add(burn);
+		var crosshairs = Applied<DamageModFromXHairs>(unit);
+		crosshairs.damageType = DamageType.Thermal;
+		crosshairs.amount = 0.5;
+		TargetAcquireUI.lowestCenterTarget = target.transform;
+		crosshairs._SlowUpdate();
+		Assert.Equal(1.5f, Damage(unit), 3);
+		TargetAcquireUI.lowestCenterTarget = null;
+		crosshairs._SlowUpdate();
+		var mutual = Applied<DamageModFromMutualEffect>(unit);
+		mutual.damageType = DamageType.Thermal;
+		unit.ta.combatTarget = target.transform;
+		mutual._SlowUpdate();
+		Assert.Equal(1, Damage(unit), 3);
+		unit.inventory.effects.Add(burn);
+		mutual._SlowUpdate();
+		Assert.Equal(2.5f, Damage(unit), 3);
+		mutual.OnDisable();
+		var altitude = Applied<DamageModFromAltitude>(unit);
+		target.transform.position = Vector3.one;
+		CameraController.deckGradient = 0.9f;
+		altitude._SlowUpdate();
+		Assert.Equal(2.5f, Damage(unit), 3);
+		CameraController.deckGradient = 1;
+		altitude._SlowUpdate();
+		Assert.Equal(1, Damage(unit), 3);
+	}
+
+	/// <summary>The effects the unit carries with that title.</summary>
+	static int Carries(CombatUnit unit, string title) { return unit.inventory.effects.FindAll(e => e && e.name == title).Count; }
+
+	[Fact]
+	public void ProcsGiveTheirItemOnlyForTheirOwnersEventAndWaitOutTheirCooldown()
+	{
+		var rush = (Item)Resources.Load("items/Hunter's Rush", typeof(Item));
+		Item.itemPaths = Item.itemPaths ?? new Dictionary<string, string>();
+		Item.InitializeItem(rush, "items/Hunter's Rush");
+		CombatUnit pilot = Unit("Pilot"), raider = Unit("Raider");
+		var crit = Applied<OnCrit>(pilot);
+		crit.whenAppliedToTarget = false;
+		crit.spawnItem = rush;
+		crit.GetComponent<Item>().owner = pilot.transform;
+		crit.OnEvent(new RegistrarEvent(ZigEvent.Crit, raider.gameObject, pilot.gameObject));
+		crit.OnEvent(new RegistrarEvent(ZigEvent.Crit, pilot.gameObject, raider.gameObject));
+		crit.OnEvent(new RegistrarEvent(ZigEvent.Crit, pilot.gameObject, raider.gameObject));
+		Assert.Equal(1, Carries(raider, "OnCrit"));
+		var kill = Applied<OnDeath>(pilot);
+		kill.spawnItem = rush;
+		kill.OnEvent(new RegistrarEvent(ZigEvent.DestroyedTarget, pilot.gameObject, raider.gameObject));
+		pilot.ta.combatTarget = raider.transform;
+		kill.OnEvent(new RegistrarEvent(ZigEvent.DestroyedTarget, raider.gameObject, pilot.gameObject));
+		kill.OnEvent(new RegistrarEvent(ZigEvent.DestroyedTarget, pilot.gameObject, raider.gameObject));
+		Assert.Equal(1, Carries(pilot, "OnDeath"));
+		var boost = Applied<OnBoost>(pilot);
+		boost.spawnItem = rush;
+		boost.chance = 1;
+		boost._SlowUpdate();
+		pilot.thrust.overheatAmount = 0.25f;
+		boost._SlowUpdate();
+		boost._SlowUpdate();
+		Assert.Equal(1, Carries(pilot, "OnBoost"));
+		var amp = Applied<Amp>(pilot);
+		amp.GetComponent<Item>().owner = pilot.transform;
+		pilot.td.maxShield = pilot.td.shield = 400;
+		amp.OnEvent(new RegistrarEvent(ZigEvent.Crit, raider.gameObject, pilot.gameObject));
+		Assert.InRange(pilot.td.shield, 50, 100);
+		Assert.InRange(raider.td.health, 500, 700);
+	}
+
+	[Fact]
+	public void AShockDisablesTheShipItHitOrElseItsCarrierARecycledShotForgetsItAndAProximityMineGoesOffByAnyShip()
+	{
+		CombatUnit pilot = Unit("Pilot"), raider = Unit("Raider");
+		foreach (TakeDamage hit in new[] { raider.td, null })
+		{
+			var shock = new GameObject("Ion Shock").AddComponent<Item>();
+			shock.timeToLive = 2;
+			shock.ownerInventory = pilot.inventory;
+			shock.gameObject.AddComponent<DamageHitInfo>().targetTD = hit;
+			shock.gameObject.AddComponent<ChanceToDisable>().npcMultiplier = 2;
+			shock.GetComponent<ChanceToDisable>().Update();
+		}
+		Assert.InRange(raider.td.DisabledTimer(), 4, 8);
+		Assert.InRange(pilot.td.DisabledTimer(), 4, 8);
+		var shot = new GameObject("Projectile").AddComponent<TakeDamage>();
+		shot.debuff = (Item)Resources.Load("items/Ion Shock", typeof(Item));
+		shot.ResetStates();
+		Assert.Null(shot.debuff);
+		var game = new GameObject("Game");
+		game.SetActive(false);
+		Zigfrak.game = game.AddComponent<Zigfrak>();
+		Zigfrak.game.mainCamera = game.AddComponent<Camera>();
+		Smoker.current = game.AddComponent<Smoker>();
+		try
+		{
+			var mine = new GameObject("Proximity Mine").AddComponent<TakeDamage>();
+			var fuse = mine.gameObject.AddComponent<ProximityDetonation>();
+			fuse.radius = 2000;
+			raider.gameObject.AddComponent<BoxCollider>();
+			raider.transform.position = new Vector3(0, 0, 2500);
+			fuse._SlowUpdate();
+			Assert.False(mine.Exploded());
+			raider.transform.position = new Vector3(0, 0, 1500);
+			fuse._SlowUpdate();
+			Assert.True(mine.Exploded());
+		}
+		finally { Zigfrak.game = null; Smoker.current = null; }
 	}
 }

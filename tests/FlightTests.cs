@@ -51,6 +51,26 @@ public class FlightTests
 	}
 
 	[Fact]
+	public void RemoteControlGoesToTheTargetedStationAndBackByTargetingTheShipOrCancelling()
+	{
+		var errors = new System.Text.StringBuilder();
+		string[] s;
+		using (var p = Start(NewDataFolder()))
+		{
+			p.ErrorDataReceived += (o, e) => errors.AppendLine(e.Data);
+			p.StandardInput.Write(NewGame + "key End\nframes 5\nscreen\nkey End\nframes 5\nscreen\nkey End\nframes 5\nkey Escape\nframes 5\nscreen\nkey End\nframes 5\nscreen\n");
+			p.StandardInput.Close();
+			s = p.StandardOutput.ReadToEnd().Split("--\n");
+			p.WaitForExit();
+		}
+		Assert.DoesNotContain("ControlTarget.LateUpdate", errors.ToString());
+		Assert.Contains("Label: with\nLabel: Maverick\n", s[0]);
+		Assert.Contains("Label: with\nLabel: Deep Forward A\n", s[1]);
+		Assert.DoesNotContain("Label: Maverick\n", s[2]);
+		Assert.Contains("Label: with\nLabel: Deep Forward A\n", s[3]);
+	}
+
+	[Fact]
 	public void ZoomLookAtTargetAndCinemaMoveTheCamera()
 	{
 		string[] s = Screens("screen\nkey PageUp\nwait 1\nscreen\nkey PageDown\nkey Home\nwait 2\nscreen\nkey N\nwait 1\nscreen\nkey Escape\nwait 1\nscreen\n");

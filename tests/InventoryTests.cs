@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 /// <summary>The inventory, toolbar, docking and trading screens, played through the start from a new game.</summary>
@@ -106,5 +107,20 @@ public class InventoryTests
 		Assert.Contains("Label: Inventory, 353 Credits", s[4]);
 		string resumed = HostTests.Play("frames 120\nclick Resume Game\nframes 600\n" + Docked + "screen\n", data);
 		Assert.Contains("Button: Withdraw Shield Cell", resumed);
+	}
+
+	[Fact]
+	public void TheContextKeySalvagesTheWreckTheRaiderLeavesUnderTheCrosshair()
+	{
+		// The fight plays the same each time: a first run finds the second the Raider falls, in which its wreck is left under the crosshair.
+		const string Fight = "key F11\nclick Equip Pulse Cannon\nclick Port 1\nkey F11\nwait 55\nhold Space\n";
+		Func<int, string> seconds = n => string.Concat(Enumerable.Repeat("key Home\nframes 59\nscreen\n", n));
+		int kill = Array.FindIndex(Screens(Fight + seconds(40)), x => x.Contains("Label: Raider Destroyed"));
+		string[] s = Screens(Fight + seconds(kill + 1) + "key F\nframes 2\nscreen\nwait 2\nscreen\n").Skip(kill).ToArray();
+		Assert.Contains("Label: Wrecked Raider\n[Click to Salvage]", s[0]);
+		Assert.Contains("Label: «F» \nLabel: Salvage\n", s[0]);
+		Assert.Contains("Label: Wrecked Raider: Salvaging...", s[1]);
+		Assert.Contains("Label: Added Cargo:\nLabel:  [\nButton: Salvage Crate", s[2]);
+		Assert.DoesNotContain("[Click to Salvage]", s[2]);
 	}
 }
