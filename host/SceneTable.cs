@@ -173,7 +173,7 @@ public static class SceneTable
 		Obj("System");
 		var services = Obj("Services");
 		foreach (Type t in new[] { typeof(HideCursor), typeof(PatternBuffer), typeof(StationaryUnitSpawner), typeof(Fader), typeof(Smoker), typeof(Voiceover), typeof(Discomb), typeof(ProductionPipeline), typeof(SubtitleConsole), typeof(CombatConsole) })
-			if (typeof(Component).IsAssignableFrom(t)) services.AddComponent(t);
+			services.AddComponent(t);
 		services.AddComponent<ContinueGame>().respawnEffects = new Item[0];
 	}
 

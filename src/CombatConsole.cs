@@ -10,11 +10,7 @@ using UnityEngine;
 public class CombatConsole : MonoBehaviour
 {
 	[NonSerialized]
-	static List<string> lines = new List<string>();
-	[NonSerialized]
-	static List<Color> colors = new List<Color>();
-	[NonSerialized]
-	static List<float> times = new List<float>();
+	static List<StatusMessage> lines = new List<StatusMessage>();
 	const float seconds = 1.5f;
 	const int maxLines = 8;
 
@@ -33,31 +29,25 @@ public class CombatConsole : MonoBehaviour
 	{
 		if (message == null) return;
 		Expire();
-		lines.Add(message.ToString().Replace("\n", " ") + (myTransform ? " (" + myTransform.name + ")" : string.Empty));
-		colors.Add(color);
-		times.Add(Time.time);
-		if (lines.Count > maxLines) Remove();
-	}
-
-	static void Remove()
-	{
-		lines.RemoveAt(0);
-		colors.RemoveAt(0);
-		times.RemoveAt(0);
+		StatusMessage line = new StatusMessage(message.ToString().Replace("\n", " ") + (myTransform ? " (" + myTransform.name + ")" : string.Empty));
+		line.color = color;
+		line.time = Time.time;
+		lines.Add(line);
+		if (lines.Count > maxLines) lines.RemoveAt(0);
 	}
 
 	static void Expire()
 	{
-		while (times.Count != 0 && Time.time - times[0] > seconds) Remove();
+		while (lines.Count != 0 && Time.time - lines[0].time > seconds) lines.RemoveAt(0);
 	}
 
 	public virtual void OnGUI()
 	{
 		if (Zigfrak.hideGUI) return;
 		Expire();
-		for (int i = 0; i < lines.Count; i++) {
-			GUI.color = colors[i];
-			GUILayout.Label(lines[i]);
+		foreach (StatusMessage line in lines) {
+			GUI.color = line.color;
+			GUILayout.Label(line.text);
 		}
 		GUI.color = Color.white;
 	}

@@ -73,13 +73,10 @@ public class Recycler
 	/// </summary>
 	public static DeactivationTimer Deactivate(GameObject gameObject, float ttl)
 	{
+		Zigfrak.DestroyWithMethod(gameObject, DestroyMethod.RecycleObject, ttl);
 		DeactivationTimer timer = gameObject.GetComponent<DeactivationTimer>();
-		if (!timer)
-			timer = gameObject.AddComponent<DeactivationTimer>();
 		if (string.IsNullOrEmpty(timer.originalName))
 			timer.originalName = PrefabName(gameObject);
-		timer.destroyMethod = DestroyMethod.RecycleObject;
-		timer.SetTime(ttl);
 		return timer;
 	}
 

@@ -56,19 +56,19 @@ public class Registrar : MonoBehaviour
 		if (!isActiveAndEnabled)
 			return false;
 		var heard = new List<GameObject>();
+		var seen = new HashSet<GameObject>();
 		List<GameObject> list;
 		if (subscribers.TryGetValue(e.eventName, out list))
 		{
 			list.RemoveAll(go => !go);
-			var seen = new HashSet<GameObject>();
 			foreach (GameObject go in list)
 				foreach (Transform t in go.GetComponentsInChildren<Transform>())
 					if (seen.Add(t.gameObject))
 						heard.Add(t.gameObject);
 		}
-		if (e.obj1 && !heard.Contains(e.obj1))
+		if (e.obj1 && seen.Add(e.obj1))
 			heard.Add(e.obj1);
-		if (e.obj2 && !heard.Contains(e.obj2))
+		if (e.obj2 && seen.Add(e.obj2))
 			heard.Add(e.obj2);
 		// A handler may subscribe, throw or destroy while this runs, so the copy is walked.
 		foreach (GameObject go in heard)

@@ -13,11 +13,7 @@ public class SubtitleConsole : MonoBehaviour
 	[NonSerialized]
 	public static bool isAlert;
 	[NonSerialized]
-	static List<string> lines = new List<string>();
-	[NonSerialized]
-	static List<Color> colors = new List<Color>();
-	[NonSerialized]
-	static List<float> times = new List<float>();
+	static List<StatusMessage> lines = new List<StatusMessage>();
 	const float seconds = 4f;
 
 	public static void Write(string message)
@@ -28,34 +24,29 @@ public class SubtitleConsole : MonoBehaviour
 	public static void Write(string message, Color color)
 	{
 		Expire();
-		lines.Add(message);
-		colors.Add(isAlert ? Color.red : color);
-		times.Add(Time.realtimeSinceStartup);
+		StatusMessage line = new StatusMessage(message);
+		line.color = isAlert ? Color.red : color;
+		line.time = Time.realtimeSinceStartup;
+		lines.Add(line);
 		isAlert = false;
 	}
 
 	public static void Clear()
 	{
 		lines.Clear();
-		colors.Clear();
-		times.Clear();
 	}
 
 	static void Expire()
 	{
-		while (times.Count != 0 && Time.realtimeSinceStartup - times[0] > seconds) {
-			lines.RemoveAt(0);
-			colors.RemoveAt(0);
-			times.RemoveAt(0);
-		}
+		while (lines.Count != 0 && Time.realtimeSinceStartup - lines[0].time > seconds) lines.RemoveAt(0);
 	}
 
 	public virtual void OnGUI()
 	{
 		Expire();
-		for (int i = 0; i < lines.Count; i++) {
-			GUI.color = colors[i];
-			GUILayout.Label(lines[i]);
+		foreach (StatusMessage line in lines) {
+			GUI.color = line.color;
+			GUILayout.Label(line.text);
 		}
 		GUI.color = Color.white;
 	}

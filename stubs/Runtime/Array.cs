@@ -7,8 +7,6 @@ namespace UnityScript.Lang
 {
 	public class Array : CollectionBase
 	{
-		public Array() { }
-
 		public object this[int index] { get => InnerList[index]; set => InnerList[index] = value; }
 
 		/// <summary>Appends value; returns its index.</summary>

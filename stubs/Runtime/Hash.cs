@@ -4,8 +4,5 @@ using System.Collections;
 namespace Boo.Lang
 {
 	/// <summary>A Hashtable under the name the converted UnityScript code uses.</summary>
-	public class Hash : Hashtable
-	{
-		public Hash() { }
-	}
+	public class Hash : Hashtable { }
 }

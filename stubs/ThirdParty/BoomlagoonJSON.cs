@@ -61,8 +61,6 @@ namespace Boomlagoon.JSON
 	{
 		readonly List<JSONValue> values = new List<JSONValue>();
 
-		public JSONArray() { }
-
 		public void Add(JSONValue value) { values.Add(value); }
 
 		internal JsonNode ToNode() => new JsonArray(values.Select(v => v?.ToNode()).ToArray());

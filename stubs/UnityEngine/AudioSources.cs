@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.AudioClip, AudioSource, AudioListener, AudioHighPassFilter, their enums and
 // UnityEngine.Audio.AudioMixerGroup: data only, nothing is heard; sources keep their settings and
 // whether they are playing.
-using System;
-
 namespace UnityEngine
 {
 	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }

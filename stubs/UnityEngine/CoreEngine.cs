@@ -33,12 +33,10 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static float timeField, deltaField, unscaledField, unscaledDeltaField;
+		internal static float timeField, deltaField, unscaledField;
 		internal static int frames;
 		public static float time { get { return timeField; } }
 		public static float deltaTime { get { return deltaField; } }
-		public static float unscaledTime { get { return unscaledField; } }
-		public static float unscaledDeltaTime { get { return unscaledDeltaField; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static float realtimeSinceStartup { get { return unscaledField; } }
@@ -51,7 +49,6 @@ namespace UnityEngine
 	{
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool isPlaying { get { return true; } }
 		public static string persistentDataPath
 		{
 			get
@@ -62,11 +59,7 @@ namespace UnityEngine
 				return dir;
 			}
 		}
-		public static int loadedLevel { get { return Internal.Engine.loadedLevel; } }
-		public static string loadedLevelName { get { return Internal.Engine.loadedLevelName; } }
 
-		public static void LoadLevel(int index) { Internal.Engine.QueueLoad(index, false); }
-		public static void LoadLevel(string name) { Internal.Engine.QueueLoad(Internal.Engine.SceneIndex(name), false); }
 		public static void LoadLevelAdditive(string name) { Internal.Engine.QueueLoad(Internal.Engine.SceneIndex(name), true); }
 		public static AsyncOperation LoadLevelAsync(int index) { return Internal.Engine.QueueLoad(index, false); }
 		public static AsyncOperation LoadLevelAsync(string levelName) { return Internal.Engine.QueueLoad(Internal.Engine.SceneIndex(levelName), false); }
@@ -120,8 +113,6 @@ namespace UnityEngine.Internal
 		static float fixedAccumulator;
 		internal static int building;
 		internal static bool quitRequested, quitCancelled;
-		internal static int loadedLevel = -1;
-		internal static string loadedLevelName = "";
 
 		/// <summary>The scene table: a name and a builder for each build index.</summary>
 		public static List<KeyValuePair<string, Action>> Scenes = new List<KeyValuePair<string, Action>>();
@@ -154,7 +145,6 @@ namespace UnityEngine.Internal
 			if (!additive)
 				foreach (GameObject go in objects.ToArray())
 					if (go.transform.parentField == null && !go.keepOnLoad && !go.destroyed) DestroyNow(go);
-			if (!additive) { loadedLevel = index; loadedLevelName = Scenes[index].Key; }
 			building++;
 			try { Scenes[index].Value(); }
 			finally { building--; }
@@ -164,7 +154,6 @@ namespace UnityEngine.Internal
 		/// <summary>Runs one frame of the player.</summary>
 		public static void Frame()
 		{
-			Time.unscaledDeltaField = FrameTime;
 			Time.unscaledField += FrameTime;
 			Time.deltaField = FrameTime * Time.timeScale;
 			Time.timeField += Time.deltaField;

@@ -145,7 +145,7 @@ namespace UnityEngine
 				result = list;
 				return true;
 			}
-			if (vt.IsSerializable && !vt.Assembly.GetName().Name.StartsWith("System") && vt.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(vt))
+			if (PlainSerializable(vt))
 			{
 				object copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
 				CopyFields(v, copy, map, depth + 1);
@@ -153,6 +153,12 @@ namespace UnityEngine
 				return true;
 			}
 			return false;
+		}
+
+		/// <summary>A [Serializable] type of the game or a library (not of the runtime), serialized field by field.</summary>
+		internal static bool PlainSerializable(Type t)
+		{
+			return t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly && !t.Assembly.GetName().Name.StartsWith("System");
 		}
 	}
 
@@ -197,8 +203,7 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-		internal bool InScene { get { return !isAsset && !transformField.root.gameObject.isAsset; } }
+		public bool active { get { return activeInHierarchy; } }
 
 		public void SetActive(bool value)
 		{
@@ -235,7 +240,7 @@ namespace UnityEngine
 					if (ft == typeof(string)) f.SetValue(o, "");
 					else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
-					else if (depth < 7 && ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.Assembly != typeof(object).Assembly && !ft.Assembly.GetName().Name.StartsWith("System") && ft.GetConstructor(Type.EmptyTypes) != null)
+					else if (depth < 7 && ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && PlainSerializable(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
 					{
 						object v = Activator.CreateInstance(ft);
 						f.SetValue(o, v);
@@ -287,7 +292,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -312,7 +316,6 @@ namespace UnityEngine
 		public Transform transform { get { return gameObjectField.transform; } }
 		internal override string GetName() { return gameObjectField != null ? gameObjectField.name : base.GetName(); }
 		internal override void SetName(string value) { if (gameObjectField != null) gameObjectField.name = value; }
-		public string tag { get { return gameObjectField.tag; } set { gameObjectField.tag = value; } }
 
 		public Component GetComponent(Type type) { return gameObjectField.GetComponent(type); }
 		public T GetComponent<T>() { return gameObjectField.GetComponent<T>(); }
@@ -321,12 +324,10 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>() { return gameObjectField.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }
 		public Component[] GetComponentsInChildren(Type t) { return gameObjectField.GetComponentsInChildren(t); }
-		public void SendMessage(string methodName) { gameObjectField.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { gameObjectField.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { gameObjectField.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObjectField.SendMessage(methodName, value, options); }
 		public void BroadcastMessage(string methodName) { gameObjectField.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object parameter) { gameObjectField.BroadcastMessage(methodName, parameter); }
 	}
 
 	public class Behaviour : Component

@@ -17,7 +17,6 @@ namespace UnityEngine
 		public static string tooltip { get; set; } = "";
 		/// <summary>The current skin; null restores the built-in one, as in the engine.</summary>
 		public static GUISkin skin { get { return _skin ?? (_skin = new GUISkin()); } set { _skin = value; } }
-		internal static string nextControlName, focusedControl;
 
 		public static bool Button(Rect position, Texture image, GUIStyle style) { return DoButton(Name(image), ""); }
 		public static bool Button(Rect position, string text) { return DoButton(text, ""); }
@@ -29,8 +28,8 @@ namespace UnityEngine
 		public static void Label(Rect position, Texture image) { TextScreen.Add("Label", Name(image)); }
 		public static void Label(Rect position, Texture image, GUIStyle style) { TextScreen.Add("Label", Name(image)); }
 		public static void Label(Rect position, string text, GUIStyle style) { TextScreen.Add("Label", text); }
-		public static void FocusControl(string name) { focusedControl = name; }
-		public static void SetNextControlName(string name) { nextControlName = name; }
+		public static void FocusControl(string name) { }
+		public static void SetNextControlName(string name) { }
 
 		internal static string Name(Texture image) { return image == null ? "" : image.name; }
 

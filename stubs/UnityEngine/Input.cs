@@ -9,7 +9,7 @@ namespace UnityEngine
 		static HashSet<KeyCode> down = new HashSet<KeyCode>(), once = new HashSet<KeyCode>();
 		static HashSet<KeyCode> now = new HashSet<KeyCode>(), last = new HashSet<KeyCode>();
 		static Vector3 mouse, lastMouse;
-		static float dx, dy, scroll, pendingScroll;
+		static float dx, dy;
 		const float MouseSensitivity = 0.1f;
 
 		/// <summary>Axes and buttons by name: the keys that pull the value negative and positive.</summary>
@@ -30,8 +30,6 @@ namespace UnityEngine
 		internal static void Hold(KeyCode k) { down.Add(k); once.Remove(k); }
 		internal static void Release(KeyCode k) { down.Remove(k); once.Remove(k); }
 		internal static void SetMouse(float x, float y) { mouse = new Vector3(x, y, 0); }
-		/// <summary>Scroll wheel value for the next frame.</summary>
-		internal static void Scroll(float delta) { pendingScroll += delta; }
 
 		/// <summary>Start of a frame: takes this frame's key state and mouse movement.</summary>
 		internal static void NextFrame()
@@ -43,8 +41,6 @@ namespace UnityEngine
 			dx = mouse.x - lastMouse.x;
 			dy = mouse.y - lastMouse.y;
 			lastMouse = mouse;
-			scroll = pendingScroll;
-			pendingScroll = 0;
 		}
 
 		public static bool GetKey(KeyCode key) { return now.Contains(key); }
@@ -57,7 +53,7 @@ namespace UnityEngine
 			{
 			case "Mouse X": case "Mouse Horizontal": return dx * MouseSensitivity;
 			case "Mouse Y": case "Mouse Vertical": return dy * MouseSensitivity;
-			case "Mouse ScrollWheel": case "Mouse Scrollwheel": return scroll;
+			case "Mouse ScrollWheel": case "Mouse Scrollwheel": return 0f;
 			}
 			KeyCode[][] a = Axis(axisName, "Axis");
 			return (Array.Exists(a[1], now.Contains) ? 1f : 0f) - (Array.Exists(a[0], now.Contains) ? 1f : 0f);

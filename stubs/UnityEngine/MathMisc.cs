@@ -140,9 +140,9 @@ namespace UnityEngine
 
 		public Bounds(Vector3 center, Vector3 size) { _center = center; _extents = size * 0.5f; }
 
-		public Vector3 center { get { return _center; } set { _center = value; } }
-		public Vector3 extents { get { return _extents; } set { _extents = value; } }
-		public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
+		public Vector3 center { get { return _center; } }
+		public Vector3 extents { get { return _extents; } }
+		public Vector3 size { get { return _extents * 2f; } }
 	}
 
 	/// <summary>Only stored and restored (GUI.matrix); it transforms nothing here.</summary>
@@ -157,14 +157,14 @@ namespace UnityEngine
 		/// <summary>direction is normalized.</summary>
 		public Ray(Vector3 origin, Vector3 direction) { _origin = origin; _direction = direction.normalized; }
 
-		public Vector3 origin { get { return _origin; } set { _origin = value; } }
-		public Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
+		public Vector3 origin { get { return _origin; } }
+		public Vector3 direction { get { return _direction; } }
 	}
 
 	public struct Resolution
 	{
-		public int width { get; set; }
-		public int height { get; set; }
+		public int width { get; }
+		public int height { get; }
 	}
 
 	public struct ContactPoint

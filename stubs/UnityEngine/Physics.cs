@@ -205,7 +205,8 @@ namespace UnityEngine
 				if (e <= 0f || b > 0f || disc < 0f) return -1f;
 				return -b - (float)Math.Sqrt(disc);
 			}
-			Vector3 lo = Unrotate(q, o - c), ld = Unrotate(q, dir);
+			Quaternion inv = Quaternion.Inverse(q);
+			Vector3 lo = inv * (o - c), ld = inv * dir;
 			float near = float.NegativeInfinity, far = float.PositiveInfinity;
 			for (int i = 0; i < 3; i++)
 			{
@@ -255,31 +256,12 @@ namespace UnityEngine
 			return len2 > 0f ? a + ab * Math.Clamp(Vector3.Dot(p - a, ab) / len2, 0f, 1f) : a;
 		}
 
-		/// The vector turned by the inverse of q.
-		internal static Vector3 Unrotate(Quaternion q, Vector3 v)
-		{
-			q.x = -q.x;
-			q.y = -q.y;
-			q.z = -q.z;
-			return q * v;
-		}
-
 		/// q turned further by angle radians about a world unit axis.
 		internal static Quaternion Turn(Vector3 axis, float angle, Quaternion q)
 		{
-			float s = (float)Math.Sin(angle * 0.5), w = (float)Math.Cos(angle * 0.5);
-			float x = axis.x * s, y = axis.y * s, z = axis.z * s;
-			Quaternion r = new Quaternion();
-			r.w = w * q.w - x * q.x - y * q.y - z * q.z;
-			r.x = w * q.x + x * q.w + y * q.z - z * q.y;
-			r.y = w * q.y - x * q.z + y * q.w + z * q.x;
-			r.z = w * q.z + x * q.y - y * q.x + z * q.w;
-			float n = (float)Math.Sqrt(r.x * r.x + r.y * r.y + r.z * r.z + r.w * r.w);
-			r.x /= n;
-			r.y /= n;
-			r.z /= n;
-			r.w /= n;
-			return r;
+			Quaternion r = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis) * q;
+			float n = (float)Math.Sqrt(Quaternion.Dot(r, r));
+			return new Quaternion(r.x / n, r.y / n, r.z / n, r.w / n);
 		}
 	}
 }

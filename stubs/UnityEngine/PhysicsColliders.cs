@@ -57,7 +57,7 @@ namespace UnityEngine
 				float m = d.magnitude;
 				return m <= h.x ? p : c + d * (h.x / m);
 			}
-			Vector3 l = Physics.Unrotate(q, p - c);
+			Vector3 l = Quaternion.Inverse(q) * (p - c);
 			return c + q * new Vector3(Math.Clamp(l.x, -h.x, h.x), Math.Clamp(l.y, -h.y, h.y), Math.Clamp(l.z, -h.z, h.z));
 		}
 

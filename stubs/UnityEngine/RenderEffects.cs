@@ -1,7 +1,5 @@
 // Stand-in for UnityEngine.ParticleSystem, ParticleEmitter, Light, Graphics and Gizmos: data only,
 // the settings are kept and nothing is drawn.
-using System;
-
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
@@ -29,8 +27,8 @@ namespace UnityEngine
 
 	public class Graphics
 	{
-		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Material mat = null, int pass = -1) { }
-		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color, Material mat = null, int pass = -1) { }
+		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
+		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color) { }
 	}
 
 	public class Gizmos

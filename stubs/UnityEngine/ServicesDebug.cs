@@ -26,8 +26,5 @@ namespace UnityEngine
 	public abstract class PropertyAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class MultilineAttribute : PropertyAttribute
-	{
-		public MultilineAttribute() { }
-	}
+	public sealed class MultilineAttribute : PropertyAttribute { }
 }
