@@ -197,14 +197,17 @@ public static class SceneTable
 	}
 
 	/// <summary>The galaxy map: the places the code names, from src/Resources/galaxy/, and the rest made by the
-	/// game's own generators there, from a fixed seed so every load makes the same galaxy (as a baked scene would).</summary>
+	/// game's own generators there, from a fixed seed so every load makes the same galaxy (as a baked scene would); the
+	/// game's own random sequence goes on after them where it stood.</summary>
 	static void GalaxyMap()
 	{
 		var map = UnityEngine.Object.Instantiate(Load<GameObject>("galaxy/" + Galaxy));
 		map.name = Galaxy;
-		UnityEngine.Random.Seed(1);
+		UnityEngine.Random.State state = UnityEngine.Random.state;
+		UnityEngine.Random.InitState(17);
 		foreach (GalaxyMaker maker in map.GetComponentsInChildren<GalaxyMaker>()) maker.Generate();
 		foreach (SplatObjectNamer namer in map.GetComponentsInChildren<SplatObjectNamer>()) namer.Generate();
+		UnityEngine.Random.state = state;
 		// An XMLSpawn's file is named from the content folder, as the engine's are from the project folder.
 		foreach (XMLSpawn spawn in map.GetComponentsInChildren<XMLSpawn>()) spawn.xmlPath = System.IO.Path.Combine(Loop.ResourcesDir, spawn.xmlPath);
 	}

@@ -56,7 +56,7 @@ public class CombatTests
 	{
 		string dir = Pilot("i\tammo.Pulse\t12");
 		string[] s = Screens(Play(Resume + Equip + "key Slash\nclick Place Siege Mode\nclick F3\nkey Slash\nkey F3\nframes 2\nscreen\n" + Times(16, "frames 30\nscreen\n")
-			+ "key F3\nframes 2\nscreen\nhold Space\nwait 20\nscreen\n", dir));
+			+ "key F3\nframes 2\nscreen\nhold Space\nwait 20\nscreen\n", dir, Seeded));
 		Assert.Contains("Label: Siege weapons mode engaged", s[0]);
 		Assert.Contains(s.Skip(1).Take(16), x => Regex.IsMatch(x, "Label: \\d+ \\(Raider\\)"));
 		Assert.Contains("Label: Manual weapons mode restored", s[17]);
@@ -81,7 +81,7 @@ public class CombatTests
 	public void ADisabledPilotRecoversWithTheRecoverKeyThenDiesPaysThePenaltyAndRespawns()
 	{
 		string dir = Pilot("i\tmetric.Level\t12", "i\tmetric.Experience\t1000", "i\tcurrency.Trade\t4000");
-		string[] s = Screens(Play(Resume + "wait 55\n" + Times(90, "key R\nframes 59\nscreen\n") + "quit\n", dir));
+		string[] s = Screens(Play(Resume + "wait 55\n" + Times(90, "key R\nframes 59\nscreen\n") + "quit\n", dir, Seeded));
 		int disabled = First(s, "Label: Your ship has been disabled"), online = First(s, "Label: Ship systems back online"), last = First(s, "Label: LAST CHANCE!");
 		int died = First(s, "Label: Destroyed by Hunter Marauder's Projectile!"), penalty = First(s, "Label: Death penalty: 100 Credits and 25 XP.");
 		Assert.InRange(disabled, 0, s.Length);
@@ -130,6 +130,12 @@ public class CombatTests
 		Assert.True(0 < shieldHit && shieldHit < shieldDown && shieldDown < broken && broken <= hullHit, string.Join(",", shieldHit, shieldDown, broken, hullHit));
 	}
 
+}
+
+/// <summary>The damage rules, run here on objects made here (no frames run).</summary>
+[Collection("Engine in this process")]
+public class DamageRuleTests
+{
 	[Fact]
 	public void ShieldsTakeTheHitFirstTheRestFallsOnTheHullAndAShieldResistsItsDamageType()
 	{

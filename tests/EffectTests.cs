@@ -11,9 +11,9 @@ public class EffectTests
 	static string Buy(string item) { return "click Buy " + item + "\nframes 1\n" + (item.EndsWith("Crate") ? "click Use " + item + "\nframes 1\n" : ""); }
 
 	/// <summary>A new game that docks, sells the Hyperdrive, buys and undocks; then the commands, split into screens.</summary>
-	static string[] Bought(string buy, string commands)
+	static string[] Bought(string buy, string commands, params (string, string)[] environment)
 	{
-		return HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n" + buy + "key I\nframes 1\nkey G\nwait 6\n" + commands).Split("--\n");
+		return HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n" + buy + "key I\nframes 1\nkey G\nwait 6\n" + commands, null, environment).Split("--\n");
 	}
 
 	static int Hull(string screen) { return int.Parse(Regex.Match(screen, @"Label: Hull (\d+)/1000").Groups[1].Value); }
@@ -91,10 +91,10 @@ public class EffectTests
 	[Fact]
 	public void PetFightsBesideAnUnarmedPilotClosingOnTheHostile()
 	{
-		string[] s = Bought(Buy("Wingman Crate"), "wait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 40\nrelease W\nscreen\nkey I\nframes 1\nscreen\n");
-		Assert.Matches(@"Label: [1-9]\d+ \(Raider\)", s[0]);
-		Assert.Contains("Label: Weapon 1: empty", s[1]);
-		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[1]);
+		string[] s = Bought(Buy("Wingman Crate"), "wait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(40, "wait 1\nscreen\n") + "release W\nkey I\nframes 1\nscreen\n");
+		Assert.Contains(s[..40], x => Regex.IsMatch(x, @"Label: [1-9]\d+ \((Raider|Hunter Marauder)\)"));
+		Assert.Contains("Label: Weapon 1: empty", s[40]);
+		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[40]);
 	}
 
 	[Fact]
@@ -145,7 +145,7 @@ public class EffectTests
 	{
 		string[] s = Bought("click Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + Buy("Combat Stims") + Buy("Ion Cannon"),
 			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(48, "key Home\nframes 59\n")
-			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\nkey Tab\n" + Times(12, "key Home\nframes 59\nscreen\n") + "release Space\nkey F4\nframes 2\nscreen\n");
+			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\nkey Tab\n" + Times(12, "key Home\nframes 59\nscreen\n") + "release Space\nkey F4\nframes 2\nscreen\n", HostTests.Seeded);
 		Assert.Contains(s, x => x.Contains("Label: Amp! (Maverick)"));
 		Assert.Contains(s, x => x.Contains("Label: Effect Ion Cannon 10s: +25% damage."));
 		Assert.Contains(s, x => x.Contains("Label: Raider Destroyed"));
@@ -156,29 +156,24 @@ public class EffectTests
 	[Fact]
 	public void ADisabledShipInfectedAsThePilotDocksEntersSymbiosisWithThePilot()
 	{
-		using (var p = HostTests.Start(HostTests.NewDataFolder()))
+		using (var p = new HostTests.Session(HostTests.NewDataFolder()))
 		{
-			Func<string, string> Do = commands =>
-			{
-				p.StandardInput.Write(commands + "screen\n");
-				p.StandardInput.Flush();
-				var lines = new List<string>();
-				for (string l; (l = p.StandardOutput.ReadLine()) != null && l != "--";) lines.Add(l);
-				return string.Join("\n", lines);
-			};
-			Do(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + "key I\nframes 1\nkey G\nwait 6\n"
+			p.Do(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + "key I\nframes 1\nkey G\nwait 6\n"
 				+ "key M\nframes 3\nclick Drift Yard\nkey M\nwait 10\nkey J\nwait 20\nkey F11\nframes 5\nclick Equip Pulse Cannon\nclick Port 1\nkey F11\nframes 5\nkey Tab\nframes 5\nkey Home\nwait 3\n");
-			for (int i = 0; i < 60 && !Do("hold Space\nwait 1.5\nrelease Space\nwait 0.5\n").Contains("[Disabled]"); i++) { }
-			string s = Do("key I\nframes 1\nclick Use Infection Vial\nframes 1\nkey I\nkey G\nwait 4\n");
-			p.StandardInput.Close();
-			p.StandardOutput.ReadToEnd();
+			for (int i = 0; i < 60 && !p.Do("hold Space\nwait 1.5\nrelease Space\nwait 0.5\n").Contains("[Disabled]"); i++) { }
+			string s = p.Do("key I\nframes 1\nclick Use Infection Vial\nframes 1\nkey I\nkey G\nwait 4\n");
 			Assert.Contains("Label: Maverick infects Rogue Corvette with", s);
 			Assert.Contains("Label: Entering symbiosis with Infected Rogue Corvette", s);
 			Assert.Contains("Label: Symbiotic Healing (Infected Rogue Corvette)", s);
 			Assert.Matches(@"Label: Effect Symbiotic Healing \d+s: Bending Infected Rogue Corvette to your will", s);
 		}
 	}
+}
 
+/// <summary>The rules the effect components rest on, run on units made here (no frames run).</summary>
+[Collection("Engine in this process")]
+public class EffectRuleTests
+{
 	[Fact]
 	public void DamageModAddsItsModifiersOnceAndTakesThemBackOnce()
 	{
@@ -202,12 +197,7 @@ public class EffectTests
 		Assert.Equal(1.2f, unit.td.DamageModifier(DamageType.Thermal), 3);
 		Assert.Equal(1f, unit.td.CritChanceModifier(DamageType.Kinetic), 3);
 	}
-}
 
-/// <summary>The rules the effect components rest on, run on units made here (no frames run).</summary>
-[Collection("Engine in this process")]
-public class EffectRuleTests
-{
 	/// <summary>A unit of 1000 hull with a rigidbody, thrust, targeting and inventory.</summary>
 	static CombatUnit Unit(string name)
 	{

@@ -3,6 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The galaxy's event bus, through the game's own Zigfrak.Sub and Zigfrak.Throw.</summary>
+[Collection("Engine in this process")]
 public class EventBusTests
 {
 	public class Ear : MonoBehaviour

@@ -9,9 +9,6 @@ using static HostTests;
 /// <summary>Flying from the start with the default keys: flight, autopilot, camera views, view toggles and pause, screenshot.</summary>
 public class FlightTests
 {
-	/// <summary>The screens printed after a new game, one a `screen` command.</summary>
-	static string[] Screens(string commands, string dir = null) { return Play(NewGame + commands, dir).Split("--\n"); }
-
 	/// <summary>The speed the HUD shows beside the target (negative when the gap grows).</summary>
 	static float Speed(string screen)
 	{
@@ -53,17 +50,10 @@ public class FlightTests
 	[Fact]
 	public void RemoteControlGoesToTheTargetedStationAndBackByTargetingTheShipOrCancelling()
 	{
-		var errors = new System.Text.StringBuilder();
 		string[] s;
-		using (var p = Start(NewDataFolder()))
-		{
-			p.ErrorDataReceived += (o, e) => errors.AppendLine(e.Data);
-			p.StandardInput.Write(NewGame + "key End\nframes 5\nscreen\nkey End\nframes 5\nscreen\nkey End\nframes 5\nkey Escape\nframes 5\nscreen\nkey End\nframes 5\nscreen\n");
-			p.StandardInput.Close();
-			s = p.StandardOutput.ReadToEnd().Split("--\n");
-			p.WaitForExit();
-		}
-		Assert.DoesNotContain("ControlTarget.LateUpdate", errors.ToString());
+		var p = new Session(NewDataFolder());
+		using (p) s = new[] { p.Do(NewGame + "key End\nframes 5\n"), p.Do("key End\nframes 5\n"), p.Do("key End\nframes 5\nkey Escape\nframes 5\n"), p.Do("key End\nframes 5\n") };
+		Assert.DoesNotContain("ControlTarget.LateUpdate", p.Errors.ToString());
 		Assert.Contains("Label: with\nLabel: Maverick\n", s[0]);
 		Assert.Contains("Label: with\nLabel: Deep Forward A\n", s[1]);
 		Assert.DoesNotContain("Label: Maverick\n", s[2]);
@@ -103,12 +93,10 @@ public class FlightTests
 	[Fact]
 	public void ScreenshotWritesAPngInThePicturesFolderAndNamesIt()
 	{
-		Match m = Regex.Match(Screens("key Print\nframes 2\nscreen\n")[0], @"Label: Saved screenshot: (.+\.png)\n");
+		string home = NewDataFolder();
+		Match m = Regex.Match(Play(NewGame + "key Print\nframes 2\nscreen\n", home, ("HOME", home), ("XDG_CONFIG_HOME", Path.Combine(home, ".config"))), @"Label: Saved screenshot: (.+\.png)\n");
 		Assert.True(m.Success);
-		string path = m.Groups[1].Value;
-		byte[] png = File.ReadAllBytes(path);
-		File.Delete(path);
-		Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.DoNotVerify), Path.GetDirectoryName(path));
-		Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
+		Assert.Equal(Path.Combine(home, "Pictures"), Path.GetDirectoryName(m.Groups[1].Value));
+		Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(m.Groups[1].Value).Take(4));
 	}
 }

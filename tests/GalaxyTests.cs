@@ -1,31 +1,31 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using static HostTests;
 
 /// <summary>Jobs 13-15 from the start: the star map, jumps, wormholes and scripted jumps; sectors and their
 /// fleets; NPC spawning. The galaxy beyond the named places is the game's own generators' (seeded), so its
-/// names are fixed: Ashfall Verge (Xenoid) lies 844 from Deep Forward, Frost Reach out of range.</summary>
+/// names are fixed: Halcyon (Xenoid) lies 894 from Deep Forward, Frost out of range.</summary>
 public class GalaxyTests
 {
-	static string[] Screens(string commands, string dir = null) { return HostTests.Play(HostTests.NewGame + commands, dir).Split("--\n"); }
-
 	/// <summary>Opens the map (which equips the drive, starting its cooldown) and zooms in to the level where systems show.</summary>
 	const string MapAtZoom2 = "key M\nframes 3\nkey PageUp\nframes 2\nkey PageUp\nframes 2\n";
 
 	[Fact]
 	public void StarMapZoomsAndTheJumpKeyTakesTheShipToATargetInRangeOnly()
 	{
-		string[] s = Screens("key M\nframes 3\nscreen\nkey PageUp\nframes 2\nkey PageUp\nframes 2\nscreen\nclick Frost Reach\nkey J\nframes 2\nscreen\nwait 10\nkey J\nframes 2\nscreen\n"
-			+ "click Ashfall Verge\nkey J\nwait 12\nkey M\nframes 3\nscreen\n");
+		string[] s = Screens("key M\nframes 3\nscreen\nkey PageUp\nframes 2\nkey PageUp\nframes 2\nscreen\nclick Frost (\nkey J\nframes 2\nscreen\nwait 10\nkey J\nframes 2\nscreen\n"
+			+ "click Halcyon (\nkey J\nwait 12\nkey M\nframes 3\nscreen\n");
 		Assert.Contains("Label: Star Map: Deep Forward A in Deep Forward (Freerunner), zoom 0, jump range 1000", s[0]);
-		Assert.DoesNotContain("Ashfall Verge", s[0]);
-		Assert.Contains("Button: Ashfall Verge (844) unexplored", s[1]);
-		Assert.Contains("Button: Frost Reach (2613, out of range) unexplored", s[1]);
+		Assert.DoesNotContain("Halcyon", s[0]);
+		Assert.Contains("Button: Halcyon (894) unexplored", s[1]);
+		Assert.Contains("Button: Frost (1312, out of range) unexplored", s[1]);
 		Assert.Contains("Label: Jump failed: FTL drive cooling down (10s)", s[2]);
-		Assert.Contains("Label: Jump failed: Frost Reach is out of range (2613 > 1000)", s[3]);
-		Assert.Contains("Label: Star Map: Ashfall Verge in Ashfall Verge (Xenoid), zoom 2", s[4]);
-		Assert.Contains("Button: Deep Forward (844) Freerunner", s[4]);
+		Assert.Contains("Label: Jump failed: Frost is out of range (1312 > 1000)", s[3]);
+		Assert.Contains("Label: Star Map: Halcyon in Halcyon (Xenoid), zoom 2", s[4]);
+		Assert.Contains("Button: Deep Forward (894) Freerunner", s[4]);
 	}
 
 	[Fact]
@@ -51,19 +51,19 @@ public class GalaxyTests
 	[Fact]
 	public void XenoidSectorShowsItsOwnerOnceVisitedAndSendsItsFleetWithEliteAndBoss()
 	{
-		string[] s = Screens(MapAtZoom2 + "click Ashfall Verge\nkey M\nwait 10\nkey J\nwait 150\nkey Tab\nframes 3\nscreen\nkey M\nframes 3\nscreen\n");
+		string[] s = Screens(MapAtZoom2 + "click Halcyon (\nkey M\nwait 10\nkey J\nwait 150\nkey Tab\nframes 3\nscreen\nkey M\nframes 3\nscreen\n");
 		Assert.Contains("Button: Elite Raider", s[0]);
 		Assert.Contains("Button: Warlord Marauder", s[0]);
-		Assert.Contains("Label: Star Map: Ashfall Verge in Ashfall Verge (Xenoid)", s[1]);
+		Assert.Contains("Label: Star Map: Halcyon in Halcyon (Xenoid)", s[1]);
 	}
 
 	[Fact]
 	public void SectorOwnerIsKeptInThePilotsPrefsForItsGalaxy()
 	{
-		string dir = HostTests.NewDataFolder();
-		HostTests.Play(HostTests.NewGame, dir);
+		string dir = NewDataFolder();
+		Play(NewGame, dir);
 		File.AppendAllText(Path.Combine(dir, "Player-BBQ.txt"), "i\tNautilus.Deep Forward\t3\ni\tOtherGalaxy.Deep Forward\t2\n");
-		string screen = HostTests.Play("frames 120\nclick Resume Game\nframes 600\nkey M\nframes 3\nscreen\n", dir);
+		string screen = Play("frames 120\nclick Resume Game\nframes 600\nkey M\nframes 3\nscreen\n", dir);
 		Assert.Contains("Label: Star Map: Deep Forward A in Deep Forward (Enforcer)", screen);
 		Assert.Contains("Button: Deep Forward (0) Enforcer", screen);
 	}
@@ -77,19 +77,26 @@ public class GalaxyTests
 		Assert.Contains("Label: Alert Status: Green", s[2]);
 	}
 
+}
+
+/// <summary>XMLSpawn run here on a file made here.</summary>
+[Collection("Engine in this process")]
+public class XmlSpawnTests
+{
 	[Fact]
 	public void XmlSpawnPlacesACopyAtEachCoordsElementOnTheGalaxyLayer()
 	{
-		string xml = Path.Combine(HostTests.NewDataFolder(), "stars.xml");
+		string xml = Path.Combine(NewDataFolder(), "stars.xml");
 		File.WriteAllText(xml, "<map><coords x=\"1\" y=\"-2\" z=\"3.5\"/><other x=\"9\" y=\"9\" z=\"9\"/><coords x=\"0\" y=\"0\" z=\"-40\"/></map>");
 		var spawn = new GameObject("Spawn").AddComponent<XMLSpawn>();
 		spawn.transform.position = new Vector3(100, 0, 0);
 		spawn.xmlPath = xml;
 		spawn.prefab = new GameObject("Dust").transform;
 		spawn.Start();
-		Assert.Equal(2, spawn.transform.childCount);
-		Assert.Equal(new Vector3(1, -2, 3.5f), spawn.transform.GetChild(0).localPosition);
-		Assert.Equal(new Vector3(100, 0, -40), spawn.transform.GetChild(1).position);
-		Assert.Equal(8, spawn.transform.GetChild(1).gameObject.layer);
+		var copies = spawn.transform.Cast<Transform>().ToArray();
+		Assert.Equal(2, copies.Length);
+		Assert.Equal(new Vector3(1, -2, 3.5f), copies[0].localPosition);
+		Assert.Equal(new Vector3(100, 0, -40), copies[1].position);
+		Assert.Equal(8, copies[1].gameObject.layer);
 	}
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Xunit;
 
 /// <summary>Plays the game as a player would: the start, fed commands on standard input, in its own data folder.</summary>
@@ -40,6 +42,60 @@ public class HostTests
 			return output;
 		}
 	}
+
+	/// <summary>The start fed a batch of commands at a time; each batch ends with a screen, read before the next batch is chosen.</summary>
+	public class Session : IDisposable
+	{
+		readonly Process p;
+
+		/// <summary>What the start printed to standard error.</summary>
+		public readonly StringBuilder Errors = new StringBuilder();
+
+		public Session(string dataFolder, params (string name, string value)[] environment)
+		{
+			p = Start(dataFolder, environment);
+			p.ErrorDataReceived += (s, e) => { lock (Errors) Errors.AppendLine(e.Data); };
+		}
+
+		/// <summary>Runs the commands, then returns the screen's lines.</summary>
+		public List<string> Screen(string commands)
+		{
+			p.StandardInput.Write(commands.TrimEnd('\n') + "\nscreen\n");
+			p.StandardInput.Flush();
+			var lines = new List<string>();
+			for (string l; (l = p.StandardOutput.ReadLine()) != null && l != "--";) lines.Add(l);
+			return lines;
+		}
+
+		/// <summary>Runs the commands, then returns the screen.</summary>
+		public string Do(string commands) { return string.Join("\n", Screen(commands)) + "\n"; }
+
+		/// <summary>The screen once done holds for it, running the step (first the commands) between looks.</summary>
+		public List<string> Until(string commands, Func<List<string>, bool> done, string step = "frames 15", int tries = 400)
+		{
+			List<string> s = Screen(commands);
+			while (!done(s) && tries-- > 0) s = Screen(step);
+			Assert.True(done(s), string.Join("\n", s));
+			return s;
+		}
+
+		public void Dispose()
+		{
+			p.StandardInput.Close();
+			p.StandardOutput.ReadToEnd();
+			p.WaitForExit();
+			p.Dispose();
+		}
+	}
+
+	/// <summary>Plays a new game then the commands (with the extra environment), and returns the screens printed.</summary>
+	public static string[] Screens(string commands, string dataFolder = null, params (string, string)[] environment)
+	{
+		return Play(NewGame + commands, dataFolder, environment).Split("--\n");
+	}
+
+	/// <summary>The setting that makes a run's fight repeatable: Random starts from this seed.</summary>
+	public static readonly (string, string) Seeded = ("GAME_RANDOM_SEED", "11");
 
 	public const string NewGame = "frames 120\nclick New Game\ntype Maverick\nclick Commit\nclick Normal\nframes 600\n";
 

@@ -1,17 +1,12 @@
 using System;
 using System.Linq;
 using Xunit;
+using static HostTests;
 
 /// <summary>The inventory, toolbar, docking and trading screens, played through the start from a new game.</summary>
 public class InventoryTests
 {
 	const string Docked = "key G\nwait 12\nkey I\nframes 2\n";
-
-	/// <summary>Plays a new game then the commands, and returns the screens printed.</summary>
-	static string[] Screens(string commands, string dataFolder = null)
-	{
-		return HostTests.Play(HostTests.NewGame + commands, dataFolder).Split("--\n");
-	}
 
 	[Fact]
 	public void InventoryEquipsUnequipsInspectsJettisonsAndShowsItsContexts()
@@ -49,14 +44,14 @@ public class InventoryTests
 	[Fact]
 	public void CommandsScreenPlacesACommandKeptAfterARestartAndLoadoutsReequipWeapons()
 	{
-		string data = HostTests.NewDataFolder();
+		string data = NewDataFolder();
 		string[] s = Screens("key Slash\nframes 1\nclick Place Specs\nframes 1\nclick F3 empty\nframes 1\nkey Escape\nframes 1\nkey F3\nframes 1\nscreen\nkey Escape\nframes 1\n"
 			+ "key I\nframes 1\nclick Equip Pulse Cannon\nframes 1\nclick Port 1\nframes 1\nclick Save loadout 1\nframes 1\nclick Unequip Pulse Cannon\nframes 1\nkey I\nframes 1\nkey F2\nframes 1\nkey F1\nframes 1\nkey I\nframes 1\nscreen\n", data);
 		Assert.Contains("Label: Spec points: 0, skill points: 0", s[0]);
 		Assert.Contains("Label: Loadout 2 has not been created yet!", s[1]);
 		Assert.Contains("Label: Switched to loadout 1.", s[1]);
 		Assert.Contains("Button: Unequip Pulse Cannon (Weapon 1)", s[1]);
-		string resumed = HostTests.Play("frames 120\nclick Resume Game\nframes 600\nscreen\n", data);
+		string resumed = Play("frames 120\nclick Resume Game\nframes 600\nscreen\n", data);
 		Assert.Contains("Button: F3 Specs", resumed);
 	}
 
@@ -91,7 +86,7 @@ public class InventoryTests
 	[Fact]
 	public void VendorSellsBuysBacksRepairsRefillsAndTheBankKeepsItemsAcrossARestart()
 	{
-		string data = HostTests.NewDataFolder();
+		string data = NewDataFolder();
 		// A moment's boost wears the engine, so Repair has something to mend.
 		string[] s = Screens("hold W\nhold LeftShift\nframes 10\nrelease LeftShift\nrelease W\n" + Docked + "click Sell Hyperdrive\nframes 1\nclick Buy Pulse Cannon\nframes 1\nscreen\nclick Sell Basic Shield\nwait 2\nscreen\nclick Buy back Basic Shield\nframes 1\nclick Buy Shield Cell\nwait 2\nscreen\n"
 			+ "click Equip Pulse Cannon\nframes 1\nclick Port 1\nframes 1\nclick Replenish ammo\nframes 1\nclick Repair\nframes 1\nscreen\nclick Deposit Shield Cell\nframes 1\nscreen\n", data);
@@ -105,18 +100,18 @@ public class InventoryTests
 		Assert.Contains("Label: Gave to Player Bank:", s[4]);
 		Assert.Contains("Button: Withdraw Shield Cell", s[4]);
 		Assert.Contains("Label: Inventory, 353 Credits", s[4]);
-		string resumed = HostTests.Play("frames 120\nclick Resume Game\nframes 600\n" + Docked + "screen\n", data);
+		string resumed = Play("frames 120\nclick Resume Game\nframes 600\n" + Docked + "screen\n", data);
 		Assert.Contains("Button: Withdraw Shield Cell", resumed);
 	}
 
 	[Fact]
 	public void TheContextKeySalvagesTheWreckTheRaiderLeavesUnderTheCrosshair()
 	{
-		// The fight plays the same each time: a first run finds the second the Raider falls, in which its wreck is left under the crosshair.
+		// The fight plays the same each time with one seed: a first run finds the second the Raider falls, in which its wreck is left under the crosshair.
 		const string Fight = "key F11\nclick Equip Pulse Cannon\nclick Port 1\nkey F11\nwait 55\nhold Space\n";
 		Func<int, string> seconds = n => string.Concat(Enumerable.Repeat("key Home\nframes 59\nscreen\n", n));
-		int kill = Array.FindIndex(Screens(Fight + seconds(40)), x => x.Contains("Label: Raider Destroyed"));
-		string[] s = Screens(Fight + seconds(kill + 1) + "key F\nframes 2\nscreen\nwait 2\nscreen\n").Skip(kill).ToArray();
+		int kill = Array.FindIndex(Screens(Fight + seconds(40), null, Seeded), x => x.Contains("Label: Raider Destroyed"));
+		string[] s = Screens(Fight + seconds(kill + 1) + "key F\nframes 2\nscreen\nwait 2\nscreen\n", null, Seeded).Skip(kill).ToArray();
 		Assert.Contains("Label: Wrecked Raider\n[Click to Salvage]", s[0]);
 		Assert.Contains("Label: «F» \nLabel: Salvage\n", s[0]);
 		Assert.Contains("Label: Wrecked Raider: Salvaging...", s[1]);

@@ -9,39 +9,14 @@ using Xunit;
 /// <summary>The six mini-games (jobs 36-41): each bought free at the Trading Post and played docked, on the text screen.</summary>
 public class MiniGameTests
 {
-	/// <summary>The start as a subprocess fed a few commands at a time, so a test reads the screen before its next move.</summary>
-	sealed class Session : IDisposable
+	/// <summary>A new pilot docks at Deep Forward A and buys the game; ready says when its screen is up.</summary>
+	sealed class Session : HostTests.Session
 	{
-		readonly Process p;
-
-		/// <summary>A new pilot docks at Deep Forward A and buys the game; ready says when its screen is up.</summary>
-		public Session(string game, string ready)
+		public Session(string game, string ready) : base(HostTests.NewDataFolder())
 		{
-			p = HostTests.Start(HostTests.NewDataFolder());
 			Until(HostTests.NewGame + "key F", s => s.Any(l => l.StartsWith("Button: Buy " + game + " (")));
 			Until("click Buy " + game, s => s.Contains(ready));
 		}
-
-		/// <summary>Runs the commands, then returns the screen.</summary>
-		public List<string> Screen(string commands)
-		{
-			p.StandardInput.Write(commands.TrimEnd('\n') + "\nscreen\n");
-			p.StandardInput.Flush();
-			var lines = new List<string>();
-			for (string l; (l = p.StandardOutput.ReadLine()) != null && l != "--";) lines.Add(l);
-			return lines;
-		}
-
-		/// <summary>The screen once done holds for it, running the step (first the commands) between looks.</summary>
-		public List<string> Until(string commands, Func<List<string>, bool> done, string step = "frames 15", int tries = 400)
-		{
-			List<string> s = Screen(commands);
-			while (!done(s) && tries-- > 0) s = Screen(step);
-			Assert.True(done(s), string.Join("\n", s));
-			return s;
-		}
-
-		public void Dispose() { p.StandardInput.Close(); p.WaitForExit(); }
 	}
 
 	/// <summary>The command that clicks the button on that line of the screen (by its text, and its place among those of that text).</summary>

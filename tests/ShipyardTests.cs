@@ -10,34 +10,6 @@ using static HostTests;
 /// <summary>Ship select and the shipyard from the start: capture a ship, switch ships, rename and paint them, enter the galaxy.</summary>
 public class ShipyardTests
 {
-	/// <summary>The start fed a batch of commands at a time; each batch ends with a screen, read before the next batch is chosen.</summary>
-	sealed class Session : IDisposable
-	{
-		readonly Process p;
-
-		public Session(string dataFolder)
-		{
-			p = HostTests.Start(dataFolder);
-		}
-
-		public string Do(string commands)
-		{
-			p.StandardInput.Write(commands + "screen\n");
-			p.StandardInput.Flush();
-			var lines = new List<string>();
-			for (string l; (l = p.StandardOutput.ReadLine()) != null && l != "--";) lines.Add(l);
-			return string.Join("\n", lines);
-		}
-
-		public void Dispose()
-		{
-			p.StandardInput.Close();
-			p.StandardOutput.ReadToEnd();
-			p.WaitForExit();
-			p.Dispose();
-		}
-	}
-
 	/// <summary>A new pilot jumps to the Drift Yard, shoots the Rogue Corvette there in bursts until it shows disabled, docks with it and captures it.</summary>
 	static string Capture(Session s)
 	{
@@ -88,6 +60,12 @@ public class ShipyardTests
 		}
 	}
 
+}
+
+/// <summary>The shipyard's rules, run here on the prefs alone.</summary>
+[Collection("Engine in this process")]
+public class ShipyardRuleTests
+{
 	[Fact]
 	public void TheShipyardTakesNoDuplicateAndFourShipsUnregisteredOrTwentyFiveRegistered()
 	{

@@ -1,29 +1,20 @@
 // Stand-in for the Highlighting System asset (HighlightingSystem.Highlighter, HighlightingRenderer,
-// HighlightingBlitter): components that keep the highlight state and the renderer settings the game sets.
+// HighlightingBlitter): components that take the highlight calls and keep the renderer settings the game sets.
 // Nothing is drawn.
 using UnityEngine;
 
 namespace HighlightingSystem
 {
-	/// <summary>Per-object highlight: a constant colour and/or a colour flashing between two.</summary>
+	/// <summary>Per-object highlight: a constant colour and/or a colour flashing between two (nothing drawn).</summary>
 	public class Highlighter : MonoBehaviour
 	{
-		public bool constantly;
-		public Color constantColor;
-		public bool flashing;
-		public Color flashingColorMin;
-		public Color flashingColorMax;
-		public float flashingFreq;
-		/// <summary>Set when the object's materials must be collected again (after they changed).</summary>
-		public bool materialsDirty = true;
+		public void ConstantOn(Color color) { }
 
-		public void ConstantOn(Color color) { constantColor = color; constantly = true; }
+		public void ConstantOff() { }
 
-		public void ConstantOff() { constantly = false; }
+		public void FlashingOn(Color color1, Color color2, float freq) { }
 
-		public void FlashingOn(Color color1, Color color2, float freq) { flashingColorMin = color1; flashingColorMax = color2; flashingFreq = freq; flashing = true; }
-
-		public void ReinitMaterials() { materialsDirty = true; }
+		public void ReinitMaterials() { }
 	}
 
 	/// <summary>Camera component holding the highlight buffer and blur settings.</summary>

@@ -1,16 +1,45 @@
-// Stand-in for UnityEngine.Random (seedable random numbers; seed 0 at start so runs repeat).
+// Stand-in for UnityEngine.Random (xorshift128 random numbers; a new seed each run, or GAME_RANDOM_SEED's when it is set).
 using System;
 
 namespace UnityEngine
 {
 	public static class Random
 	{
-		static System.Random rng = new System.Random(0);
+		/// <summary>The generator's whole state, to be kept and put back.</summary>
+		[Serializable]
+		public struct State { internal uint s0, s1, s2, s3; }
 
-		internal static void Seed(int seed) { rng = new System.Random(seed); }
+		static State s;
+
+		static Random()
+		{
+			string seed = Environment.GetEnvironmentVariable("GAME_RANDOM_SEED");
+			InitState(seed != null ? int.Parse(seed) : Environment.TickCount ^ Guid.NewGuid().GetHashCode());
+		}
+
+		public static State state { get { return s; } set { s = value; } }
+
+		/// <summary>Seeds the generator from one number.</summary>
+		public static void InitState(int seed)
+		{
+			s.s0 = (uint)seed;
+			s.s1 = s.s0 * 1812433253u + 1;
+			s.s2 = s.s1 * 1812433253u + 1;
+			s.s3 = s.s2 * 1812433253u + 1;
+		}
+
+		static uint Next()
+		{
+			uint t = s.s0 ^ (s.s0 << 11);
+			s.s0 = s.s1; s.s1 = s.s2; s.s2 = s.s3;
+			return s.s3 = s.s3 ^ (s.s3 >> 19) ^ t ^ (t >> 8);
+		}
+
+		/// <summary>0 included, 1 excluded.</summary>
+		static double NextDouble() { return Next() / 4294967296.0; }
 
 		/// <summary>0..1, both ends included.</summary>
-		public static float value { get { return rng.Next(0x1000001) / (float)0x1000000; } }
+		public static float value { get { return (Next() % 0x1000001) / (float)0x1000000; } }
 
 		/// <summary>min..max, both ends included.</summary>
 		public static float Range(float min, float max) { return min + (max - min) * value; }
@@ -18,9 +47,9 @@ namespace UnityEngine
 		/// <summary>min included, max excluded (min when they are equal).</summary>
 		public static int Range(int min, int max)
 		{
-			if (max > min) return rng.Next(min, max);
+			if (max > min) return min + (int)(Next() % (uint)(max - min));
 			if (max == min) return min;
-			return min - rng.Next(0, min - max);
+			return min - (int)(Next() % (uint)(min - max));
 		}
 
 		/// <summary>Uniform point in the ball of radius 1.</summary>
@@ -54,12 +83,12 @@ namespace UnityEngine
 		{
 			get
 			{
-				double u1 = rng.NextDouble(), u2 = rng.NextDouble() * 2 * Math.PI, u3 = rng.NextDouble() * 2 * Math.PI;
+				double u1 = NextDouble(), u2 = NextDouble() * 2 * Math.PI, u3 = NextDouble() * 2 * Math.PI;
 				double a = Math.Sqrt(1 - u1), b = Math.Sqrt(u1);
 				return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
 			}
 		}
 
-		static float Sym() { return (float)(rng.NextDouble() * 2 - 1); }
+		static float Sym() { return (float)(NextDouble() * 2 - 1); }
 	}
 }

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public class WWW : IDisposable
+	public class WWW
 	{
 		string textField = "", errorField;
 
@@ -27,7 +27,5 @@ namespace UnityEngine
 
 		/// <summary>Percent-encoding, with spaces as '+'.</summary>
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
-
-		public void Dispose() { }
 	}
 }
