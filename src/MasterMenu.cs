@@ -1465,6 +1465,7 @@ public class MasterMenu : MonoBehaviour {
 			StartCoroutine( Reload() );
 		} else {
 			if(Options.drawGUI) return;
+			if ((distributor == Distributor.Demo || distributor == Distributor.Steam) && !SteamManager.Initialized) return;
 			
 			if (chooseSlot) {
 			    var useSlotsTmp = useSlots;

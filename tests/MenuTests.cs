@@ -106,9 +106,10 @@ public class MenuTests
 		Assert.DoesNotContain("zigfrak.hash", Read(dir, "PlayerPrefs.txt"));
 		foreach (string build in new[] { "Steam", "Demo" })
 		{
-			screen = Play("frames 120\nscreen\n", null, ("GAME_DISTRIBUTOR", build));
+			Write(dir = NewDataFolder(), "Player-BBQ.txt", "s\tname\tMaverick", "s\tlocation\tDeep Forward A");
+			screen = Play("frames 120\nkey DownArrow\nkey UpArrow\nkey Return\nframes 600\nscreen\n", dir, ("GAME_DISTRIBUTOR", build));
 			Assert.Contains("Box: Failed to load Steam...", screen);
-			Assert.DoesNotContain("Main Menu", screen);
+			Assert.DoesNotContain("Deep Forward A", screen);
 		}
 	}
 
