@@ -53,11 +53,12 @@ public static class SceneTable
 		return c;
 	}
 
-	/// <summary>Scene 0: the loading line, then the main menu; the singletons that live across scenes.</summary>
+	/// <summary>Scene 0: the loading line, then the main menu; the singletons that live across scenes, InputManager loaded before the main menu wakes.</summary>
 	static void Splash()
 	{
 		Art(Obj("Loading Bar").AddComponent<PlaceboLoadingBar>());
 		Obj("Input Manager").AddComponent<InputManager>();
+		CommandKeys();
 		Obj("Item Mutants").AddComponent<ItemMutantContainer>();
 		var go = Obj("Splash");
 		go.AddComponent<Splash>().gooeyText = go.AddComponent<GUIText>();

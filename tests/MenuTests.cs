@@ -80,13 +80,14 @@ public class MenuTests
 	public void OldPrefsAreMigratedOnce()
 	{
 		string dir = NewDataFolder();
-		Write(dir, "PlayerPrefs.txt", "player.0.shipyard.0\ts\tScout", "player.0.name\ts\tIceman", "player.0.metric.Level\ti\t7", "showDrones\ti\t0");
+		Write(dir, "PlayerPrefs.txt", "player.0.shipyard.0\ts\tScout", "player.0.name\ts\tIceman", "player.0.metric.Level\ti\t7", "showDrones\ti\t0", "keybind.commandKeys.Map\ti\t107");
 		Write(dir, "Player.txt", "s\tbank.0.name\tDuct Tape");
 		Write(dir, "Keybinds.txt", "i\tkeybind.keys.ForwardVector\t264", "i\tkeybind.commandKeys.Pause\t59");
 		string screen = Play("frames 120\nscreen\nclick Game Options\nframes 2\nscreen\n", dir);
 		Assert.Contains("Button: >> Resume Game <<", screen);
 		Assert.Contains("Toggle [ ]: Show drones", screen);
 		Assert.Contains("Button: Pause: Semicolon", screen);
+		Assert.Contains("Button: Map: K", screen);
 		Assert.Contains("s\tname\tIceman", Read(dir, "Player-BBQ.txt"));
 		Assert.Contains("i\tmetric.Level\t7", Read(dir, "Player-BBQ.txt"));
 		Assert.Contains("s\tbank.0.name\tDuct Tape", Read(dir, "Shared-BBQ.txt"));
