@@ -29,6 +29,14 @@ public class MissionTests
 	}
 
 	[Fact]
+	public void TheHandedInCheckpointIsListedInTierSnapshots()
+	{
+		string dir = HostTests.NewDataFolder();
+		HostTests.Play(Accepted + "click Hand in Scrap Run\nframes 2\n", dir);
+		Assert.Contains("Button: Maverick (L1/Deep Forward A)\n", HostTests.Play("frames 120\nclick Manage Saves\nframes 10\nclick Tier Snapshots\nframes 10\nscreen\n", dir));
+	}
+
+	[Fact]
 	public void MissionSelectorOffersInSpaceWithTheTokensPutIn()
 	{
 		string screen = HostTests.Play(HostTests.NewGame + "wait 90\nscreen\n");
