@@ -382,8 +382,9 @@ public class MissionEndpoint : MonoBehaviour
 		{
 			// Force save game of current state
 			SaveGame.SavePrefs();
-			// The checkpoint is a copy of the save file that SavePrefs has just written, named
-			// with the mission's suffix.
+			GhettoPrefs.Save();
+			// The checkpoint is a copy of the save file that SavePrefs has just filled and Save
+			// written, named with the mission's suffix.
 			string st = GhettoPrefs.Filename() + "." + mission.saveCheckpointFilename;
 			if (System.IO.File.Exists(st))
 			{

@@ -18,7 +18,9 @@ public class MissionTests
 		Assert.Contains("Button: Objective Scrap Run (Completed): Hand the scrap in at Deep Forward A.", screens[1]);
 		Assert.Contains("Button: Objective Scrap Run (Part 2) (InProgress, 2:00 left): Data Core: 1/2", screens[2]);
 		Assert.DoesNotContain("Mission offer Scrap Run", screens[2]);
-		Assert.True(File.Exists(Path.Combine(dir, "Player-BBQ.txt.scrap")));
+		string checkpoint = File.ReadAllText(Path.Combine(dir, "Player-BBQ.txt.Tier_00"));
+		Assert.Contains("i\tcurrency.Trade\t500", checkpoint);
+		Assert.Contains("s\tmissions.0.name\tScrap Run", checkpoint);
 		Assert.Contains("Button: Use Bomb", screens[3]);
 		foreach (string reward in new[] { "500 Credits", "Experience: 22", "HumanResearch: 5", "MineralResource: 20", "SpecPoint: 1", "SkillPoint: 1" })
 			Assert.Contains("Label: " + reward + "\n", screens[4]);
