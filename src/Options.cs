@@ -118,7 +118,17 @@ public class Options : MonoBehaviour
 		cloudEnabledForAccount = SteamManager.Initialized && SteamRemoteStorage.IsCloudEnabledForAccount();
 		cloudEnabledForApplication = SteamManager.Initialized && SteamRemoteStorage.IsCloudEnabledForApp();
 		Settings(Pass.Load);
+		Zigfrak.fullscreenRes = Size(Zigfrak.fullscreenWidthKey, Zigfrak.fullscreenHeightKey);
+		Zigfrak.windowedRes = Size(Zigfrak.windowedWidthKey, Zigfrak.windowedHeightKey);
 		Zigfrak.UpdateScaledScreenSize();
+	}
+
+	/// <summary>
+	/// The screen size kept under the two keys, or the current one where a key is missing.
+	/// </summary>
+	private Resolution Size(string widthKey, string heightKey)
+	{
+		return new Resolution { width = prefs.HasKey(widthKey) ? prefs.GetInt(widthKey) : Screen.width, height = prefs.HasKey(heightKey) ? prefs.GetInt(heightKey) : Screen.height };
 	}
 
 	/// <summary>

@@ -64,6 +64,17 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void FullscreenIsRestoredAfterARestart()
+	{
+		string dir = NewDataFolder();
+		Play(NewGame + "key Insert\nframes 2\n", dir);
+		string screen = Play("frames 120\nscreen\n", dir);
+		Assert.Contains("Resume Game", screen);
+		Assert.DoesNotContain("zoomTexture", screen);
+		Assert.Contains("b\tfullscreen\tTrue", Read(dir, "Options-BBQ.txt"));
+	}
+
+	[Fact]
 	public void AKeyBoundInTheOptionsIsSavedAndDrivesItsCommandInTheGalaxy()
 	{
 		string dir = NewDataFolder();

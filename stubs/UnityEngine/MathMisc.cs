@@ -163,8 +163,8 @@ namespace UnityEngine
 
 	public struct Resolution
 	{
-		public int width { get; }
-		public int height { get; }
+		public int width { get; set; }
+		public int height { get; set; }
 	}
 
 	public struct ContactPoint
