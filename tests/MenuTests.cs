@@ -64,6 +64,17 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void FullscreenIsRestoredAfterARestart()
+	{
+		string dir = NewDataFolder();
+		Play(NewGame + "key Insert\nframes 2\n", dir);
+		string screen = Play("frames 120\nscreen\n", dir);
+		Assert.Contains("Resume Game", screen);
+		Assert.DoesNotContain("zoomTexture", screen);
+		Assert.Contains("b\tfullscreen\tTrue", Read(dir, "Options-BBQ.txt"));
+	}
+
+	[Fact]
 	public void AKeyBoundInTheOptionsIsSavedAndDrivesItsCommandInTheGalaxy()
 	{
 		string dir = NewDataFolder();
@@ -80,13 +91,14 @@ public class MenuTests
 	public void OldPrefsAreMigratedOnce()
 	{
 		string dir = NewDataFolder();
-		Write(dir, "PlayerPrefs.txt", "player.0.shipyard.0\ts\tScout", "player.0.name\ts\tIceman", "player.0.metric.Level\ti\t7", "showDrones\ti\t0");
+		Write(dir, "PlayerPrefs.txt", "player.0.shipyard.0\ts\tScout", "player.0.name\ts\tIceman", "player.0.metric.Level\ti\t7", "showDrones\ti\t0", "keybind.commandKeys.Map\ti\t107");
 		Write(dir, "Player.txt", "s\tbank.0.name\tDuct Tape");
 		Write(dir, "Keybinds.txt", "i\tkeybind.keys.ForwardVector\t264", "i\tkeybind.commandKeys.Pause\t59");
 		string screen = Play("frames 120\nscreen\nclick Game Options\nframes 2\nscreen\n", dir);
 		Assert.Contains("Button: >> Resume Game <<", screen);
 		Assert.Contains("Toggle [ ]: Show drones", screen);
 		Assert.Contains("Button: Pause: Semicolon", screen);
+		Assert.Contains("Button: Map: K", screen);
 		Assert.Contains("s\tname\tIceman", Read(dir, "Player-BBQ.txt"));
 		Assert.Contains("i\tmetric.Level\t7", Read(dir, "Player-BBQ.txt"));
 		Assert.Contains("s\tbank.0.name\tDuct Tape", Read(dir, "Shared-BBQ.txt"));
@@ -106,9 +118,10 @@ public class MenuTests
 		Assert.DoesNotContain("zigfrak.hash", Read(dir, "PlayerPrefs.txt"));
 		foreach (string build in new[] { "Steam", "Demo" })
 		{
-			screen = Play("frames 120\nscreen\n", null, ("GAME_DISTRIBUTOR", build));
+			Write(dir = NewDataFolder(), "Player-BBQ.txt", "s\tname\tMaverick", "s\tlocation\tDeep Forward A");
+			screen = Play("frames 120\nkey DownArrow\nkey UpArrow\nkey Return\nframes 600\nscreen\n", dir, ("GAME_DISTRIBUTOR", build));
 			Assert.Contains("Box: Failed to load Steam...", screen);
-			Assert.DoesNotContain("Main Menu", screen);
+			Assert.DoesNotContain("Deep Forward A", screen);
 		}
 	}
 
