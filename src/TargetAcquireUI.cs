@@ -715,6 +715,8 @@ public class TargetAcquireUI : MonoBehaviour {
 		Color color = info.color;
 		
 		GUI.color = color;
+		if (thisTA)
+			AddCompassMarker (thisTransform);
 		
 		Vector3 screenPos = info.screenPos;
 		int x = info.x;

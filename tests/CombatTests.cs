@@ -52,6 +52,21 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void TheCompassDrawsItsHeadingStrips()
+	{
+		Assert.Matches("Texture: horizontalTexture(Inverted)?\nTexture: sideArrow\nTexture: verticalTexture(Inverted)?\n", Play(NewGame + "screen\n"));
+	}
+
+	[Fact]
+	public void TheTargetedHostileGetsAMarkerOnTheCompass()
+	{
+		string[] s = Screens(Play(NewGame + "screen\nwait 55\nscreen\n"));
+		Assert.Contains("Label: Raider\nLabel: d: ", s[1]);
+		int Markers(string x) => Regex.Matches(x, "Texture: horizontalMarker\nTexture: verticalMarker\n").Count;
+		Assert.True(Markers(s[1]) > Markers(s[0]), s[1]);
+	}
+
+	[Fact]
 	public void WeaponsAutofireInSiegeModeFireWithTheKeyAndRunOutOfAmmo()
 	{
 		string dir = Pilot("i\tammo.Pulse\t12");

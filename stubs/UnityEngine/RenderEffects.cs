@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.ParticleSystem, ParticleEmitter, Light, Graphics and Gizmos: data only,
-// the settings are kept and nothing is drawn.
+// the settings are kept and nothing is drawn, but for Graphics.DrawTexture, recorded on the text screen as GUI.DrawTexture is.
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
@@ -27,8 +27,8 @@ namespace UnityEngine
 
 	public class Graphics
 	{
-		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
-		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color) { }
+		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { GUI.DrawTexture(screenRect, texture); }
+		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color) { GUI.DrawTexture(screenRect, texture); }
 	}
 
 	public class Gizmos
