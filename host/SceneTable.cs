@@ -112,6 +112,10 @@ public static class SceneTable
 		foreach (Type effect in new[] { typeof(BlurEffect), typeof(oatHDR), typeof(MotionBlur), typeof(BloomAndFlares), typeof(HighlightingSystem.HighlightingBlitter) }) camObj.AddComponent(effect);
 		var grid = Obj("Tactical Grid", rig.transform);
 		grid.SetActive(false);
+		// The zoom camera turns from the rig towards a unit near it, not the player's ship (named after the pilot, CombatUnit.TakeControl).
+		var zoomCam = Obj("Zoom Camera", rig.transform);
+		zoomCam.AddComponent<Camera>().enabled = false;
+		zoomCam.AddComponent<ZoomWithTarget>().ignoreTargetName = Zigfrak.playerName;
 		var actionCam = Obj("Action Camera");
 		actionCam.SetActive(false);
 		Camera systemCam = Obj("System Camera").AddComponent<Camera>(), galaxyCam = Obj("Galaxy Camera").AddComponent<Camera>(), transitionCam = Obj("Transition Camera").AddComponent<Camera>();
