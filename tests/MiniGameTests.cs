@@ -148,22 +148,27 @@ public class MiniGameTests
 	}
 
 	[Fact]
-	public void MusicalMemoryReplaysAfterAWrongPressAndRewardsTheSixthRound()
+	public void MusicalMemoryIsWonByTheNotesHeardAndReplaysAfterAWrongPress()
 	{
 		using var game = new Session("Musical Memory", "Texture: Grid");
-		var notes = new List<int>();
-		int wrong = 0;
-		for (int round = 1; round <= 6; round++)
-			for (int guess = 0; notes.Count < round; guess++)
-			{
-				Assert.True(guess < 9);
-				List<string> s = game.Until("frames 1", x => x.Contains("Label: Turn: Maverick") && x.Contains("Label: Round: " + round));
-				foreach (int n in notes.Append(guess)) s = game.Screen(Click(s, s.IndexOf("Texture: Grid") + 1 + n) + "frames 1");
-				s = game.Until("frames 1", x => x.Contains("Label: Turn: Organ"));
-				if (s.Contains("Label: Round: " + (round + 1))) notes.Add(guess);
-				else { wrong++; Assert.Contains("Label: Try again!", s); }
-			}
-		Assert.True(wrong > 0);
+		bool missed = false;
+		List<string> s = game.Screen("frames 1");
+		for (int round = 1; round <= 6;)
+		{
+			// The organ plays the sequence so far; Note k is the kth square's note.
+			var notes = new List<int>();
+			for (; !s.Contains("Label: Turn: Maverick"); s = game.Screen("frames 1"))
+				notes.AddRange(s.Where(l => l.StartsWith("Sound: Note ")).Select(l => int.Parse(l.Substring(12)) - 1));
+			Assert.Equal(round, notes.Count);
+			// One wrong press, on purpose, in the first round.
+			if (!missed) notes[0] = (notes[0] + 1) % 9;
+			foreach (int n in notes) s = game.Screen(Click(s, s.IndexOf("Texture: Grid") + 1 + n) + "frames 1");
+			s = game.Until("frames 1", x => x.Contains("Label: Turn: Organ"), "frames 1");
+			Assert.Equal(missed, s.Contains("Label: Round: " + (round + 1)));
+			if (missed) round++;
+			else Assert.Contains("Label: Try again!", s);
+			missed = true;
+		}
 		Assert.True(Rewarded(game.Until("frames 1", Rewarded)));
 	}
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.AudioClip, AudioSource, AudioListener, AudioHighPassFilter, their enums and
-// UnityEngine.Audio.AudioMixerGroup: data only, nothing is heard; sources keep their settings and
-// whether they are playing.
+// UnityEngine.Audio.AudioMixerGroup: data only; sources keep their settings and whether they are
+// playing, and each clip played at a volume above zero shows on the text screen as a line "Sound: name".
 namespace UnityEngine
 {
 	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
@@ -25,11 +25,11 @@ namespace UnityEngine
 		/// <summary>From Play until Stop (a clip's length is not known).</summary>
 		public bool isPlaying { get { return playing; } }
 
-		public void Play() { playing = true; }
+		public void Play() { playing = true; Internal.TextScreen.Hear(clip, volume); }
 		public void Stop() { playing = false; }
 		/// <summary>A one-shot plays beside the source's clip and leaves isPlaying as it was.</summary>
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
+		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+		public void PlayOneShot(AudioClip clip, float volumeScale) { Internal.TextScreen.Hear(clip, volume * volumeScale); }
 	}
 
 	public class AudioListener : Behaviour

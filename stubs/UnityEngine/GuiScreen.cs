@@ -23,10 +23,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Internal
 {
-	/// <summary>The screen as text: one line per control drawn in a frame ("Kind: text"), and the pending click or typed text.</summary>
+	/// <summary>The screen as text: one line per control drawn in a frame ("Kind: text") then per clip played, and the pending click or typed text.</summary>
 	public static class TextScreen
 	{
-		static List<string> drawing = new List<string>();
+		static List<string> drawing = new List<string>(), heard = new List<string>();
 		static string click, typed;
 		static int skip = -1;
 
@@ -47,6 +47,8 @@ namespace UnityEngine.Internal
 				GUIText g = (GUIText)o;
 				if (g.enabled && g.gameObject.activeInHierarchy) Add("GUIText", g.text);
 			}
+			drawing.AddRange(heard);
+			heard.Clear();
 			Lines = drawing;
 			if (click != null) Console.Error.WriteLine("click: no control with text \"" + click + "\"");
 			if (typed != null) Console.Error.WriteLine("type: no text field drawn");
@@ -66,6 +68,9 @@ namespace UnityEngine.Internal
 		public static void Type(string t) { typed = t ?? ""; }
 
 		internal static void Add(string kind, string text) { drawing.Add(kind + ": " + text); }
+
+		/// <summary>A clip played since the last frame's screen, shown at the end of this one's.</summary>
+		internal static void Hear(AudioClip clip, float volume) { if (clip != null && volume > 0) heard.Add("Sound: " + clip.name); }
 
 		/// <summary>Whether a clickable control with this text takes the pending click; the mouse then hovers it.</summary>
 		internal static bool Hit(string text, string tooltip)
