@@ -591,16 +591,16 @@ public partial class ItemExporter : MonoBehaviour
 			// File.Exists is false for a directory, so CreateDirectory runs for every entry. It
 			// does nothing when the folder already exists, and it also creates the json folder
 			// above it.
-			if (!File.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "/json/" + item_.type))
+			if (!File.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create) + "/json/" + item_.type))
 			{
-				Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "/json/" + item_.type);
+				Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create) + "/json/" + item_.type);
 			}
 			
 			// CreateText overwrites, so two entries with the same type and escaped name leave only
 			// the last one on disk.
 			var filePath =
 			File.CreateText(
-				System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) +
+				System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create) +
 				"/json/" +
 				item_.type.ToString() +
 				"/" +
@@ -609,7 +609,7 @@ public partial class ItemExporter : MonoBehaviour
 			filePath.Write(objx);
 			filePath.Close();
 		}
-		var dataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+		var dataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create);
 		// The json folder exists only if the loop above wrote at least one entry. With no items,
 		// this call fails.
 		var file = File.CreateText(dataPath + "/json/Item.json");
@@ -665,7 +665,7 @@ public partial class ItemExporter : MonoBehaviour
 			else type.Add(obj);
 			ship.Add(obj);
 			
-			var data = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+			var data = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create);
 			var path = "Ship";
 			if (unit_.type.ToString() == "Station") path = "Station";
 			if (!File.Exists(data + "/json/" + path)) Directory.CreateDirectory(data + "/json/" + path);
@@ -682,7 +682,7 @@ public partial class ItemExporter : MonoBehaviour
 			filePath.Close();
 		}
 		
-		var dataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+		var dataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create);
 		
 		var file = File.CreateText(dataPath + "/json/Unit.json");
 		var @object = new JSONObject();

@@ -22,9 +22,10 @@ public class ToolTests
 	[Fact]
 	public void ItemExporterAddedInTheGameWritesTheItemsAndUnitsAsJson()
 	{
-		string config = HostTests.NewDataFolder();
-		HostTests.Play(HostTests.NewGame + "add ItemExporter\n", null, ("XDG_CONFIG_HOME", config));
-		string json = Path.Combine(config, "json");
+		// A fresh home: the application data folder (~/.config) does not exist yet.
+		string home = HostTests.NewDataFolder();
+		HostTests.Play(HostTests.NewGame + "add ItemExporter\n", null, ("HOME", home), ("XDG_CONFIG_HOME", ""));
+		string json = Path.Combine(home, ".config", "json");
 		JsonElement Data(string file) => JsonDocument.Parse(File.ReadAllText(Path.Combine(json, file))).RootElement.GetProperty("aaData");
 		var items = Data("Item.json").EnumerateArray().Select(i => i.GetProperty("name").GetString()).ToList();
 		foreach (string name in Directory.GetFiles(Path.Combine(Loop.ResourcesDir, "items"), "*.json").Select(Path.GetFileNameWithoutExtension))
