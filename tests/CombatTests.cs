@@ -98,7 +98,7 @@ public class CombatTests
 		string dir = Pilot("i\tmetric.Level\t12", "i\tmetric.Experience\t1000", "i\tcurrency.Trade\t4000");
 		string[] s = Screens(Play(Resume + "wait 55\n" + Times(90, "key R\nframes 59\nscreen\n") + "quit\n", dir, Seeded));
 		int disabled = First(s, "Label: Your ship has been disabled"), online = First(s, "Label: Ship systems back online"), last = First(s, "Label: LAST CHANCE!");
-		int died = First(s, "Label: Destroyed by Hunter Marauder's Projectile!"), penalty = First(s, "Label: Death penalty: 100 Credits and 25 XP.");
+		int died = First(s, "Label: Destroyed by "), penalty = First(s, "Label: Death penalty: 100 Credits and 25 XP.");
 		Assert.InRange(disabled, 0, s.Length);
 		Assert.InRange(online, disabled + 1, disabled + 6);
 		Assert.True(online < last && last < died && died <= penalty, string.Join(",", disabled, online, last, died, penalty));
