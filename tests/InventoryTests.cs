@@ -74,6 +74,13 @@ public class InventoryTests
 	}
 
 	[Fact]
+	public void UnequippedReactiveShieldStaysInTheHold()
+	{
+		string[] s = Screens(Docked + "click Sell Hyperdrive\nframes 1\nclick Buy Reactive Shield\nframes 1\nclick Equip Reactive Shield\nframes 1\nclick Unequip Reactive Shield\nframes 120\nscreen\n");
+		Assert.Contains("Button: Equip Reactive Shield", s[0]);
+	}
+
+	[Fact]
 	public void DockKeyAndContextKeyDockOpenTheVendorAndUndockCloseIt()
 	{
 		string[] s = Screens("key G\nwait 12\nscreen\nkey G\nframes 1\nkey G\nframes 1\nscreen\n");
