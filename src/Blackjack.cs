@@ -53,7 +53,7 @@ public class Blackjack : MonoBehaviour
 	
 	void _SlowUpdate ()
 	{
-		if (!item || item.owner != Zigfrak.player)
+		if (!item || item.owner != Zigfrak.player || round == maxRounds)
 			return;
 		
 		InventoryUI.drawingAlternateToolbar = true;

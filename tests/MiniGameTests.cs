@@ -81,6 +81,15 @@ public class MiniGameTests
 	}
 
 	[Fact]
+	public void BlackjackDealsNoHandAfterTheTenthAndRewardsOnce()
+	{
+		string hands = string.Concat(Enumerable.Repeat("click Stand\nwait 10\n", 14));
+		string s = HostTests.Play(HostTests.NewGame + "key F\nwait 12\nclick Buy Blackjack\nwait 3\n" + hands + "key I\nframes 2\nscreen\n");
+		Assert.Single(Regex.Matches(s, "Label: Bomb, level 1"));
+		Assert.DoesNotContain("Button: Stand", s);
+	}
+
+	[Fact]
 	public void CodebreakerScoresGuessesAndRewardsTheSixthCode()
 	{
 		using var game = new Session("Codebreaker", "Button: Enter");
