@@ -84,6 +84,7 @@ public class MissionItemSpawner : MonoBehaviour
 			return;
 
 		Item itemRef = Item.Spawn(spawnItem.name);
+		itemRef.persistent = false;
 
 		// If the inventory is full, added stays false, so a later add event retries the spawn.
 		if (inventory.AddItem(itemRef))

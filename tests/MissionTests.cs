@@ -29,6 +29,16 @@ public class MissionTests
 	}
 
 	[Fact]
+	public void ResumingDuringTheFollowUpLeavesOneDataCore()
+	{
+		string dir = HostTests.NewDataFolder();
+		HostTests.Play(Accepted + "click Hand in Scrap Run\nframes 2\nquit\n", dir);
+		string s = HostTests.Play("frames 120\nclick Resume Game\nframes 600\nkey I\nframes 2\nscreen\n", dir);
+		Assert.Single(System.Text.RegularExpressions.Regex.Matches(s, "Label: Data Core, level 1"));
+		Assert.Contains("Data Core: 1/2", s);
+	}
+
+	[Fact]
 	public void MissionSelectorOffersInSpaceWithTheTokensPutIn()
 	{
 		string screen = HostTests.Play(HostTests.NewGame + "wait 90\nscreen\n");
