@@ -115,6 +115,13 @@ public class EffectTests
 	}
 
 	[Fact]
+	public void ARemoteMineDroppedOnTheHostileAndDetonatedDamagesIt()
+	{
+		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F3\nframes 30\nkey F4\nframes 2\nwait 4\nscreen\n");
+		Assert.Matches(@"Label: \d+ \(Raider\)", s[0]);
+	}
+
+	[Fact]
 	public void TractorDropsTheCloakAndPullsLooseCargoBackAboardLeavingAMineWhereItWas()
 	{
 		string[] s = Bought(Buy("Gadget Crate"), "hold W\nwait 4\nrelease W\nwait 8\nkey I\nframes 1\nclick Jettison Ricochet Drive\nframes 1\nkey I\nwait 2\nkey F9\nframes 30\nscreen\nwait 5\nscreen\nkey F4\nframes 2\nscreen\n");
@@ -150,7 +157,8 @@ public class EffectTests
 		Assert.Contains(s, x => x.Contains("Label: Effect Ion Cannon 10s: +25% damage."));
 		Assert.Contains(s, x => x.Contains("Label: Raider Destroyed"));
 		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: Effect Hunter's Mark \d+s: Repairing damage to your "));
-		Assert.Matches("Label: Activated [2-9] remote bombs", s[12]);
+		// The kill leaves a proximity and a remote mine; the proximity mine's blast hits the remote one.
+		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: \d+ \(Remote Mine\(Clone\)\)"));
 	}
 
 	[Fact]
