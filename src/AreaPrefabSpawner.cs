@@ -353,9 +353,9 @@ public class AreaPrefabSpawner : MonoBehaviour
 					{
 						CombatUnit cu = t.gameObject.GetComponent<CombatUnit>();
 
-						// Combat units leave debris; anything else is removed without respawning.
+						// Combat units leave debris; anything else goes back to the Recycler for reuse.
 						if (cu == null)
-							Zigfrak.DestroyWithMethod(t.gameObject, DestroyMethod.DontRespawn);
+							Zigfrak.DestroyWithMethod(t.gameObject, DestroyMethod.RecycleObject);
 						else
 							Zigfrak.DestroyWithMethod(t.gameObject, DestroyMethod.Debris);
 						return true;
