@@ -69,6 +69,13 @@ public class GalaxyTests
 	}
 
 	[Fact]
+	public void AHostileNeighboursSkirmishFleetArrivesAtDeepForward()
+	{
+		string output = HostTests.Play(HostTests.NewGame + string.Concat(System.Linq.Enumerable.Repeat("wait 5\nscreen\n", 20)));
+		Assert.Matches("Label: (A Xenoid fleet|An Enforcer patrol) is closing in!", output);
+	}
+
+	[Fact]
 	public void HostilesArriveNearThePlayerWithTheIncomingAlertAndAreGoneOnAJump()
 	{
 		string[] s = Screens("key M\nframes 3\nclick Beta Station\nkey M\nwait 10\nkey J\nwait 70\nscreen\nkey Tab\nframes 3\nscreen\nkey M\nframes 3\nclick Homestead\nkey M\nkey J\nwait 1\nscreen\n");
