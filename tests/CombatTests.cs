@@ -37,7 +37,7 @@ public class CombatTests
 	public void TargetingLocksOnAndStepsThroughTheHostilesOnTheHud()
 	{
 		string[] s = Screens(Play("frames 120\nclick Game Options\nclick Require target lock\nclick Done\nclick New Game\ntype Maverick\nclick Commit\nclick Normal\nframes 600\n"
-			+ "wait 55\nscreen\nkey Tab\nframes 2\nscreen\nframes 60\nscreen\nkey BackQuote\nframes 2\nscreen\n"));
+			+ "wait 58\nscreen\nkey Tab\nframes 2\nscreen\nframes 60\nscreen\nkey BackQuote\nframes 2\nscreen\n"));
 		Assert.Contains("Label: Incoming ", s[0]);
 		Assert.Matches("Label: Raider\nLabel: d: 6\\.\\dK\nLabel: v: -?\\d+/s\nLabel: Lock: Acquired(\nLabel: .*)*\nLabel: L\\d+\n", s[0]);
 		foreach (string hud in new[] { "Label: tex\n", "Texture: upArrow", "Texture: sideArrow" }) Assert.Contains(hud, s[0]);

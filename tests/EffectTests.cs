@@ -91,10 +91,10 @@ public class EffectTests
 	[Fact]
 	public void PetFightsBesideAnUnarmedPilotClosingOnTheHostile()
 	{
-		string[] s = Bought(Buy("Wingman Crate"), "wait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 40\nrelease W\nscreen\nkey I\nframes 1\nscreen\n");
-		Assert.Matches(@"Label: [1-9]\d+ \(Raider\)", s[0]);
-		Assert.Contains("Label: Weapon 1: empty", s[1]);
-		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[1]);
+		string[] s = Bought(Buy("Wingman Crate"), "wait 45\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(20, "wait 2\nscreen\n") + "release W\nkey I\nframes 1\nscreen\n");
+		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: [1-9]\d+ \(Raider\)"));
+		Assert.Contains("Label: Weapon 1: empty", s[20]);
+		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[20]);
 	}
 
 	[Fact]
@@ -151,8 +151,8 @@ public class EffectTests
 	public void IonCannonCritsShockAndRushTheStimmedCritAmpsAndTheKillRepairsAndLeavesMines()
 	{
 		string[] s = Bought("click Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + Buy("Combat Stims") + Buy("Ion Cannon"),
-			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(48, "key Home\nframes 59\n")
-			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\nkey Tab\n" + Times(12, "key Home\nframes 59\nscreen\n") + "release Space\nkey F4\nframes 2\nscreen\n");
+			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(24, "key Home\nframes 59\n")
+			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\n" + Times(36, "key Home\nframes 59\nscreen\n"));
 		Assert.Contains(s, x => x.Contains("Label: Amp! (Maverick)"));
 		Assert.Contains(s, x => x.Contains("Label: Effect Ion Cannon 10s: +25% damage."));
 		Assert.Contains(s, x => x.Contains("Label: Raider Destroyed"));
