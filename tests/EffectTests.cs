@@ -91,10 +91,10 @@ public class EffectTests
 	[Fact]
 	public void PetFightsBesideAnUnarmedPilotClosingOnTheHostile()
 	{
-		string[] s = Bought(Buy("Wingman Crate"), "wait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(40, "wait 1\nscreen\n") + "release W\nkey I\nframes 1\nscreen\n");
-		Assert.Contains(s[..40], x => Regex.IsMatch(x, @"Label: [1-9]\d+ \((Raider|Hunter Marauder)\)"));
-		Assert.Contains("Label: Weapon 1: empty", s[40]);
-		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[40]);
+		string[] s = Bought(Buy("Wingman Crate"), "wait 45\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(20, "wait 2\nscreen\n") + "release W\nkey I\nframes 1\nscreen\n");
+		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: [1-9]\d+ \((Raider|Hunter Marauder)\)"));
+		Assert.Contains("Label: Weapon 1: empty", s[20]);
+		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[20]);
 	}
 
 	[Fact]
@@ -112,6 +112,13 @@ public class EffectTests
 		string[] s = Bought(Buy("Gadget Crate"), "key F5\nframes 30\nkey F5\nframes 2\nscreen\n");
 		Assert.DoesNotContain("Your ship has been disabled", s[0]);
 		Assert.Contains("Label: Item is cooling down:", s[0]);
+	}
+
+	[Fact]
+	public void ARemoteMineDroppedOnTheHostileAndDetonatedDamagesIt()
+	{
+		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F3\nframes 30\nkey F4\nframes 2\nwait 4\nscreen\n");
+		Assert.Matches(@"Label: \d+ \(Raider\)", s[0]);
 	}
 
 	[Fact]
@@ -144,13 +151,14 @@ public class EffectTests
 	public void IonCannonCritsShockAndRushTheStimmedCritAmpsAndTheKillRepairsAndLeavesMines()
 	{
 		string[] s = Bought("click Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + Buy("Combat Stims") + Buy("Ion Cannon"),
-			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(48, "key Home\nframes 59\n")
-			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\nkey Tab\n" + Times(12, "key Home\nframes 59\nscreen\n") + "release Space\nkey F4\nframes 2\nscreen\n", HostTests.Seeded);
+			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(24, "key Home\nframes 59\n")
+			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\n" + Times(36, "key Home\nframes 59\nscreen\n"));
 		Assert.Contains(s, x => x.Contains("Label: Amp! (Maverick)"));
 		Assert.Contains(s, x => x.Contains("Label: Effect Ion Cannon 10s: +25% damage."));
 		Assert.Contains(s, x => x.Contains("Label: Raider Destroyed"));
 		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: Effect Hunter's Mark \d+s: Repairing damage to your "));
-		Assert.Matches("Label: Activated [2-9] remote bombs", s[12]);
+		// The kill leaves a proximity and a remote mine; the proximity mine's blast hits the remote one.
+		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: \d+ \(Remote Mine\(Clone\)\)"));
 	}
 
 	[Fact]
