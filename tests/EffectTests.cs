@@ -72,7 +72,7 @@ public class EffectTests
 	[Fact]
 	public void MassInfectionTurnsEveryXenoidShipSymbioid()
 	{
-		string[] s = Bought(Buy("Gadget Crate"), "wait 40\nkey I\nframes 1\nclick Use Infection Vial\nframes 1\nkey I\nwait 4\nscreen\n");
+		string[] s = Bought(Buy("Gadget Crate"), "wait 40\nkey I\nframes 1\nclick Use Infection Vial\nframes 1\nkey I\nwait 4\nscreen\n", HostTests.Seeded);
 		Assert.Contains("Label: Raider becomes infected by\nLabel:  [\nButton: Symbioid Virus", s[0]);
 		Assert.Contains("Label: Hunter Marauder becomes infected by", s[0]);
 		Assert.Contains("Label: Infected Raider\n", s[0]);
@@ -91,7 +91,7 @@ public class EffectTests
 	[Fact]
 	public void PetFightsBesideAnUnarmedPilotClosingOnTheHostile()
 	{
-		string[] s = Bought(Buy("Wingman Crate"), "wait 45\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(20, "wait 2\nscreen\n") + "release W\nkey I\nframes 1\nscreen\n");
+		string[] s = Bought(Buy("Wingman Crate"), "wait 45\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(20, "wait 2\nscreen\n") + "release W\nkey I\nframes 1\nscreen\n", HostTests.Seeded);
 		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: [1-9]\d+ \((Raider|Hunter Marauder)\)"));
 		Assert.Contains("Label: Weapon 1: empty", s[20]);
 		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[20]);
@@ -152,7 +152,7 @@ public class EffectTests
 	{
 		string[] s = Bought("click Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + Buy("Combat Stims") + Buy("Ion Cannon"),
 			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(24, "key Home\nframes 59\n")
-			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\n" + Times(36, "key Home\nframes 59\nscreen\n"));
+			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\n" + Times(36, "key Home\nframes 59\nscreen\n"), HostTests.Seeded);
 		Assert.Contains(s, x => x.Contains("Label: Amp! (Maverick)"));
 		Assert.Contains(s, x => x.Contains("Label: Effect Ion Cannon 10s: +25% damage."));
 		Assert.Contains(s, x => x.Contains("Label: Raider Destroyed"));

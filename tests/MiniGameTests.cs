@@ -43,8 +43,9 @@ public class MiniGameTests
 		for (int round = 1; round <= 10; round++)
 		{
 			List<string> s = game.Until("frames 1", x => x.Contains("Button: Stand"));
-			s = game.Until(Click(s, "Button: Stand"), x => !x.Any(l => l.StartsWith("Label: Turn:")));
-			s = game.Screen("frames 35");
+			// The board is not drawn while the pool of units refills; the hand is read where it is.
+			s = game.Until(Click(s, "Button: Stand"), x => !x.Any(l => l.StartsWith("Label: Turn:")) && x.Contains("Label: Break Limit: 13"));
+			s = game.Until("frames 35", x => x.Contains("Label: Break Limit: 13"), "frames 5");
 			List<string> cards = s.Where(l => l.StartsWith("Label: ") && ranks.Contains(l.Substring(7))).Select(l => l.Substring(7)).ToList();
 			int player = Value(cards.Take(1)), dealer = Value(cards.Skip(1));
 			bool playerWins = dealer != 13 && (dealer > 13 || player > dealer);
