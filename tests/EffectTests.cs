@@ -202,6 +202,26 @@ public class EffectTests
 		Assert.Equal(1.2f, unit.td.DamageModifier(DamageType.Thermal), 3);
 		Assert.Equal(1f, unit.td.CritChanceModifier(DamageType.Kinetic), 3);
 	}
+
+	[Fact]
+	public void PrototypesPootAnAmmoCacheCallAWeaponBoostHatchAnOrbAndRushOnALock()
+	{
+		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 9\nscreen\n");
+		Assert.Contains("Label: Effect Ammo Cache 8s: Regenerating around 50 Pulse ammo every 1.0 seconds.", s[0]);
+		Assert.Matches(@"Label: Effect Overcharge \ds: Double weapon damage.", s[0]);
+		Assert.Contains("Label: The orb hums...", s[1]);
+		Assert.Contains("Label: \"Fortune favours the bold.\"", s[2]);
+		Assert.Contains("Button: F6 Shield Cell x3", s[2]);
+		Assert.Matches(@"Label: Effect Sharpshooter \ds: \+25% damage.", s[3]);
+	}
+
+	[Fact]
+	public void ThreeStimsBringTheLastChanceScreenAndABoughtHullJoinsTheShipyard()
+	{
+		Assert.Contains("Label: Added Corvette to shipyard\nLabel: Switching to Corvette...", HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\nclick Buy Corvette Hull\nframes 200\nscreen\n"));
+		string[] s = Bought(Buy("Combat Stims"), "key F3\nwait 3\nkey F3\nwait 3\nkey F3\nwait 20\nscreen\n");
+		Assert.Contains("Label: Last Chance!\nLabel: Your ship is badly damaged.", s[0]);
+	}
 }
 
 /// <summary>The rules the effect components rest on, run on units made here (no frames run).</summary>
