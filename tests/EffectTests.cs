@@ -204,15 +204,18 @@ public class EffectTests
 	}
 
 	[Fact]
-	public void PrototypesPootAnAmmoCacheCallAWeaponBoostHatchAnOrbAndRushOnALock()
+	public void PrototypesPootAnAmmoCacheCallAWeaponBoostHatchAnOrbRushOnALockThrowTheTargetAndClearTheCooldown()
 	{
-		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 9\nscreen\n");
+		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\nkey F6\nframes 30\nscreen\nkey F5\nframes 30\nscreen\n");
 		Assert.Contains("Label: Effect Ammo Cache 8s: Regenerating around 50 Pulse ammo every 1.0 seconds.", s[0]);
 		Assert.Matches(@"Label: Effect Overcharge \ds: Double weapon damage.", s[0]);
 		Assert.Contains("Label: The orb hums...", s[1]);
 		Assert.Contains("Label: \"Fortune favours the bold.\"", s[2]);
-		Assert.Contains("Button: F6 Shield Cell x3", s[2]);
+		Assert.Contains("Button: F7 Shield Cell x3", s[2]);
 		Assert.Matches(@"Label: Effect Sharpshooter \ds: \+25% damage.", s[3]);
+		Assert.Matches(@"Label: v: -\d+\.\dK/s", s[4]);
+		Assert.Contains("Label: Effect Cooldown: Repulsor 30s", s[4]);
+		Assert.DoesNotContain("Effect Cooldown: Repulsor", s[5]);
 	}
 
 	[Fact]
