@@ -176,6 +176,29 @@ public class EffectTests
 			Assert.Matches(@"Label: Effect Symbiotic Healing \d+s: Bending Infected Rogue Corvette to your will", s);
 		}
 	}
+
+	[Fact]
+	public void PrototypesPootAnAmmoCacheCallAWeaponBoostHatchAnOrbRushOnALockThrowTheTargetAndClearTheCooldown()
+	{
+		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\nkey F6\nframes 30\nscreen\nkey F5\nframes 30\nscreen\n");
+		Assert.Contains("Label: Effect Ammo Cache 8s: Regenerating around 50 Pulse ammo every 1.0 seconds.", s[0]);
+		Assert.Matches(@"Label: Effect Overcharge \ds: Double weapon damage.", s[0]);
+		Assert.Contains("Label: The orb hums...", s[1]);
+		Assert.Contains("Label: \"Fortune favours the bold.\"", s[2]);
+		Assert.Contains("Button: F7 Shield Cell x3", s[2]);
+		Assert.Matches(@"Label: Effect Sharpshooter \ds: \+25% damage.", s[3]);
+		Assert.Matches(@"Label: v: -\d+\.\dK/s", s[4]);
+		Assert.Contains("Label: Effect Cooldown: Repulsor 30s", s[4]);
+		Assert.DoesNotContain("Effect Cooldown: Repulsor", s[5]);
+	}
+
+	[Fact]
+	public void ThreeStimsBringTheLastChanceScreenAndABoughtHullJoinsTheShipyard()
+	{
+		Assert.Contains("Label: Added Corvette to shipyard\nLabel: Switching to Corvette...", HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\nclick Buy Corvette Hull\nframes 200\nscreen\n"));
+		string[] s = Bought(Buy("Combat Stims"), "key F3\nwait 3\nkey F3\nwait 3\nkey F3\nwait 20\nscreen\n");
+		Assert.Contains("Label: Last Chance!\nLabel: Your ship is badly damaged.", s[0]);
+	}
 }
 
 /// <summary>The rules the effect components rest on, run on units made here (no frames run).</summary>
