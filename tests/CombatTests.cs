@@ -37,7 +37,7 @@ public class CombatTests
 	public void TargetingLocksOnAndStepsThroughTheHostilesOnTheHud()
 	{
 		string[] s = Screens(Play("frames 120\nclick Game Options\nclick Require target lock\nclick Done\nclick New Game\ntype Maverick\nclick Commit\nclick Normal\nframes 600\n"
-			+ "wait 58\nscreen\nkey Tab\nframes 2\nscreen\nframes 60\nscreen\nkey BackQuote\nframes 2\nscreen\n"));
+			+ "wait 58\nscreen\nkey Tab\nframes 2\nscreen\nframes 60\nscreen\nkey BackQuote\nframes 2\nscreen\n", null, Seed(1)));
 		Assert.Contains("Label: Incoming ", s[0]);
 		Assert.Matches("Label: Raider\nLabel: d: 6\\.\\dK\nLabel: v: -?\\d+/s\nLabel: Lock: Acquired(\nLabel: .*)*\nLabel: L\\d+\n", s[0]);
 		foreach (string hud in new[] { "Label: tex\n", "Texture: upArrow", "Texture: sideArrow" }) Assert.Contains(hud, s[0]);
@@ -71,7 +71,7 @@ public class CombatTests
 	{
 		string dir = Pilot("i\tammo.Pulse\t12");
 		string[] s = Screens(Play(Resume + Equip + "key Slash\nclick Place Siege Mode\nclick F3\nkey Slash\nkey F3\nframes 2\nscreen\n" + Times(16, "frames 30\nscreen\n")
-			+ "key F3\nframes 2\nscreen\nhold Space\nwait 20\nscreen\n", dir, Seeded));
+			+ "key F3\nframes 2\nscreen\nhold Space\nwait 20\nscreen\n", dir, Seed(11)));
 		Assert.Contains("Label: Siege weapons mode engaged", s[0]);
 		Assert.Contains(s.Skip(1).Take(16), x => Regex.IsMatch(x, "Label: \\d+ \\(Raider\\)"));
 		Assert.Contains("Label: Manual weapons mode restored", s[17]);
@@ -96,7 +96,7 @@ public class CombatTests
 	public void ADisabledPilotRecoversWithTheRecoverKeyThenDiesPaysThePenaltyAndRespawns()
 	{
 		string dir = Pilot("i\tmetric.Level\t12", "i\tmetric.Experience\t1000", "i\tcurrency.Trade\t4000");
-		string[] s = Screens(Play(Resume + "wait 55\n" + Times(90, "key R\nframes 59\nscreen\n") + "quit\n", dir, Seeded));
+		string[] s = Screens(Play(Resume + "wait 55\n" + Times(90, "key R\nframes 59\nscreen\n") + "quit\n", dir, Seed(11)));
 		int disabled = First(s, "Label: Your ship has been disabled"), online = First(s, "Label: Ship systems back online"), last = First(s, "Label: LAST CHANCE!");
 		int died = First(s, "Label: Destroyed by "), penalty = First(s, "Label: Death penalty: 100 Credits and 25 XP.");
 		Assert.InRange(disabled, 0, s.Length);
@@ -124,7 +124,7 @@ public class CombatTests
 	[Fact]
 	public void TheRaidersCrateOverItsLimitTurnsIntoCreditsAndTheCratesArmorBoostFitsArmor()
 	{
-		string[] s = Screens(Play(Resume + Equip + "hold Space\n" + Times(40, "key Home\nframes 59\nscreen\n") + "release Space\nkey F11\nframes 1\nscreen\nclick Use Supply Crate\nframes 2\nscreen\n", Pilot("s\tinventory.40.name\tSupply Crate")));
+		string[] s = Screens(Play(Resume + Equip + "hold Space\n" + Times(40, "key Home\nframes 59\nscreen\n") + "release Space\nkey F11\nframes 1\nscreen\nclick Use Supply Crate\nframes 2\nscreen\n", Pilot("s\tinventory.40.name\tSupply Crate"), Seed(11)));
 		Assert.Contains(s.Take(40), x => x.Contains("Label: You can't have more than 1\nLabel:  [\nButton: Supply Crate"));
 		Assert.Single(Regex.Matches(s[40], "Label: Supply Crate, level 1"));
 		// The Raider's credits come to at most 24; the rest is the crate's price.

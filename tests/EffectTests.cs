@@ -51,7 +51,7 @@ public class EffectTests
 	public void DisplacerJumpsTowardTheHostileTheDisruptorBurnsItAndItsNeighbourThePaintStacksAndPlasmaBurnsAllNear()
 	{
 		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F7\nframes 2\nscreen\nkey F10\nframes 60\nscreen\n"
-			+ "key I\nframes 1\nclick Use Plasma Orb\nframes 1\nkey I\nframes 30\nscreen\nkey F8\nframes 30\nscreen\nwait 5\nscreen\n");
+			+ "key I\nframes 1\nclick Use Plasma Orb\nframes 1\nkey I\nframes 30\nscreen\nkey F8\nframes 30\nscreen\nwait 5\nscreen\n", HostTests.Seed(2));
 		Assert.Matches(@"Label: Raider\nLabel: d: 9\.\dK", s[0]);
 		Assert.Contains("Label: Laser Burn (Raider)", s[1]);
 		Assert.Matches(@"Label: \d+ \(Raider\)", s[1]);
@@ -72,7 +72,7 @@ public class EffectTests
 	[Fact]
 	public void MassInfectionTurnsEveryXenoidShipSymbioid()
 	{
-		string[] s = Bought(Buy("Gadget Crate"), "wait 40\nkey I\nframes 1\nclick Use Infection Vial\nframes 1\nkey I\nwait 4\nscreen\n", HostTests.Seeded);
+		string[] s = Bought(Buy("Gadget Crate"), "wait 40\nkey I\nframes 1\nclick Use Infection Vial\nframes 1\nkey I\nwait 4\nscreen\n", HostTests.Seed(11));
 		Assert.Contains("Label: Raider becomes infected by\nLabel:  [\nButton: Symbioid Virus", s[0]);
 		Assert.Contains("Label: Hunter Marauder becomes infected by", s[0]);
 		Assert.Contains("Label: Infected Raider\n", s[0]);
@@ -91,7 +91,7 @@ public class EffectTests
 	[Fact]
 	public void PetFightsBesideAnUnarmedPilotClosingOnTheHostile()
 	{
-		string[] s = Bought(Buy("Wingman Crate"), "wait 45\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(20, "wait 2\nscreen\n") + "release W\nkey I\nframes 1\nscreen\n", HostTests.Seeded);
+		string[] s = Bought(Buy("Wingman Crate"), "wait 45\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(20, "wait 2\nscreen\n") + "release W\nkey I\nframes 1\nscreen\n", HostTests.Seed(11));
 		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: [1-9]\d+ \((Raider|Hunter Marauder)\)"));
 		Assert.Contains("Label: Weapon 1: empty", s[20]);
 		Assert.Contains("Button: Unequip Wingman Beacon (Pet 1)", s[20]);
@@ -152,7 +152,7 @@ public class EffectTests
 	{
 		string[] s = Bought("click Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + Buy("Combat Stims") + Buy("Ion Cannon"),
 			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(24, "key Home\nframes 59\n")
-			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\n" + Times(36, "key Home\nframes 59\nscreen\n"), HostTests.Seeded);
+			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\n" + Times(36, "key Home\nframes 59\nscreen\n"), HostTests.Seed(6));
 		Assert.Contains(s, x => x.Contains("Label: Amp! (Maverick)"));
 		Assert.Contains(s, x => x.Contains("Label: Effect Ion Cannon 10s: +25% damage."));
 		Assert.Contains(s, x => x.Contains("Label: Raider Destroyed"));

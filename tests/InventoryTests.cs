@@ -117,8 +117,8 @@ public class InventoryTests
 		// The fight plays the same each time with one seed: a first run finds the second the Raider falls, in which its wreck is left under the crosshair.
 		const string Fight = "key F11\nclick Equip Pulse Cannon\nclick Port 1\nkey F11\nwait 55\nhold Space\n";
 		Func<int, string> seconds = n => string.Concat(Enumerable.Repeat("key Home\nframes 59\nscreen\n", n));
-		int kill = Array.FindIndex(Screens(Fight + seconds(40), null, Seeded), x => x.Contains("Label: Raider Destroyed"));
-		string[] s = Screens(Fight + seconds(kill + 1) + "key F\nframes 2\nscreen\nwait 2\nscreen\n", null, Seeded).Skip(kill).ToArray();
+		int kill = Array.FindIndex(Screens(Fight + seconds(40), null, Seed(11)), x => x.Contains("Label: Raider Destroyed"));
+		string[] s = Screens(Fight + seconds(kill + 1) + "key F\nframes 2\nscreen\nwait 2\nscreen\n", null, Seed(11)).Skip(kill).ToArray();
 		Assert.Contains("Label: Wrecked Raider\n[Click to Salvage]", s[0]);
 		Assert.Contains("Label: «F» \nLabel: Salvage\n", s[0]);
 		Assert.Contains("Label: Wrecked Raider: Salvaging...", s[1]);
