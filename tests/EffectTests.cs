@@ -193,6 +193,20 @@ public class EffectTests
 	}
 
 	[Fact]
+	public void KinshipCountsFreerunnersOnTheActionSkillTheSafetyPinGoesWithAnItemAndTheTruceFlagWithCombat()
+	{
+		string[] s = HostTests.Play(HostTests.NewGame + "key F\nwait 20\nclick Mission offer Scrap Run\nframes 1\nclick Accept Scrap Run\nframes 1\nclick Hand in Scrap Run\nframes 2\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n"
+			+ Buy("Prototype Crate") + "key I\nframes 1\nkey K\nframes 2\nclick Spec Specialist\nframes 2\nclick Learn Specialist None\nframes 2\nclick Close specs\nframes 2\nscreen\nkey V\nframes 30\nkey G\nwait 6\nkey F3\nframes 30\nscreen\n"
+			+ "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\n").Split("--\n");
+		Assert.DoesNotContain("Kinship", s[0]);
+		Assert.Contains("Label: Effect Safety Pin: Pulled by the first item you use.", s[0]);
+		Assert.Matches(@"Label: Effect Kinship x[1-9]: \+5% damage per Freerunner ship", s[1]);
+		Assert.DoesNotContain("Safety Pin", s[1]);
+		Assert.Contains("Label: Effect Truce Flag: Furled when combat starts.", s[1]);
+		Assert.DoesNotContain("Truce Flag", s[2]);
+	}
+
+	[Fact]
 	public void ThreeStimsBringTheLastChanceScreenAndABoughtHullJoinsTheShipyard()
 	{
 		Assert.Contains("Label: Added Corvette to shipyard\nLabel: Switching to Corvette...", HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\nclick Buy Corvette Hull\nframes 200\nscreen\n"));
