@@ -207,6 +207,13 @@ public class EffectTests
 	}
 
 	[Fact]
+	public void AFissionDrivesWakeBurnsTheHostilesItRushesPast()
+	{
+		string s = Bought(Buy("Fission Crate"), "screen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold LeftShift\nwait 6\nscreen\n", HostTests.Seeded)[1];
+		Assert.Matches(@"Label: \d+ \((Elite |Hunter )?(Raider|Marauder)\)", s);
+	}
+
+	[Fact]
 	public void ThreeStimsBringTheLastChanceScreenAndABoughtHullJoinsTheShipyard()
 	{
 		Assert.Contains("Label: Added Corvette to shipyard\nLabel: Switching to Corvette...", HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\nclick Buy Corvette Hull\nframes 200\nscreen\n"));
