@@ -214,6 +214,13 @@ public class EffectTests
 	}
 
 	[Fact]
+	public void AFlakRocketBurstsOnItsFuseAndHurtsAllNear()
+	{
+		string[] s = Bought(Buy("Flak Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(40, "key Home\nframes 59\nscreen\n"), HostTests.Seeded);
+		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: [12]\d\d \((Elite |Hunter )?(Raider|Marauder)\)"));
+	}
+
+	[Fact]
 	public void ThreeStimsBringTheLastChanceScreenAndABoughtHullJoinsTheShipyard()
 	{
 		Assert.Contains("Label: Added Corvette to shipyard\nLabel: Switching to Corvette...", HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\nclick Buy Corvette Hull\nframes 200\nscreen\n"));
