@@ -221,6 +221,13 @@ public class EffectTests
 	}
 
 	[Fact]
+	public void AnOrbSwarmCallsSeveralOrbsThatEachGiveAShieldCell()
+	{
+		string s = Bought(Buy("Orb Swarm"), "key F3\nframes 70\nwait 4\nkey I\nframes 2\nscreen\n")[0];
+		Assert.True(Regex.Matches(s, "Label: Shield Cell, level 1").Count >= 2, s);
+	}
+
+	[Fact]
 	public void ThreeStimsBringTheLastChanceScreenAndABoughtHullJoinsTheShipyard()
 	{
 		Assert.Contains("Label: Added Corvette to shipyard\nLabel: Switching to Corvette...", HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\nclick Buy Corvette Hull\nframes 200\nscreen\n"));
