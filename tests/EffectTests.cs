@@ -228,6 +228,14 @@ public class EffectTests
 	}
 
 	[Fact]
+	public void APocketSingularitySwallowsJettisonedCargoAndSpewsItOut()
+	{
+		string[] s = Bought(Buy("Flak Crate"), "key I\nframes 1\nclick Jettison Basic Shield\nframes 1\nkey I\nframes 5\nscreen\n" + Times(16, "wait 1\nscreen\n"));
+		Assert.Matches(@"Label: \S+ \(Basic Shield\)", s[0]);
+		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: \S+ \(Pocket Singularity\)"));
+	}
+
+	[Fact]
 	public void ThreeStimsBringTheLastChanceScreenAndABoughtHullJoinsTheShipyard()
 	{
 		Assert.Contains("Label: Added Corvette to shipyard\nLabel: Switching to Corvette...", HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\nclick Buy Corvette Hull\nframes 200\nscreen\n"));
