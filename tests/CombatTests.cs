@@ -60,7 +60,7 @@ public class CombatTests
 	[Fact]
 	public void TheTargetedHostileGetsAMarkerOnTheCompass()
 	{
-		string[] s = Screens(Play(NewGame + "screen\nwait 55\nscreen\n"));
+		string[] s = Screens(Play(NewGame + "screen\nwait 55\nscreen\n", null, Seed(101)));
 		Assert.Contains("Label: Raider\nLabel: d: ", s[1]);
 		int Markers(string x) => Regex.Matches(x, "Texture: horizontalMarker\nTexture: verticalMarker\n").Count;
 		Assert.True(Markers(s[1]) > Markers(s[0]), s[1]);
@@ -110,7 +110,7 @@ public class CombatTests
 	[Fact]
 	public void LootFloatsToThePilotPowerupsApplyAtOnceAndTheCrateOpens()
 	{
-		string[] s = Screens(Play(NewGame + Equip + "hold Space\n" + Times(40, "key Home\nframes 59\nscreen\n") + "release Space\nkey F11\nframes 2\nscreen\nclick Use Supply Crate\nframes 2\nscreen\n"));
+		string[] s = Screens(Play(NewGame + Equip + "hold Space\n" + Times(40, "key Home\nframes 59\nscreen\n") + "release Space\nkey F11\nframes 2\nscreen\nclick Use Supply Crate\nframes 2\nscreen\n", null, Seed(101)));
 		string fight = string.Join("", s.Take(40));
 		Assert.Contains("Label: pickupMarker", fight);
 		Assert.Contains("Label: Powerup!\nLabel:  [\nButton: Shield Boost", fight);

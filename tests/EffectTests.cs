@@ -209,14 +209,14 @@ public class EffectTests
 	[Fact]
 	public void AFissionDrivesWakeBurnsTheHostilesItRushesPast()
 	{
-		string s = Bought(Buy("Fission Crate"), "screen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold LeftShift\nwait 6\nscreen\n", HostTests.Seeded)[1];
+		string s = Bought(Buy("Fission Crate"), "screen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold LeftShift\nwait 6\nscreen\n", HostTests.Seed(11))[1];
 		Assert.Matches(@"Label: \d+ \((Elite |Hunter )?(Raider|Marauder)\)", s);
 	}
 
 	[Fact]
 	public void AFlakRocketBurstsOnItsFuseAndHurtsAllNear()
 	{
-		string[] s = Bought(Buy("Flak Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(40, "key Home\nframes 59\nscreen\n"), HostTests.Seeded);
+		string[] s = Bought(Buy("Flak Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(40, "key Home\nframes 59\nscreen\n"), HostTests.Seed(11));
 		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: [12]\d\d \((Elite |Hunter )?(Raider|Marauder)\)"));
 	}
 

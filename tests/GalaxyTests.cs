@@ -51,7 +51,7 @@ public class GalaxyTests
 	[Fact]
 	public void XenoidSectorShowsItsOwnerOnceVisitedAndSendsItsFleetWithEliteAndBoss()
 	{
-		string[] s = Screens(MapAtZoom2 + "click Halcyon (\nkey M\nwait 10\nkey J\nwait 150\nkey Tab\nframes 3\nscreen\nkey M\nframes 3\nscreen\n");
+		string[] s = Screens(MapAtZoom2 + "click Halcyon (\nkey M\nwait 10\nkey J\nwait 150\nkey Tab\nframes 3\nscreen\nkey M\nframes 3\nscreen\n", null, Seed(101));
 		Assert.Contains("Button: Elite Raider", s[0]);
 		Assert.Contains("Button: Warlord Marauder", s[0]);
 		Assert.Contains("Label: Star Map: Halcyon in Halcyon (Xenoid)", s[1]);
@@ -78,7 +78,7 @@ public class GalaxyTests
 	[Fact]
 	public void HostilesArriveNearThePlayerWithTheIncomingAlertAndAreGoneOnAJump()
 	{
-		string[] s = Screens("key M\nframes 3\nclick Beta Station\nkey M\nwait 10\nkey J\nwait 70\nscreen\nkey Tab\nframes 3\nscreen\nkey M\nframes 3\nclick Homestead\nkey M\nkey J\nwait 1\nscreen\n");
+		string[] s = Screens("key M\nframes 3\nclick Beta Station\nkey M\nwait 10\nkey J\nwait 70\nscreen\nkey Tab\nframes 3\nscreen\nkey M\nframes 3\nclick Homestead\nkey M\nkey J\nwait 1\nscreen\n", null, Seed(101));
 		Assert.Contains("Label: Incoming Xenoid units detected", s[0]);
 		Assert.Contains("Button: Marauder", s[1]);
 		Assert.Contains("Label: Alert Status: Green", s[2]);

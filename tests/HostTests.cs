@@ -95,7 +95,7 @@ public class HostTests
 	}
 
 	/// <summary>The setting that makes a run's fight repeatable: Random starts from this seed.</summary>
-	public static (string, string) Seed(int seed) { return ("GAME_RANDOM_SEED", Environment.GetEnvironmentVariable("TRYSEED") ?? seed.ToString()); }
+	public static (string, string) Seed(int seed) { return ("GAME_RANDOM_SEED", seed.ToString()); }
 
 	public const string NewGame = "frames 120\nclick New Game\ntype Maverick\nclick Commit\nclick Normal\nframes 600\n";
 

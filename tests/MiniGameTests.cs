@@ -115,17 +115,19 @@ public class MiniGameTests
 	public void MagicSquaresFlipsAPressedSquareAndItsNeighboursAndRewardsTheSixthClearBoard()
 	{
 		bool[] Press(bool[] g, int k) => g.Select((v, i) => v ^ (i == k || (i / 3 == k / 3 && Math.Abs(i - k) == 1) || Math.Abs(i - k) == 3)).ToArray();
+		// The board is not drawn while the pool of units refills; it is read where it is.
+		bool Drawn(List<string> x) => x.Contains("Box: Magic Squares") && Cells(x, "Magic Squares", 9).All(l => l.StartsWith("Button: "));
 		using var game = new Session("Magic Squares", "Box: Magic Squares");
 		List<string> s = game.Screen("frames 1");
 		for (int presses = 0; !s.Contains("Label: Codes remaining: 0"); presses++)
 		{
 			Assert.True(presses < 200);
-			s = game.Until("frames 1", x => x.Contains("Box: Magic Squares") && Cells(x, "Magic Squares", 9).All(l => l.StartsWith("Button: ")));
+			s = game.Until("frames 1", Drawn);
 			bool[] grid = Cells(s, "Magic Squares", 9).Select(l => l.EndsWith("1")).ToArray();
 			int plan = Enumerable.Range(0, 512).First(p => !Enumerable.Range(0, 9).Where(k => (p >> k & 1) == 1).Aggregate(grid, Press).Contains(true));
 			int press = Enumerable.Range(0, 9).FirstOrDefault(k => (plan >> k & 1) == 1);
 			string codes = s.First(l => l.StartsWith("Label: Codes remaining"));
-			s = game.Screen(Click(s, s.IndexOf("Box: Magic Squares") + 2 + press) + "frames 40");
+			s = game.Until(Click(s, s.IndexOf("Box: Magic Squares") + 2 + press) + "frames 40", x => Drawn(x) || x.Contains("Label: Codes remaining: 0"), "frames 5");
 			if (s.Contains(codes)) Assert.Equal(Press(grid, press).Select(v => v ? "Button: 1" : "Button: 0"), Cells(s, "Magic Squares", 9));
 		}
 		Assert.Contains("Label: Code cracked!", s);

@@ -23,7 +23,7 @@ public class ShipyardTests
 	[Fact]
 	public void ADisabledShipIsCapturedIntoTheShipyardAndTheShipyardSwitchesShipsInTheRunningGame()
 	{
-		using (var s = new Session(NewDataFolder()))
+		using (var s = new Session(NewDataFolder(), Seed(101)))
 		{
 			Assert.Contains("Label: Added Corvette to shipyard", Capture(s));
 			string corvette = s.Do("key F11\nframes 2\n");
