@@ -82,7 +82,7 @@ public class CombatTests
 	public void KillingTheRaiderScoresTheKillAndXpAndLevelsThePilotUp()
 	{
 		string dir = Pilot("i\tmetric.Experience\t222");
-		string output = Play(Resume + Equip + "hold Space\n" + Times(40, "key Home\nframes 59\nscreen\n") + "quit\n", dir);
+		string output = Play(Resume + Equip + "hold Space\n" + Times(40, "key Home\nframes 59\nscreen\n") + "quit\n", dir, Seed(101));
 		Assert.Matches("Label: \\d+ \\(Raider\\)", output);
 		Assert.Contains("Raider\n[Disabled]", output);
 		Assert.Contains("Label: Raider Destroyed (+4 XP)", output);

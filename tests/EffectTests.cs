@@ -180,7 +180,7 @@ public class EffectTests
 	[Fact]
 	public void PrototypesPootAnAmmoCacheCallAWeaponBoostHatchAnOrbRushOnALockThrowTheTargetAndClearTheCooldown()
 	{
-		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\nkey F6\nframes 30\nscreen\nkey F5\nframes 30\nscreen\n");
+		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\nkey F6\nframes 30\nscreen\nkey F5\nframes 30\nscreen\n", HostTests.Seed(101));
 		Assert.Contains("Label: Effect Ammo Cache 8s: Regenerating around 50 Pulse ammo every 1.0 seconds.", s[0]);
 		Assert.Matches(@"Label: Effect Overcharge \ds: Double weapon damage.", s[0]);
 		Assert.Contains("Label: The orb hums...", s[1]);

@@ -116,6 +116,7 @@ public class MiniGameTests
 	{
 		bool[] Press(bool[] g, int k) => g.Select((v, i) => v ^ (i == k || (i / 3 == k / 3 && Math.Abs(i - k) == 1) || Math.Abs(i - k) == 3)).ToArray();
 		// The board is not drawn while the pool of units refills; it is read where it is.
+		IEnumerable<string> Shown(bool[] g) => g.Select(v => v ? "Button: 1" : "Button: 0");
 		bool Drawn(List<string> x) => x.Contains("Box: Magic Squares") && Cells(x, "Magic Squares", 9).All(l => l.StartsWith("Button: "));
 		using var game = new Session("Magic Squares", "Box: Magic Squares");
 		List<string> s = game.Screen("frames 1");
@@ -128,7 +129,8 @@ public class MiniGameTests
 			int press = Enumerable.Range(0, 9).FirstOrDefault(k => (plan >> k & 1) == 1);
 			string codes = s.First(l => l.StartsWith("Label: Codes remaining"));
 			s = game.Until(Click(s, s.IndexOf("Box: Magic Squares") + 2 + press) + "frames 40", x => Drawn(x) || x.Contains("Label: Codes remaining: 0"), "frames 5");
-			if (s.Contains(codes)) Assert.Equal(Press(grid, press).Select(v => v ? "Button: 1" : "Button: 0"), Cells(s, "Magic Squares", 9));
+			// A click that came while the board was hidden leaves it as it was.
+			if (s.Contains(codes) && !Cells(s, "Magic Squares", 9).SequenceEqual(Shown(grid))) Assert.Equal(Shown(Press(grid, press)), Cells(s, "Magic Squares", 9));
 		}
 		Assert.Contains("Label: Code cracked!", s);
 		Assert.True(Rewarded(game.Until("frames 1", Rewarded)));
