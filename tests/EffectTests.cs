@@ -13,7 +13,7 @@ public class EffectTests
 	/// <summary>A new game that docks, sells the Hyperdrive, buys and undocks; then the commands, split into screens.</summary>
 	static string[] Bought(string buy, string commands, params (string, string)[] environment)
 	{
-		return HostTests.Play(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n" + buy + "key I\nframes 1\nkey G\nwait 6\n" + commands, null, environment).Split("--\n");
+		return HostTests.Screens("key G\nwait 12\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n" + buy + "key I\nframes 1\nkey G\nwait 6\n" + commands, null, environment);
 	}
 
 	static int Hull(string screen) { return int.Parse(Regex.Match(screen, @"Label: Hull (\d+)/1000").Groups[1].Value); }
@@ -195,9 +195,9 @@ public class EffectTests
 	[Fact]
 	public void KinshipCountsFreerunnersOnTheActionSkillTheSafetyPinGoesWithAnItemAndTheTruceFlagWithCombat()
 	{
-		string[] s = HostTests.Play(HostTests.NewGame + "key F\nwait 20\nclick Mission offer Scrap Run\nframes 1\nclick Accept Scrap Run\nframes 1\nclick Hand in Scrap Run\nframes 2\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n"
+		string[] s = HostTests.Screens("key F\nwait 20\nclick Mission offer Scrap Run\nframes 1\nclick Accept Scrap Run\nframes 1\nclick Hand in Scrap Run\nframes 2\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n"
 			+ Buy("Prototype Crate") + "key I\nframes 1\nkey K\nframes 2\nclick Spec Specialist\nframes 2\nclick Learn Specialist None\nframes 2\nclick Close specs\nframes 2\nscreen\nkey V\nframes 30\nkey G\nwait 6\nkey F3\nframes 30\nscreen\n"
-			+ "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\n").Split("--\n");
+			+ "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\n");
 		Assert.DoesNotContain("Kinship", s[0]);
 		Assert.Contains("Label: Effect Safety Pin: Pulled by the first item you use.", s[0]);
 		Assert.Matches(@"Label: Effect Kinship x[1-9]: \+5% damage per Freerunner ship", s[1]);
