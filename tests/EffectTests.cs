@@ -164,7 +164,7 @@ public class EffectTests
 	[Fact]
 	public void ADisabledShipInfectedAsThePilotDocksEntersSymbiosisWithThePilot()
 	{
-		using (var p = new HostTests.Session(HostTests.NewDataFolder()))
+		using (var p = new HostTests.Session(HostTests.NewDataFolder(), HostTests.Seed(101)))
 		{
 			p.Do(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + "key I\nframes 1\nkey G\nwait 6\n"
 				+ "key M\nframes 3\nclick Drift Yard\nkey M\nwait 10\nkey J\nwait 20\nkey F11\nframes 5\nclick Equip Pulse Cannon\nclick Port 1\nkey F11\nframes 5\nkey Tab\nframes 5\nkey Home\nwait 3\n");

@@ -71,7 +71,7 @@ public class GalaxyTests
 	[Fact]
 	public void AHostileNeighboursSkirmishFleetArrivesAtDeepForward()
 	{
-		string output = HostTests.Play(HostTests.NewGame + string.Concat(System.Linq.Enumerable.Repeat("wait 5\nscreen\n", 20)));
+		string output = HostTests.Play(HostTests.NewGame + string.Concat(System.Linq.Enumerable.Repeat("wait 5\nscreen\n", 20)), null, Seed(101));
 		Assert.Matches("Label: (A Xenoid fleet|An Enforcer patrol) is closing in!", output);
 	}
 
