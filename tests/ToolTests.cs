@@ -93,22 +93,18 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void HeightmapGeneratorBuildsAMeshFromItsHeightMap()
+	public void TheAtmosphereNearAPlanetBuildsItsGroundFromItsHeightMap()
 	{
-		var map = new Texture2D(3, 2);
-		map.SetPixel(0, 0, Color.black);
-		map.SetPixel(2, 1, new Color(0.5f, 0.5f, 0.5f));
-		var terrain = new GameObject("Terrain");
-		var generator = terrain.AddComponent<HeightmapGenerator>();
-		generator.heightMap = map;
-		generator.material = (Material)Resources.Load("art/Terrain", typeof(Material));
+		var atmosphere = ((HeightmapGenerator)UnityEngine.Object.Instantiate(Resources.Load("prefabs/Atmosphere", typeof(HeightmapGenerator)))).transform;
 		Loop.Frame();
-		Mesh mesh = terrain.GetComponent<MeshFilter>().mesh;
-		UnityEngine.Object.Destroy(terrain);
+		Mesh mesh = atmosphere.GetComponent<MeshFilter>().mesh;
+		Color ground = atmosphere.GetComponent<Renderer>().material.color;
+		UnityEngine.Object.Destroy(atmosphere.gameObject);
 		Vector3[] v = mesh.vertices;
-		Assert.Equal(6, v.Length);
-		// Grey level times the height (30), spread over 200 by 200.
-		Assert.True(Vector3.Distance(v[0], new Vector3(0, 0, 0)) < 0.001f && Vector3.Distance(v[1], new Vector3(100, 30, 0)) < 0.001f && Vector3.Distance(v[5], new Vector3(200, 15, 200)) < 0.001f);
-		Assert.Equal(new[] { 0, 3, 1, 3, 4, 1, 1, 4, 2, 4, 5, 2 }, mesh.triangles);
+		Assert.Equal(9, v.Length);
+		// Grey level times the height (30), spread over 200 by 200: a peak in the middle.
+		Assert.True(Vector3.Distance(v[0], Vector3.zero) < 0.001f && Vector3.Distance(v[1], new Vector3(100, 15, 0)) < 0.001f && Vector3.Distance(v[4], new Vector3(100, 30, 100)) < 0.001f);
+		Assert.Equal(new[] { 0, 3, 1, 3, 4, 1 }, mesh.triangles.Take(6));
+		Assert.Equal(0.45f, ground.r, 3);
 	}
 }
