@@ -391,6 +391,9 @@ public class Interactable : MonoBehaviour{
 							Recycler.Deactivate(this.gameObject, dispenserCooldown * 0.95f);
 					}
 				}
+				// A container (a loot box) hands the player all it holds.
+				Inventory contents = GetComponent<Inventory>();
+				if (contents) Inventory.LootAll(contents, Zigfrak.playerInventory);
 				Zigfrak.PlayClip(Zigfrak.game.mouseDownBeep);
 				wasUsed = true;
 				if (rewardXP > 0){

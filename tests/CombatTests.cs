@@ -135,6 +135,20 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void TheLootBoxAKilledMarauderDropsHandsThePilotAllItHolds()
+	{
+		using (var p = new Session(NewDataFolder(), Seed(11)))
+		{
+			p.Until(NewGame + Equip.Replace("55", "58") + "key Tab\nframes 2\nhold Space\n", x => x.Contains("[Click to Loot]"), "key Home\nframes 59", 200);
+			string s = p.Do("release Space\nkey F\nwait 2\n");
+			Assert.Contains("Label: Loot Box(Clone): Opening...", s);
+			Assert.Contains("Label: Looting everything from Loot Box", s);
+			Assert.Contains("Button: Shield Cell", s);
+			Assert.Contains("Button: Alloy", s);
+		}
+	}
+
+	[Fact]
 	public void HitsDrainTheShieldThenWornArmorUntilItBreaksThenTheHull()
 	{
 		string dir = Pilot("i\tmetric.Level\t12", "s\tarmorport.name\tHull Plating", "f\tarmorport.durability\t300");
