@@ -221,6 +221,34 @@ public class EffectTests
 	}
 
 	[Fact]
+	public void AMagnetChargeDroppedOnEnteringCombatIsDrawnToAHostileAndHitsIt()
+	{
+		string[] s = Bought(Buy("Magnet Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(30, "key Home\nframes 59\nscreen\n"), HostTests.Seed(11));
+		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: \d{4,} \((Elite |Hunter )?(Raider|Marauder)\)"));
+	}
+
+	[Fact]
+	public void ASharedBurnShowsOnlyWhileThePilotAndItsTargetBothBurn()
+	{
+		string[] s = Bought(Buy("Gadget Crate") + Buy("Edge Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F7\nframes 2\nkey F10\nframes 60\nscreen\nwait 5\nscreen\nkey F10\nframes 60\nscreen\n", HostTests.Seed(2));
+		Assert.Contains("Label: Laser Burn (Raider)", s[0]);
+		Assert.Contains("Label: Effect Hunter's Rush", s[1]);
+		Assert.DoesNotContain("Shared Burn", s[0] + s[1]);
+		Assert.Contains("Label: Effect Shared Burn: +25% thermal damage while you and your target both carry a thermal effect.", s[2]);
+	}
+
+	[Fact]
+	public void HighGroundShowsAtHomesteadWhileTheTargetIsDeeperInThePlanetsWell()
+	{
+		using (var p = new HostTests.Session(HostTests.NewDataFolder(), HostTests.Seed(11)))
+		{
+			Assert.DoesNotContain("High Ground", p.Do(HostTests.NewGame + "key G\nwait 12\nkey I\nframes 2\nclick Sell Basic Shield\nframes 1\n" + Buy("Edge Crate")
+				+ "key I\nframes 1\nkey G\nwait 6\nkey M\nframes 3\nclick Homestead\nkey M\nwait 10\nkey J\nwait 60\n"));
+			p.Until("key Tab\nframes 2\nkey Home\nwait 3\nhold W\n", l => l.Contains("Label: Effect High Ground: +25% damage while your target is deeper in the planet's well than you."), "key Home\nframes 59", 120);
+		}
+	}
+
+	[Fact]
 	public void AnOrbSwarmCallsSeveralOrbsThatEachGiveAShieldCell()
 	{
 		string s = Bought(Buy("Orb Swarm"), "key F3\nframes 70\nwait 4\nkey I\nframes 2\nscreen\n")[0];
