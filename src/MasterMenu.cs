@@ -1573,7 +1573,7 @@ public class MasterMenu : MonoBehaviour {
 			    bool exists = GhettoPrefs.HasKey("name");
 			    bool canLoad = exists;
 			    if (!canLoad) {
-			        foreach ( string item in slots) {
+			        foreach ( string item in slots ?? new List<string>()) {
 			            if ((item != (string)null)) {
 			                canLoad = true;
 			                break;

@@ -620,7 +620,7 @@ public class TargetAcquireUI : MonoBehaviour {
 			ComputeOverlay (z.transform, null, z, null);
 		}
 		
-		foreach (TargetInfo z in ta.hateOrder) {
+		foreach (TargetInfo z in ta.hateOrder ?? new List<TargetInfo>()) {
 			if (z.transform == null || !z.transform.gameObject.activeInHierarchy)
 				continue;
 			if (overlayInfo.ContainsKey (z.transform))

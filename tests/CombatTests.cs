@@ -145,6 +145,7 @@ public class CombatTests
 			Assert.Contains("Label: Looting everything from Loot Box", s);
 			Assert.Contains("Button: Shield Cell", s);
 			Assert.Contains("Button: Alloy", s);
+			Assert.DoesNotContain("Exception", p.Errors.ToString());
 		}
 	}
 
