@@ -117,7 +117,7 @@ public class EffectTests
 	[Fact]
 	public void ARemoteMineDroppedOnTheHostileAndDetonatedDamagesIt()
 	{
-		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F3\nframes 30\nkey F4\nframes 2\nwait 4\nscreen\n");
+		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F3\nframes 30\nkey F4\nframes 2\nwait 4\nscreen\n", HostTests.Seed(101));
 		Assert.Matches(@"Label: \d+ \(Raider\)", s[0]);
 	}
 
