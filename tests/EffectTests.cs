@@ -35,7 +35,7 @@ public class EffectTests
 	[Fact]
 	public void GadgetsActOnTheShipsAroundWithTheirMessages()
 	{
-		string[] s = Bought(Buy("Gadget Crate"), "wait 12\nscreen\nkey F3\nframes 30\nkey F4\nframes 2\nscreen\nwait 6\nkey F4\nframes 2\nkey F8\nframes 2\nscreen\nkey F6\nframes 30\nkey F5\nframes 30\nscreen\n");
+		string[] s = Bought(Buy("Gadget Crate"), "wait 12\nscreen\nkey F3\nframes 30\nkey F4\nframes 2\nscreen\nwait 6\nkey F4\nframes 2\nkey F8\nframes 2\nscreen\nkey F6\nframes 30\nkey F5\nframes 30\nscreen\n", HostTests.Seed(101));
 		Assert.Contains("Label: Effect Cloaking Device!: Hides your ship while out of combat.", s[0]);
 		Assert.Contains("Label: Activated Remote Mine(Clone)", s[1]);
 		Assert.Contains("Label: No remote bombs in range (25.0K)", s[2]);
@@ -197,7 +197,7 @@ public class EffectTests
 	{
 		string[] s = HostTests.Screens("key F\nwait 20\nclick Mission offer Scrap Run\nframes 1\nclick Accept Scrap Run\nframes 1\nclick Hand in Scrap Run\nframes 2\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n"
 			+ Buy("Prototype Crate") + "key I\nframes 1\nkey K\nframes 2\nclick Spec Specialist\nframes 2\nclick Learn Specialist None\nframes 2\nclick Close specs\nframes 2\nscreen\nkey V\nframes 30\nkey G\nwait 6\nkey F3\nframes 30\nscreen\n"
-			+ "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\n");
+			+ "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\n", null, HostTests.Seed(101));
 		Assert.DoesNotContain("Kinship", s[0]);
 		Assert.Contains("Label: Effect Safety Pin: Pulled by the first item you use.", s[0]);
 		Assert.Matches(@"Label: Effect Kinship x[1-9]: \+5% damage per Freerunner ship", s[1]);
