@@ -7,6 +7,9 @@ using Xunit;
 /// <summary>Jobs 25-27 from the start: item effects, abilities and pets, bought at the Trading Post of Deep Forward A and used in space.</summary>
 public class EffectTests
 {
+	/// <summary>Out of the dock, the nearest hostile targeted and closed on.</summary>
+	const string Closing = "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n";
+
 	/// <summary>The commands that buy the item at the vendor (and open it if it is a crate).</summary>
 	static string Buy(string item) { return "click Buy " + item + "\nframes 1\n" + (item.EndsWith("Crate") ? "click Use " + item + "\nframes 1\n" : ""); }
 
@@ -50,7 +53,7 @@ public class EffectTests
 	[Fact]
 	public void DisplacerJumpsTowardTheHostileTheDisruptorBurnsItAndItsNeighbourThePaintStacksAndPlasmaBurnsAllNear()
 	{
-		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F7\nframes 2\nscreen\nkey F10\nframes 60\nscreen\n"
+		string[] s = Bought(Buy("Gadget Crate"), Closing + "wait 3\nrelease W\nwait 3\nkey F7\nframes 2\nscreen\nkey F10\nframes 60\nscreen\n"
 			+ "key I\nframes 1\nclick Use Plasma Orb\nframes 1\nkey I\nframes 30\nscreen\nkey F8\nframes 30\nscreen\nwait 5\nscreen\n", HostTests.Seed(2));
 		Assert.Matches(@"Label: Raider\nLabel: d: 9\.\dK", s[0]);
 		Assert.Contains("Label: Laser Burn (Raider)", s[1]);
@@ -117,7 +120,7 @@ public class EffectTests
 	[Fact]
 	public void ARemoteMineDroppedOnTheHostileAndDetonatedDamagesIt()
 	{
-		string[] s = Bought(Buy("Gadget Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F3\nframes 30\nkey F4\nframes 2\nwait 4\nscreen\n", HostTests.Seed(101));
+		string[] s = Bought(Buy("Gadget Crate"), Closing + "wait 3\nrelease W\nwait 3\nkey F3\nframes 30\nkey F4\nframes 2\nwait 4\nscreen\n", HostTests.Seed(101));
 		Assert.Matches(@"Label: \d+ \(Raider\)", s[0]);
 	}
 
@@ -151,7 +154,7 @@ public class EffectTests
 	public void IonCannonCritsShockAndRushTheStimmedCritAmpsAndTheKillRepairsAndLeavesMines()
 	{
 		string[] s = Bought("click Sell Basic Shield\nframes 1\n" + Buy("Gadget Crate") + Buy("Combat Stims") + Buy("Ion Cannon"),
-			"key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(24, "key Home\nframes 59\n")
+			Closing + "hold Space\n" + Times(24, "key Home\nframes 59\n")
 			+ "key I\nframes 1\nclick Use Combat Stims\nframes 1\nkey I\n" + Times(36, "key Home\nframes 59\nscreen\n"), HostTests.Seed(6));
 		Assert.Contains(s, x => x.Contains("Label: Amp! (Maverick)"));
 		Assert.Contains(s, x => x.Contains("Label: Effect Ion Cannon 10s: +25% damage."));
@@ -180,7 +183,7 @@ public class EffectTests
 	[Fact]
 	public void PrototypesPootAnAmmoCacheCallAWeaponBoostHatchAnOrbRushOnALockThrowTheTargetAndClearTheCooldown()
 	{
-		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\nkey F6\nframes 30\nscreen\nkey F5\nframes 30\nscreen\n", HostTests.Seed(101));
+		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\n" + Closing + "wait 3\nrelease W\nwait 3\nscreen\nkey F6\nframes 30\nscreen\nkey F5\nframes 30\nscreen\n", HostTests.Seed(101));
 		Assert.Contains("Label: Effect Ammo Cache 8s: Regenerating around 50 Pulse ammo every 1.0 seconds.", s[0]);
 		Assert.Matches(@"Label: Effect Overcharge \ds: Double weapon damage.", s[0]);
 		Assert.Contains("Label: The orb hums...", s[1]);
@@ -197,7 +200,7 @@ public class EffectTests
 	{
 		string[] s = HostTests.Screens("key F\nwait 20\nclick Mission offer Scrap Run\nframes 1\nclick Accept Scrap Run\nframes 1\nclick Hand in Scrap Run\nframes 2\nkey I\nframes 2\nclick Sell Hyperdrive\nframes 1\n"
 			+ Buy("Prototype Crate") + "key I\nframes 1\nkey K\nframes 2\nclick Spec Specialist\nframes 2\nclick Learn Specialist None\nframes 2\nclick Close specs\nframes 2\nscreen\nkey V\nframes 30\nkey G\nwait 6\nkey F3\nframes 30\nscreen\n"
-			+ "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nscreen\n", null, HostTests.Seed(101));
+			+ Closing + "wait 3\nrelease W\nwait 3\nscreen\n", null, HostTests.Seed(101));
 		Assert.DoesNotContain("Kinship", s[0]);
 		Assert.Contains("Label: Effect Safety Pin: Pulled by the first item you use.", s[0]);
 		Assert.Matches(@"Label: Effect Kinship x[1-9]: \+5% damage per Freerunner ship", s[1]);
@@ -209,28 +212,28 @@ public class EffectTests
 	[Fact]
 	public void AFissionDrivesWakeBurnsTheHostilesItRushesPast()
 	{
-		string s = Bought(Buy("Fission Crate"), "screen\nkey C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold LeftShift\nwait 6\nscreen\n", HostTests.Seed(11))[1];
+		string s = Bought(Buy("Fission Crate"), "screen\n" + Closing + "hold LeftShift\nwait 6\nscreen\n", HostTests.Seed(11))[1];
 		Assert.Matches(@"Label: \d+ \((Elite |Hunter )?(Raider|Marauder)\)", s);
 	}
 
 	[Fact]
 	public void AFlakRocketBurstsOnItsFuseAndHurtsAllNear()
 	{
-		string[] s = Bought(Buy("Flak Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nhold Space\n" + Times(40, "key Home\nframes 59\nscreen\n"), HostTests.Seed(11));
+		string[] s = Bought(Buy("Flak Crate"), Closing + "hold Space\n" + Times(40, "key Home\nframes 59\nscreen\n"), HostTests.Seed(11));
 		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: [12]\d\d \((Elite |Hunter )?(Raider|Marauder)\)"));
 	}
 
 	[Fact]
 	public void AMagnetChargeDroppedOnEnteringCombatIsDrawnToAHostileAndHitsIt()
 	{
-		string[] s = Bought(Buy("Magnet Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\n" + Times(30, "key Home\nframes 59\nscreen\n"), HostTests.Seed(11));
+		string[] s = Bought(Buy("Magnet Crate"), Closing + Times(30, "key Home\nframes 59\nscreen\n"), HostTests.Seed(11));
 		Assert.Contains(s, x => Regex.IsMatch(x, @"Label: \d{4,} \((Elite |Hunter )?(Raider|Marauder)\)"));
 	}
 
 	[Fact]
 	public void ASharedBurnShowsOnlyWhileThePilotAndItsTargetBothBurn()
 	{
-		string[] s = Bought(Buy("Gadget Crate") + Buy("Edge Crate"), "key C\nframes 2\nwait 30\nkey Tab\nframes 2\nkey Home\nwait 3\nhold W\nwait 3\nrelease W\nwait 3\nkey F7\nframes 2\nkey F10\nframes 60\nscreen\nwait 5\nscreen\nkey F10\nframes 60\nscreen\n", HostTests.Seed(2));
+		string[] s = Bought(Buy("Gadget Crate") + Buy("Edge Crate"), Closing + "wait 3\nrelease W\nwait 3\nkey F7\nframes 2\nkey F10\nframes 60\nscreen\nwait 5\nscreen\nkey F10\nframes 60\nscreen\n", HostTests.Seed(2));
 		Assert.Contains("Label: Laser Burn (Raider)", s[0]);
 		Assert.Contains("Label: Effect Hunter's Rush", s[1]);
 		Assert.DoesNotContain("Shared Burn", s[0] + s[1]);
