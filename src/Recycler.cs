@@ -18,7 +18,7 @@ public class Recycler
 
 	/// <summary>
 	/// An inactive copy of prefab placed at pos and rot, activated and told to ResetStates, or a new
-	/// copy when none waits. A reused copy leaves its old parent, as a new one has none.
+	/// copy when none waits.
 	/// </summary>
 	public static Transform Activate(Transform prefab, Vector3 pos, Quaternion rot)
 	{
@@ -33,7 +33,6 @@ public class Recycler
 				if (!go || go.activeSelf)
 					continue;
 				Transform t = go.transform;
-				t.parent = null;
 				t.position = pos;
 				t.rotation = rot;
 				go.SetActive(true);
@@ -46,8 +45,8 @@ public class Recycler
 	}
 
 	/// <summary>
-	/// Deactivates the object now and keeps it for reuse; a pending timer is stopped. The object
-	/// takes back its prefab's name (the timer's originalName when set).
+	/// Deactivates the object now and keeps it for reuse, out of its parent; a pending timer is
+	/// stopped. The object takes back its prefab's name (the timer's originalName when set).
 	/// </summary>
 	public static DeactivationTimer Deactivate(GameObject gameObject)
 	{
@@ -58,6 +57,7 @@ public class Recycler
 		if (!gameObject.activeSelf)
 			return timer;
 		gameObject.SetActive(false);
+		gameObject.transform.parent = null;
 		gameObject.name = key;
 		List<GameObject> list;
 		if (!pool.TryGetValue(key, out list))

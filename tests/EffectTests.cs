@@ -185,7 +185,7 @@ public class EffectTests
 	{
 		string[] s = Bought(Buy("Prototype Crate"), "key F3\nwait 3\nscreen\nkey F4\nframes 70\nscreen\nwait 4\nscreen\n" + Closing + "wait 3\nrelease W\nwait 3\nscreen\nkey F6\nframes 30\nscreen\nkey F5\nframes 30\nscreen\n", HostTests.Seed(101));
 		Assert.Contains("Label: Effect Ammo Cache 8s: Regenerating around 50 Pulse ammo every 1.0 seconds.", s[0]);
-		Assert.Matches(@"Label: Effect Overcharge \ds: Double weapon damage.", s[0]);
+		Assert.Matches(@"Label: Effect Overcharge \d+s: Double weapon damage.", s[0]);
 		Assert.Contains("Label: The orb hums...", s[1]);
 		Assert.Contains("Label: \"Fortune favours the bold.\"", s[2]);
 		Assert.Contains("Button: F7 Shield Cell x3", s[2]);
@@ -193,6 +193,14 @@ public class EffectTests
 		Assert.Matches(@"Label: v: -\d+\.\dK/s", s[4]);
 		Assert.Contains("Label: Effect Cooldown: Repulsor 30s", s[4]);
 		Assert.DoesNotContain("Effect Cooldown: Repulsor", s[5]);
+	}
+
+	[Fact]
+	public void SupplyBeaconCallsAnotherWeaponBoostOnceTheFirstIsTaken()
+	{
+		string[] s = Bought(Buy("Prototype Crate"), "wait 2\nscreen\nwait 15\nscreen\n");
+		Assert.Contains("Effect Overcharge", s[0]);
+		Assert.Contains("Effect Overcharge", s[1]);
 	}
 
 	[Fact]
