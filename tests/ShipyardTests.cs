@@ -43,7 +43,7 @@ public class ShipyardTests
 	public void ShipSelectRenamesAndPaintsEachSlotAndKeepsThemAfterEnterGalaxyAndARestart()
 	{
 		string dir = NewDataFolder(), scoutPaint;
-		using (var s = new Session(dir))
+		using (var s = new Session(dir, Seed(101)))
 		{
 			Capture(s);
 			s.Do("key Slash\nframes 2\nclick Place Exit\nclick F3 empty\nkey Slash\nkey F3\nframes 400\n");
