@@ -72,22 +72,16 @@ public class MiniGameTests
 		using var game = new Session("Codebreaker", "Button: Enter");
 		var all = Enumerable.Range(0, 27).Select(c => new[] { c / 9, c / 3 % 3, c % 3 }).ToList();
 		var scored = new List<(int[] guess, int score)>();
-		bool Drawn(List<string> x) => x.Contains("Box: Codebreaker");
 		List<string> s = game.Screen("frames 1");
 		for (int turns = 0; !s.Contains("Label: Codes remaining: 0"); turns++)
 		{
 			Assert.True(turns < 100);
-			// The board is not drawn while the pool of units refills, and a click then is lost.
-			s = game.Until("frames 1", Drawn);
-			string codes = s.First(l => l.StartsWith("Label: Codes remaining")), attempts = s.First(l => l.StartsWith("Label: Attempts remaining"));
-			bool Judged(List<string> x) => Drawn(x) && !(x.Contains(codes) && x.Contains(attempts));
+			string codes = s.First(l => l.StartsWith("Label: Codes remaining"));
 			int[] guess = all.First(c => scored.All(g => g.guess.Zip(c, (a, b) => a == b ? 1 : 0).Sum() == g.score));
 			// A click moves a digit on by one.
 			for (int i = 0; i < 3; i++)
-				for (int k = 0, at; k < 9 && s[at = s.IndexOf("Box: Codebreaker") + 2 + i] != "Button: " + guess[i]; k++) s = game.Until(Click(s, at) + "frames 1", Drawn);
+				for (int k = 0, at; k < 3 && s[at = s.IndexOf("Box: Codebreaker") + 2 + i] != "Button: " + guess[i]; k++) s = game.Screen(Click(s, at) + "frames 1");
 			s = game.Screen(Click(s, "Button: Enter") + "frames 70");
-			for (int k = 0; k < 40 && !Judged(s); k++) s = game.Screen("frames 5");
-			if (!Judged(s)) continue;
 			// A guess is scored by the digits in their places; the next guess is one that agrees with every score so far.
 			if (!s.Contains(codes)) Assert.Contains("Label: " + string.Concat(guess) + ": Access code accepted!", s);
 			if (!s.Contains(codes) || s.Contains("Label: Attempts remaining: 6")) scored.Clear();
