@@ -22,8 +22,9 @@ public class UniversalSpawnSettings : MonoBehaviour
         {
             inRequiredArea = false;
             string loc = null;
-            // The last positioned target wins over the saved "location" preference; if neither
-            // exists loc stays null and no area matches.
+            // While jumping the player is in no area. The last positioned target wins over the saved
+            // "location" preference; if neither exists loc stays null and no area matches.
+            if (PositionManager.current.IsJumping()) return false;
             if (PositionManager.current.lastTarget) loc = PositionManager.current.lastTarget.name;
             else if (GhettoPrefs.HasKey("location")) loc = GhettoPrefs.GetString("location");
             foreach (string requireArea in requireAreas)

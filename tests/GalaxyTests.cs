@@ -58,6 +58,25 @@ public class GalaxyTests
 	}
 
 	[Fact]
+	public void HomesteadsAtmosphereRunsAtHomesteadOnlyAndAgainOnTheWayBack()
+	{
+		using (var p = new Session(NewDataFolder(), Seed(101)))
+		{
+			Assert.Contains("Star Map: Halcyon in Halcyon", p.Do(NewGame + "key M\nframes 3\nclick Homestead\nkey M\nwait 10\nkey J\nwait 10\n" + MapAtZoom2
+				+ "click Halcyon (\nkey M\nframes 3\nkey J\nwait 12\nkey M\nframes 3\n"));
+			lock (p.Errors)
+			{
+				Assert.Contains("have last target Homestead", p.Errors.ToString());
+				Assert.DoesNotContain("have last target Halcyon", p.Errors.ToString());
+				p.Errors.Clear();
+			}
+			Assert.Contains("Star Map: Homestead in Deep Forward", p.Do("click Homestead\nkey M\nwait 10\nkey J\nwait 10\nkey M\nframes 3\n"));
+			lock (p.Errors)
+				Assert.Contains("have last target Homestead", p.Errors.ToString());
+		}
+	}
+
+	[Fact]
 	public void SectorOwnerIsKeptInThePilotsPrefsForItsGalaxy()
 	{
 		string dir = NewDataFolder();
