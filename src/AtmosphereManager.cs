@@ -17,8 +17,8 @@ public class AtmosphereManager : MonoBehaviour {
 				return;
 			if(!manager.lastTarget) return;
 			print("have last target " + manager.lastTarget.name);
-			// The plate is cached once and not refreshed if lastTarget changes.
-			if(!plate) {
+			// The plate is cached and refreshed whenever lastTarget changes.
+			if(!plate || plate.gameObject != manager.lastTarget.gameObject) {
 				plate = (Nameplate)manager.lastTarget.GetComponent(typeof(Nameplate));
 				if(!plate) return;
 			}
