@@ -407,7 +407,7 @@ public class Autopilot : MonoBehaviour
 				if ( target != null )
 					avoidancePosition = ( myTransform.position + parentRigidbody.velocity + target.position ) * .5f + randomPosition ;
 				else
-					avoidancePosition = myTransform.position + parentRigidbody.velocity + randomPosition * spacing ;
+					avoidancePosition = myTransform.position + parentRigidbody.velocity + randomPosition ;
 				
 				avoidanceTimer = Time . time + 90 ;
 			}
