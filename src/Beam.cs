@@ -203,7 +203,7 @@ public class Beam : MonoBehaviour {
 	/// Both return roughly -1..1 before shapeRange scaling; PerlinNoise can fall slightly outside
 	/// 0..1.
 	/// </summary>
-	public float _Sin(float gradient, float t) { return (Mathf.Sin(gradient * shapeFreq + t) * 2) - 1; }
+	public float _Sin(float gradient, float t) { return Mathf.Sin(gradient * shapeFreq + t); }
 	public float _Perlin(float gradient, float t) { return (Mathf.PerlinNoise(gradient * shapeFreq, t)*2) - 1; }
 	
 	public void UpdateStartTime(float d) {
