@@ -112,6 +112,7 @@ public class CameraController : MonoBehaviour {
 	}
 	
 	public void FindGun() {
+		if(targetUnit == null) return;
 		foreach(WeaponPort wpy in targetUnit.inventory.weaponPorts) {
 			if(wpy.instance == null) continue;
 			if(wpy.portClass != WeaponPortClass.Primary) continue;
