@@ -439,13 +439,15 @@ public class CharacterMenu : MonoBehaviour
 		// names during this loop.
 		loadedShips = true;
 		int c = unitNames.Count;
-		// With exactly one ship no models are spawned and the ship index is not restored;
-		// LateUpdate then starts loading the galaxy with that single ship.
-		if ( c == 1 ) yield break;
+		// With exactly one ship and no game running no models are spawned and the ship index is
+		// not restored; LateUpdate then starts loading the galaxy with that single ship.
+		if ( c == 1 && !Zigfrak.game ) yield break;
 		string indexKey = "currentShip";
-		// The stored index is not range-checked against the ship count.
+		// In the menu a stored index beyond the ship count falls back to the first ship; Resume
+		// keeps it, since it names a shipyard slot.
 		if ( GhettoPrefs.HasKey(indexKey) ) Zigfrak.currentShipIndex = GhettoPrefs.GetInt(indexKey);
 		else Zigfrak.currentShipIndex = 0;
+		if ( !skipMenu && Zigfrak.currentShipIndex >= c ) Zigfrak.currentShipIndex = 0;
 		// Ships are spaced evenly on a circle around the container. With 4 ships they sit at 0,
 		// 90, 180 and 270 degrees.
 		float angle = 360f / c;
