@@ -104,7 +104,8 @@ public class Codebreaker : MonoBehaviour
 			turn++;
 			// The loss is announced before turn is reset below, and only while rounds remain.
 			if (turn == maxTurns && round < maxRounds) AnnounceLoss();
-			if (result == difficulty || turn == maxTurns)
+			bool codeDone = result == difficulty || turn == maxTurns;
+			if (codeDone)
 			{
 				turn = 0;
 				// Only a win advances the round; running out of attempts rerolls a code for the
@@ -124,7 +125,7 @@ public class Codebreaker : MonoBehaviour
 			// This must run before sequence is cleared, so the announced code is the one just
 			// cracked. It must also run after round++, so the reward check sees the final round.
 			if (result == difficulty) AnnounceWin();
-			if (result == difficulty || turn == maxTurns)
+			if (codeDone)
 			{
 				// The next tick rolls a new code through InitializeSequence.
 				sequence.Clear();
