@@ -48,7 +48,7 @@ public class CombatSpin : UnityEngine.MonoBehaviour
 		}
 		else
 		{
-			this.item.owner.GetComponent<UnityEngine.Rigidbody>().AddRelativeTorque(this.torque * ratio * this.force, UnityEngine.ForceMode.VelocityChange);
+			this.item.owner.GetComponent<UnityEngine.Rigidbody>().angularVelocity = this.item.owner.transform.TransformDirection(this.torque * ratio * this.force * UnityEngine.Mathf.Deg2Rad);
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace UnityEngine
 	public struct Mathf
 	{
 		internal const float PI = (float)Math.PI;
-		internal const float Deg2Rad = PI / 180f;
+		public const float Deg2Rad = PI / 180f;
 		internal const float Rad2Deg = 180f / PI;
 
 		public static float Abs(float f) { return Math.Abs(f); }
