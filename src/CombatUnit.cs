@@ -608,8 +608,11 @@ public class CombatUnit : MonoBehaviour {
 		inventory.dialogPrereqs = profile.dialogPrereqs;
 		inventory.dialogExclusionPrereqs = profile.dialogExclusionPrereqs;
 		inventory.dialogSpawnItems = profile.dialogSpawnItems;
-		// Hosted on the prespawner because this unit is inactive at this point.
-		if (withItems) UnitPrespawner.current.StartCoroutine(AddItems());
+		// Hosted on the prespawner, or on the game when there is none, because this unit is inactive at this point.
+		if (withItems) {
+			if (UnitPrespawner.current) UnitPrespawner.current.StartCoroutine(AddItems());
+			else Zigfrak.game.StartCoroutine(AddItems());
+		}
 		// jump drive..
 		var jPort = gameObject.AddComponent<JumpDrivePort>();
 		jPort.techType = profile.techType;
@@ -654,6 +657,7 @@ public class CombatUnit : MonoBehaviour {
 			l.items = loot.items;
 			l.mission = loot.mission;
 			l.magicallyLoot = loot.magicallyLoot;
+			l.chance = loot.chance;
 			inventory.missionLoot.Add(l);
 		}
 		// initialize endpoint
@@ -706,6 +710,10 @@ public class CombatUnit : MonoBehaviour {
 	private void _AddEnginesFromProfile(bool withItems) {
 		thrust = gameObject.AddComponent<VectorThrust>();
 		thrust.unit = this;
+		if (profile.thrusterItemSet && profile.thrusterItemSet.items.Length > 0) {
+			var thrusterProfile = profile.thrusterItemSet.items[0].prefab.GetComponent<EngineProfile>();
+			if (thrusterProfile) thrust.thrust = thrusterProfile.force;
+		}
 		if (withItems) _AddEngineItems();
 	}
 	
@@ -1118,7 +1126,8 @@ public class CombatUnit : MonoBehaviour {
 			addedMutatorItems = true;
 			return;
 		}
-		UnitPrespawner.current.StartCoroutine(_LoadItems());
+		if (UnitPrespawner.current) UnitPrespawner.current.StartCoroutine(_LoadItems());
+		else Zigfrak.game.StartCoroutine(_LoadItems());
 	}
 	
 	private IEnumerator _LoadItems() {
