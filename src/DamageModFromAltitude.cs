@@ -20,7 +20,7 @@ public class DamageModFromAltitude : UnityEngine.MonoBehaviour
 	private double runningBonusAmount;
 	private CombatUnit unit;
 	/// <summary>
-	/// Stops OnDisable from removing modifiers twice; reset again by ApplyToUnit.
+	/// Stops OnDisable from removing modifiers twice; reset again by ApplyToUnit and OnEnable.
 	/// </summary>
 	private bool wasDisabled;
 	private Item item;
@@ -51,7 +51,11 @@ public class DamageModFromAltitude : UnityEngine.MonoBehaviour
 		runningBonusAmount = 0;
 		item.hidden = true;
 	}
-	public virtual void OnEnable() => StartCoroutine(this.SlowUpdate());
+	public virtual void OnEnable()
+	{
+		wasDisabled = false;
+		StartCoroutine(this.SlowUpdate());
+	}
 	public virtual System.Collections.IEnumerator SlowUpdate()
 	{
 		while (true)

@@ -26,6 +26,7 @@ public class DamageModFromBoost : MonoBehaviour {
   }
 
   public void OnEnable() {
+    wasDisabled = false;
     StartCoroutine(SlowUpdate());
   }
 
@@ -75,7 +76,7 @@ public class DamageModFromBoost : MonoBehaviour {
   }
 
   public void OnDisable() {
-    // wasDisabled stops the modifier being subtracted twice; ApplyToUnit clears it.
+    // wasDisabled stops the modifier being subtracted twice; ApplyToUnit and OnEnable clear it.
     if(wasDisabled || unit == null || unit.td == null) return;
     wasDisabled = true;
     unit.td.ApplyDamageModifier(damageType, -runningAmount);

@@ -79,6 +79,7 @@ public class DamageModFromCounter : MonoBehaviour {
   }
 
   public void OnEnable() {
+    wasDisabled = false;
     StartCoroutine(SlowUpdate());
   }
   

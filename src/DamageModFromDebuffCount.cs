@@ -106,6 +106,7 @@ public class DamageModFromDebuffCount : MonoBehaviour {
   }
 
   public void OnEnable() {
+    wasDisabled = false;
     StartCoroutine(SlowUpdate());
   }
   

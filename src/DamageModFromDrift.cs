@@ -46,6 +46,7 @@ public class DamageModFromDrift : MonoBehaviour {
   }
 
   public void OnEnable() {
+    wasDisabled = false;
     StartCoroutine(SlowUpdate());
   }
   

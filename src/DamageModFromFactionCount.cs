@@ -81,6 +81,7 @@ public class DamageModFromFactionCount : MonoBehaviour {
   }
 
   public void OnEnable() {
+    wasDisabled = false;
     StartCoroutine(SlowUpdate());
   }
   

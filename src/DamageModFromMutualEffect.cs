@@ -66,8 +66,8 @@ public class DamageModFromMutualEffect : MonoBehaviour
 
 	public virtual void OnDisable()
 	{
-		// wasDisabled stops a second OnDisable from subtracting twice. ApplyToUnit clears it
-		// again.
+		// wasDisabled stops a second OnDisable from subtracting twice. ApplyToUnit and OnEnable
+		// clear it again.
 		if (wasDisabled || unit == null || unit.td == null)
 		{
 			return;
@@ -87,6 +87,7 @@ public class DamageModFromMutualEffect : MonoBehaviour
 
 	public virtual void OnEnable()
 	{
+		wasDisabled = false;
 		StartCoroutine(SlowUpdate());
 	}
 

@@ -127,6 +127,7 @@ public class DamageModFromPetCount : MonoBehaviour
 
 	public virtual void OnEnable()
 	{
+		wasDisabled = false;
 		StartCoroutine(SlowUpdate());
 	}
 

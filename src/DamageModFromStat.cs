@@ -69,6 +69,7 @@ public class DamageModFromStat : MonoBehaviour
 
 	public virtual void OnEnable()
 	{
+		wasDisabled = false;
 		StartCoroutine(SlowUpdate());
 	}
 

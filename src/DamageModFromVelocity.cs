@@ -73,6 +73,7 @@ public class DamageModFromVelocity : MonoBehaviour
 
 	public virtual void OnEnable()
 	{
+		wasDisabled = false;
 		StartCoroutine(SlowUpdate());
 	}
 

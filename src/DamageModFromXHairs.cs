@@ -68,6 +68,7 @@ public class DamageModFromXHairs : MonoBehaviour
 
 	public virtual void OnEnable()
 	{
+		wasDisabled = false;
 		StartCoroutine(SlowUpdate());
 	}
 

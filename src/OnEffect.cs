@@ -97,13 +97,14 @@ public class OnEffect : MonoBehaviour {
 	}
 	
 	public virtual void OnDisable(){
-		// wasDisabled keeps repeated disables from clearing again until ApplyToUnit resets it.
+		// wasDisabled keeps repeated disables from clearing again until ApplyToUnit or OnEnable resets it.
 		if(wasDisabled || unit == null || unit.td == null) return;
 		wasDisabled = true;
 		activeEffects.Clear();
 	}
 	
 	public virtual void OnEnable(){
+		wasDisabled = false;
 		StartCoroutine(SlowUpdate());
 	}
 	

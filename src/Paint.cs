@@ -74,6 +74,7 @@ public class Paint : MonoBehaviour {
 	}
 	
 	public virtual void OnEnable(){
+		wasDisabled = false;
 		StartCoroutine(SlowUpdate());
 	}
 	
