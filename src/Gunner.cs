@@ -191,7 +191,7 @@ public class Gunner : MonoBehaviour {
 				nextPos = calculator.interceptPosition;
 				nearCameraTarget = true;
 			}
-		} else if (port != null && Zigfrak.game.cameraController.GetTarget() != transform) guidance.@lock = true;
+		} else if (port != null && guidance != null && Zigfrak.game.cameraController.GetTarget() != transform) guidance.@lock = true;
 		// The player's mount is ticked per frame with the frame time, and not while the game is
 		// paused (timeScale 0).
 		if (parentRigidbody && Zigfrak.IsPlayerDelegate(parentRigidbody.transform) && Time.timeScale != 0)
@@ -220,12 +220,12 @@ public class Gunner : MonoBehaviour {
 	}
 
 	void _SlowUpdate(float sleepTime) {
-		if (port && stability != 0)
+		if (port && port.item && stability != 0)
 			if (!isOn || !(Time.time >= nextBlast)) {
 				var pprecision = port.item.Precision();
 				// Aim drifts back toward the item's precision at stability points per second, but
 				// only while the weapon isn't ready to fire.
-				if (_precision != pprecision) _precision = Mathf.MoveTowards(_precision, pprecision, stability * sleepTime);
+				if (_precision != pprecision) _precision = Mathf.MoveTowards(_precision, pprecision, Mathf.Abs(stability) * sleepTime);
 			}
 		if (port) {
 			// An inactive port or port parent turns off the port itself and stops firing.
@@ -333,7 +333,7 @@ public class Gunner : MonoBehaviour {
 		if (td && td.IsUnitDisabled()) {
 			isOn = false;
 			triggerDown = false;
-		} else if (autofire && target) {
+		} else if (autofire && target && (!port || port.item)) {
 			TakeDamage target_td = target.GetComponent<TakeDamage>();
 			// Merciless units keep firing on disabled targets unless the current scenario disables
 			// units.
@@ -354,15 +354,15 @@ public class Gunner : MonoBehaviour {
 		// within 1.875 s.
 		if ((triggerDown && Time.time > nextBlast) ||
 		    (isOn && !(Time.time <= nextBlast) && !(calculator.time > ttl * 0.75f))) {
-			warmupTimer += Time.deltaTime;
+			warmupTimer += sleepTime;
 			// Warm-up builds up across ticks and must reach the item's Warmup before the shot goes
 			// off. It drains back toward zero while not firing.
 			if (port && warmupTimer < port.item.Warmup()) return;
 			myPos = myTransform.position;
 			warmupTimer = 0;
 			Shoot();
-		} else if (port && port.item.Warmup() > 0) {
-			warmupTimer -= Time.deltaTime;
+		} else if (port && port.item && port.item.Warmup() > 0) {
+			warmupTimer -= sleepTime;
 			if (warmupTimer < 0) warmupTimer = 0;
 		}
 	}
@@ -619,7 +619,7 @@ public class Gunner : MonoBehaviour {
 		// resets aim to the item's precision.
 		if (port && port.item)
 			if (stability > 0) _precision = Mathf.MoveTowards(_precision, 100, stability);
-			else if (stability < 0) _precision = Mathf.MoveTowards(_precision, 0, stability);
+			else if (stability < 0) _precision = Mathf.MoveTowards(_precision, 0, -stability);
 			else _precision = port.item.Precision();
 		if (dronesJoinFormation && combatUnit != null && combatUnit.petController != null)
             if ((port != null && port.portClass == WeaponPortClass.Drone) || (ammoItemInstance != null && ammoItemInstance.ammoType == AmmoType.Drone)) {
