@@ -175,8 +175,8 @@ public class InputManager : MonoBehaviour {
 		padKeys[Axis.ForwardVector] = InputControlType.LeftStickUp;
 		padKeys[Axis.SideVector] = InputControlType.LeftStickRight;
 		padKeys[Axis.Shift] = InputControlType.LeftStickButton;
-		padKeys[Axis.HorizontalAxis] = InputControlType.RightStickUp;
-		padKeys[Axis.VerticalAxis] = InputControlType.RightStickRight;
+		padKeys[Axis.HorizontalAxis] = InputControlType.RightStickRight;
+		padKeys[Axis.VerticalAxis] = InputControlType.RightStickUp;
 		
 		negKeys.Clear();
 		negKeys[Axis.ForwardVector] = KeyCode.S;
