@@ -87,6 +87,7 @@ public class Interactable : MonoBehaviour{
 	public virtual void ResetStates () {
 		interacting = false;
 		wasUsed = false;
+		dispensedAutoWakeItem = false;
 		dispenserTimer = 0f;
 		dispenserRemaining = dispenserLimit;
 		dispenserItems = originalDispenserItems;
