@@ -1259,7 +1259,7 @@ public class Inventory : MonoBehaviour {
     public static bool BuyItem (Item item, Inventory sourceInventory, Inventory targetInventory)
     {
         // The checks run in order: limit, research, resources, credits. Resources are deducted as
-        // each one is checked, so a later failure does not give back resources already taken.
+        // each one is checked, and a later failure gives back resources already taken.
         if (targetInventory.HaveLimitForItem(item)) { return false; }
 
         // Calculate cost
@@ -1308,6 +1308,7 @@ public class Inventory : MonoBehaviour {
                 int itemQuantity = (int)item.ResourceCost(resourceType);
                 if (currentQuantity < itemQuantity) {
                     StatusConsole.Write("You must gather additional " + resourceType + " resources.");
+                    RestoreResources(item, kc, i);
                     return false;
                 }
                 kc.SetMetric(metric, currentQuantity - itemQuantity); // Deduct cost
@@ -1316,6 +1317,7 @@ public class Inventory : MonoBehaviour {
 
         if (credits != 0 && !targetInventory.DeductCredits(credits, item.currencyType)) {
             StatusConsole.Write("You can't afford", item);
+            RestoreResources(item, kc, item.requireResourceTypes.Length);
             return false;
         }
 
@@ -1342,11 +1344,37 @@ public class Inventory : MonoBehaviour {
         // matching the skipped zero-cost deduction.
         if (!targetInventory.AddItem(buyingItem)) {
             targetInventory.RefundCredits(credits, item.currencyType);
+            RestoreResources(item, kc, item.requireResourceTypes.Length);
             if (item.limitedVendorSupply) { sourceInventory.AddItem(buyingItem); } else { buyingItem.Recycle(); }
             return false;
         }
 
         return true;
+    }
+
+    private static void RestoreResources (Item item, KillCount kc, int count)
+    {
+        for (int i = 0; i < count; i++) {
+            ResourceType resourceType = item.requireResourceTypes[i];
+            Metric metric;
+            switch (resourceType) {
+                case ResourceType.Mineral:
+                    metric = Metric.MineralResource;
+                    break;
+                case ResourceType.Energy:
+                    metric = Metric.EnergyResource;
+                    break;
+                case ResourceType.Exotic:
+                    metric = Metric.ExoticResource;
+                    break;
+                case ResourceType.Nuclear:
+                    metric = Metric.NuclearResource;
+                    break;
+                default:
+                    continue;
+            }
+            kc.SetMetric(metric, kc.GetMetric(metric) + (int)item.ResourceCost(resourceType));
+        }
     }
 
     public static bool BuybackItem (Item item, Inventory sourceInventory, Inventory targetInventory)
