@@ -149,6 +149,7 @@ public class Item : MonoBehaviour {
     public string description = "";
     private string originalDescription;
     public Item subItem;
+    private Item originalSubItem;
     private Item subItemInstance;
     public float cooldown = 1.5f;
     public float timeToLive = 1.5f;
@@ -185,6 +186,7 @@ public class Item : MonoBehaviour {
     public int originalStackIndex;
     public Mission involvesMission;
     public float maxDurability = 10000f;
+    private float originalMaxDurability;
     public float durability = 10000f;
     public Color borderColor = Color.white;
     private Color originalBorderColor;
@@ -421,6 +423,8 @@ public class Item : MonoBehaviour {
         originalMutator = mutator;
         originalPrefab = prefab;
         originalImage = image;
+        originalSubItem = subItem;
+        originalMaxDurability = maxDurability;
         originallyLimitedVendorSupply = limitedVendorSupply;
         ctime = Zigfrak.startTime;
         // An item limited to one copy uses its name as its id, so two copies of it collide. Other
@@ -488,6 +492,7 @@ public class Item : MonoBehaviour {
             requireLevel = originalRequireLevel;
             // Recomputed from the restored level, since ApplyMutator may have changed it.
             levelCostMultiplier = requireLevel/(KillCount.registeredLevelCap * 1f);
+            maxDurability = originalMaxDurability;
             durability = maxDurability;
             owner = null;
             ownerInventory = null;
@@ -507,6 +512,7 @@ public class Item : MonoBehaviour {
             }
             limitedVendorSupply = originallyLimitedVendorSupply;
             prefab = originalPrefab;
+            subItem = originalSubItem;
             image = originalImage;
             isCooldown = false;
             if (itemLimit == 1) id = name;

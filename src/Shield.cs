@@ -20,6 +20,7 @@ public class Shield : MonoBehaviour
     private DamageType originalResistanceType;
     private float originalRegeneration;
     private float originalHealthRegeneration;
+    private float originalRegenDelay;
     private Item originalPeriodicEffect;
     /// <summary>
     /// Stored as object and cast back to Item in ResetStates.
@@ -35,6 +36,7 @@ public class Shield : MonoBehaviour
         originalResistanceType = resistanceType;
         originalRegeneration = regeneration;
         originalHealthRegeneration = healthRegeneration; // The bonus Armor regeneration
+        originalRegenDelay = regenDelay;
         // Awake needs an Item on the same GameObject. Its subItem is captured as the periodic
         // effect to restore.
         originalPeriodicEffect = item.subItem;
@@ -51,6 +53,7 @@ public class Shield : MonoBehaviour
         resistanceType = originalResistanceType;
         regeneration = originalRegeneration;
         healthRegeneration = originalHealthRegeneration; // Bonus Armor regeneration
+        regenDelay = originalRegenDelay;
         item.subItem = originalPeriodicEffect;
         depletionEffect = (Item)originalDepletionEffect;
     }
