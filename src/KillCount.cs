@@ -180,6 +180,7 @@ public class KillCount : MonoBehaviour
             ResetMetric(Metric.Experience);
             // SetMetric awards any spec or skill points for the new level.
             AddMetric(Metric.Level, 1);
+            xpForLevel = XPForLevel();
             squelchConsole = true;
             AddMetric(Metric.Experience, overflow);
             UpdateHealth();

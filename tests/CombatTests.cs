@@ -196,4 +196,13 @@ public class DamageRuleTests
 		Assert.Equal(106.25f, TakeDamage.ReceivedDamage(100, 7, 5));
 		Assert.Equal(0f, TakeDamage.ReceivedDamage(100, 0, 5));
 	}
+
+	[Fact]
+	public void AnXpGainCarriesOverIntoTheNextLevelOnlyPastThatLevelsThreshold()
+	{
+		var kc = new GameObject("Pilot").AddComponent<KillCount>();
+		kc.AddMetric(Metric.Experience, 600);
+		Assert.Equal(2, kc.GetMetric(Metric.Level));
+		Assert.Equal(375, kc.GetMetric(Metric.Experience));
+	}
 }
