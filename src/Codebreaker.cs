@@ -80,6 +80,7 @@ public class Codebreaker : MonoBehaviour
 		squareHeight = gridLength / maxTurns;
 		squareWidth = (int)(gridLength / (difficulty + 1f));
 
+		if (round == maxRounds) return;
 		// The code is cleared after each win or loss, so an empty code means a new one must be
 		// rolled.
 		if (sequence.Count == 0)

@@ -79,7 +79,7 @@ public class MagicSquares : MonoBehaviour
 		squareWidth = gridLength / difficulty;
 		squareHeight = squareWidth;
 
-		if (sequence.Count == 0)
+		if (sequence.Count == 0 && round < maxRounds)
 		{
 			InitializeSequence();
 		}
