@@ -308,9 +308,9 @@ public class MiningLaserEffect : MonoBehaviour
                 // damageCap of 0 means no cap.
                 if (item.owner == Zigfrak.player && dmg > 5000) dmg = 5000;
                 else if (damageCap != 0 && dmg > damageCap) dmg = damageCap;
-                // Negative damage acts as healing; the state is reset, and the step stops only
+                // Negative damage acts as healing; the state is reset and the step stops only
                 // when the target is already full on both health and shield.
-                if (dmg < 0)
+                if (dmg < 0 && td.health == td.maxHealth && td.shield == td.maxShield)
                 {
                     if (item.owner == Zigfrak.player)
                     {
@@ -318,7 +318,7 @@ public class MiningLaserEffect : MonoBehaviour
                         item.ClearLastUsedTime();
                     }
                     state = LaserState.None;
-                    if (td.health == td.maxHealth && td.shield == td.maxShield) break;
+                    break;
                 }
                 chain.Clear();
                 beam.extraTargets.Clear();
