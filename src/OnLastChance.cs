@@ -27,8 +27,8 @@ public	float cooldown;
 	}
 	
 	public virtual void OnEvent(RegistrarEvent e){
-		// A cooldown of zero disables the timer; otherwise events are ignored until nextEvent.
-		if(cooldown == 0 || Time.time >= nextEvent){
+		// A cooldown of zero disables the timer; otherwise new grants are ignored until nextEvent.
+		if(cooldown == 0 || Time.time >= nextEvent || instance != null){
 var 		doEvent = false;
 var		 clearEvent = false;
 		
@@ -53,6 +53,7 @@ var		 clearEvent = false;
 		}
 		
 		if(!doEvent && !clearEvent) return;
+		if(doEvent && cooldown != 0 && Time.time < nextEvent) return;
 		
 		// Any previous instance is recycled before a new one is made, so at most one exists at a
 		// time.
