@@ -88,9 +88,10 @@ public class PetController : MonoBehaviour
   		    if (petItems.ContainsKey(petAsItem) && petItems[petAsItem] != null) continue;
   		    if (!petAsItem.IsCooldownOver()) continue;
   		   
-    		  // SpawnPet can return null when the item lacks a PetSpawner, and AddPet then
-    		  // dereferences it.
+    		  // SpawnPet can return null when the item lacks a PetSpawner, and such a slot is
+    		  // skipped.
     		  CombatUnit pet = SpawnPet(petAsItem);
+    		  if (pet == null) continue;
     		  StatusConsole.Write("Called pet:", petAsItem);
           AddPet(pet);		  
   		  }
