@@ -225,11 +225,11 @@ public class Pickup : MonoBehaviour
       if (@event.obj1.name != relevantMission.name) return;
       switch (@event.eventName) {
         case ZigEvent.CompletedMissionObjectives:
-        if (item) item.Recycle();
+        if (item) { item.Recycle(); item = null; }
         Recycler.Deactivate(gameObject);
         break;
         case ZigEvent.AbortedMission:
-        if (item) item.Recycle();
+        if (item) { item.Recycle(); item = null; }
         Recycler.Deactivate(gameObject);
         break;
       }
