@@ -38,7 +38,7 @@ public class Polymorph : MonoBehaviour {
 		oldUnit = unit.ta.combatTarget.GetComponent<CombatUnit>();
 
 		if (!oldUnit || !oldUnit.kc) {
-			StatusConsole.Write("Can't apply " + name + " to " + oldUnit.name);
+			StatusConsole.Write("Can't apply " + name + " to " + (oldUnit ? oldUnit.name : unit.ta.combatTarget.name));
 			item.Recycle();
 			yield break;
 		}
