@@ -59,9 +59,9 @@ public class Ricochet : MonoBehaviour {
 		if (nextTarget == null) { item.Recycle(); yield break; }
 
 		unit.ta.SetTarget(nextTarget);
-		// Points from the next target toward this position; velocity keeps its speed but takes
+		// Points from this position toward the next target; velocity keeps its speed but takes
 		// this direction.
-		Vector3 direction = transform.position - nextTarget.position;
+		Vector3 direction = nextTarget.position - transform.position;
 		direction.Normalize();
 		unit.transform.rotation = Quaternion.LookRotation(direction, nextTarget.up);
 		unit.GetComponent<Rigidbody>().velocity = direction * unit.GetComponent<Rigidbody>().velocity.magnitude;
