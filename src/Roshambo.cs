@@ -22,6 +22,7 @@ public class Roshambo : MonoBehaviour
 	public AudioClip computerWinsSound;
 	public AudioClip tieSound;
 	private Item item;
+	private bool toolbarSwitchedOff;
 
 	public void OnEnable()
 	{
@@ -39,9 +40,9 @@ public class Roshambo : MonoBehaviour
 
 	private void _SlowUpdate()
 	{
-		// Keeps the alternate toolbar enabled while the player owns this item, and repeats this
-		// every 1.25 s in case something else switches it off.
-		if (!item || item.owner != Zigfrak.player) return;
+		// Keeps the alternate toolbar enabled while the player owns this item and it has not been
+		// deliberately switched off, and repeats this every 1.25 s in case something else switches it off.
+		if (!item || item.owner != Zigfrak.player || toolbarSwitchedOff) return;
 		InventoryUI.drawingAlternateToolbar = true;
 	}
 
@@ -59,8 +60,8 @@ public class Roshambo : MonoBehaviour
 		if (!obj) return;
 		// Only events about this item's own object change the toolbar state.
 		if (obj != gameObject) return;
-		if (@event.eventName == ZigEvent.AbortedMission) InventoryUI.drawingAlternateToolbar = false;
-		else if (@event.eventName == ZigEvent.AddedItemToInventory) InventoryUI.drawingAlternateToolbar = true;
+		if (@event.eventName == ZigEvent.AbortedMission) { InventoryUI.drawingAlternateToolbar = false; toolbarSwitchedOff = true; }
+		else if (@event.eventName == ZigEvent.AddedItemToInventory) { InventoryUI.drawingAlternateToolbar = true; toolbarSwitchedOff = false; }
 	}
 
 	public RoshamboChoice ComputerChoice()
@@ -251,6 +252,7 @@ public class Roshambo : MonoBehaviour
 			}
 
 			InventoryUI.drawingAlternateToolbar = false;
+			toolbarSwitchedOff = true;
 		}
 		else
 		{
