@@ -650,8 +650,6 @@ public static Item LoadItemFromKey(GhettoPrefsInstance prefs, String key) {
 			if (item.stackIndex > item.stackSize)
 				item.stackIndex = item.stackSize;
 		}
-		if (item.type == ItemType.Currency && item.currencyType == CurrencyType.DarkMatter)
-			item.stackIndex = (int)(item.stackIndex * 0.01f);
 		if (item.maxDurability != 0) {
 			if (item.type == ItemType.Engine ||
 				item.type == ItemType.Weapon ||
