@@ -128,7 +128,7 @@ public class SelfArrangeManager : MonoBehaviour
                         obj.GetComponent<Rigidbody>().AddForce(hit.GetComponent<Rigidbody>().velocity.normalized * force, ForceMode.Impulse);
 
                         // Move toward it
-                        obj.GetComponent<Rigidbody>().AddForce(normal * force, ForceMode.Impulse);
+                        obj.GetComponent<Rigidbody>().AddForce(normal * -force, ForceMode.Impulse);
                         obj.following = true;
 
                         // For next time
