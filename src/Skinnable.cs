@@ -46,9 +46,9 @@ public class Skinnable : MonoBehaviour
 			mainColor = mats[0].color;
 			if (mats.Length > 1)
 			{
-				// The highlight colour is read from the second-to-last material, and its alpha is
+				// The highlight colour is read from the second material, and its alpha is
 				// forced to 1 so it is fully opaque.
-				highlightColor = mats[mats.Length-2].GetColor("_TintColor");
+				highlightColor = mats[1].GetColor("_TintColor");
 				highlightColor.a = 1;
 			} 
 		}
