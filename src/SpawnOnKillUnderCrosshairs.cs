@@ -34,7 +34,7 @@ public class SpawnOnKillUnderCrosshairs : MonoBehaviour
 				{
 					// Only a kill of this unit's current combat target spawns anything, at the
 					// dead object's position.
-					if (_event.obj1 != null && unit.ta.combatTarget != null)
+					if (_event.obj1 != null && unit != null && unit.ta.combatTarget != null)
 					{
 						if (_event.obj1 == unit.ta.combatTarget.gameObject)
 						{
