@@ -57,7 +57,7 @@ public class HoloBeacon : MonoBehaviour
 		bool preordered = false;
 		// Preorders only when the prespawner has no entry for unitName. A fresh order pulls the
 		// next refill to at most 2.5 s away, which falls inside the 3 s wait below.
-		if (UnitPrespawner.current.units == null || !UnitPrespawner.current.units.ContainsKey(unitName))
+		if (UnitPrespawner.current && (UnitPrespawner.current.units == null || !UnitPrespawner.current.units.ContainsKey(unitName)))
 		{
 			bool alreadyHad = UnitPrespawner.current.Preorder(unitName);
 			if (!alreadyHad)

@@ -309,7 +309,7 @@ public class SplatUnitSpawner : MonoBehaviour {
 
 		// A prefab not yet pooled is only preordered here; the spawn attempt is abandoned until a
 		// later tick.
-		if (UnitPrespawner.current.units == null || !UnitPrespawner.current.units.ContainsKey(chosen.name)) {
+		if (UnitPrespawner.current && (UnitPrespawner.current.units == null || !UnitPrespawner.current.units.ContainsKey(chosen.name))) {
 			UnitPrespawner.current.Preorder(chosen.name);
 			if (!(UnitPrespawner.current.nextRefillTime <= Time.time + 2.5f)) UnitPrespawner.current.nextRefillTime = Time.time + 2.5f;
 			return;
