@@ -69,7 +69,7 @@ public class SpreadDebuff : MonoBehaviour
 						if (projectile.ownerInventory == null) return;
 						CombatUnit dealerUnit = projectile.ownerInventory.combatUnit;
 						
-						applyEffect.ApplyEffect(dealerUnit.inventory, applyEffect.timeToLive, name, damageType);
+						if (dealerUnit != null) applyEffect.ApplyEffect(dealerUnit.inventory, applyEffect.timeToLive, name, damageType);
 					}
 				}
 				
