@@ -125,9 +125,9 @@ public class StatusConsole : MonoBehaviour
 				// message's time is pushed forward by the frame time, which pauses its fade-out.
 				if (Zigfrak.hideGUI || (bool)LocationText.current || ((UnityEngine.Object)CutScene.current != (UnityEngine.Object)null && CutScene.current.gameObject.activeInHierarchy))
 				{
-					// StatusMessage is a struct, so this change reaches only the copy added to m,
-					// not the entry in messages.
+					// StatusMessage is a struct, so the changed copy is written back to messages.
 					statusMessage.time = statusMessage.time + Time.deltaTime;
+					messages[i] = statusMessage;
 				}
 				m.Add(statusMessage);
 			}
