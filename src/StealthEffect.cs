@@ -162,6 +162,7 @@ public class StealthEffect : MonoBehaviour{
     /// </summary>
     public virtual void OnDisable()
     {
+        StopAllCoroutines();
         engaged = false;
         if (originalMaterials == null || originalMaterials.Length == 0)
         {

@@ -330,6 +330,8 @@ namespace UnityEngine.Internal
 			return co;
 		}
 
+		internal static void StopAllCoroutines(MonoBehaviour owner) { coroutines.RemoveAll(co => co.owner == owner); }
+
 		static void Step(Coroutine co)
 		{
 			co.lastStep = Time.frames;

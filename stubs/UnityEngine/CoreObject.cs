@@ -350,6 +350,7 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal bool awoken, started;
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
+		public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
