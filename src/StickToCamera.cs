@@ -26,8 +26,7 @@ public class StickToCamera : MonoBehaviour
 
 	public virtual void OnEnable()
 	{
-		// With no game present myTransform stays unset, and Update would then fail when it reads
-		// myTransform.
+		// With no game present myTransform stays unset, and Update tries again until it is set.
 		if (!Zigfrak.game)
 		{
 			return;
@@ -58,6 +57,14 @@ public class StickToCamera : MonoBehaviour
 
 	public virtual void Update()
 	{
+		if (!myTransform)
+		{
+			OnEnable();
+			if (!myTransform)
+			{
+				return;
+			}
+		}
 		// A camera on this object takes the main camera's field of view and viewport so the two
 		// views line up.
 		if ((bool)transform.GetComponent<Camera>())
