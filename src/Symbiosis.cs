@@ -57,8 +57,8 @@ public class Symbiosis : MonoBehaviour
 		if (owner) {
 			owner.SetFaction((int)originalFaction);
 			owner.td.dealer = originalDealer;
-			owner.td.dealerTD = originalDealer.GetComponent<TakeDamage>();
-			owner.td.dealerTA = originalDealer.GetComponent<TargetAcquire>();
+			owner.td.dealerTD = originalDealer ? originalDealer.GetComponent<TakeDamage>() : null;
+			owner.td.dealerTA = originalDealer ? originalDealer.GetComponent<TargetAcquire>() : null;
 			owner.ta.targetable = originalTargetable;
 			owner.td.isCrippled = originalIsCrippled;
 			if (!remote) {
@@ -117,8 +117,9 @@ public class Symbiosis : MonoBehaviour
 				for (int j = symbioses.Length; i < j; i++) {
 					if (symbioses[i].remote) continue;
 					if (symbioses[i] == this) continue;
+					master = null;
 					item.Recycle();
-					break;
+					return;
 				}
 			}
 			started = true;
