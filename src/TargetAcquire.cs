@@ -248,7 +248,7 @@ public class TargetAcquire : MonoBehaviour
             tta = null;
             return false;
         }
-        if (ShouldSkipTarget(tta))
+        if (tta && ShouldSkipTarget(tta))
         {
             target = null;
             combatTarget = null;
@@ -1125,7 +1125,7 @@ public class TargetAcquire : MonoBehaviour
                 {
                     // Backwards stepping wraps around. For example, with targetIndex 0 and total
                     // 4, count 0 gives index 3.
-                    index = targetIndex - count - 1;
+                    index = (targetIndex - count - 1) % total;
                     if (index < 0)
                         index += total;
                 }
