@@ -210,7 +210,7 @@ public class TargetAcquireUI : MonoBehaviour {
 		GUI.color = Color.black;
 		SetGUIAlpha (prompt.Alpha ());
 		string keyLabel;
-		if (InputManager.UsingGamepad () && Recover.current.item.usePadKey)
+		if (InputManager.UsingGamepad () && prompt.item.usePadKey)
 			keyLabel = "«" + prompt.item.padKey + "» ";
 		else
 			keyLabel = "«" + prompt.item.key + "» ";
