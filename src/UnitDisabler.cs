@@ -160,7 +160,7 @@ public class UnitDisabler : MonoBehaviour
 			this.autopilot.engaged = false;
 		}
 		// Stations keep firing and keep their rotation lock even while disabled.
-		if (!this.dock.isStation && this.gunners != null)
+		if ((!this.dock || !this.dock.isStation) && this.gunners != null)
 		{
 			foreach (Gunner gunner in this.gunners)
 			{
@@ -171,7 +171,7 @@ public class UnitDisabler : MonoBehaviour
 				gunner.enabled = false;
 			}
 		}
-		if (!this.dock.isStation && this._rigidbody)
+		if ((!this.dock || !this.dock.isStation) && this._rigidbody)
 		{
 			// Unfreezing rotation lets a disabled ship tumble under physics.
 			this._rigidbody.freezeRotation = false;
@@ -181,7 +181,7 @@ public class UnitDisabler : MonoBehaviour
 		{
 			if (withMessage)
 			{
-				if (this.dock.dockingState == DockingState.Docked)
+				if (this.dock && this.dock.dockingState == DockingState.Docked)
 				{
 					if (Fader.current != null)
 					{
