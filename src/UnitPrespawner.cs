@@ -115,6 +115,7 @@ public class UnitPrespawner : MonoBehaviour
 		
 		if (units.ContainsKey(unitName))
 		{
+			units[unitName].RemoveAll(u => u == null);
 			if ( units[unitName].Count > 0 )
 			{
 				unit = units[unitName][0];
