@@ -258,7 +258,7 @@ public class VectorThrust : MonoBehaviour
         {
             inputVector = Vector3.forward;
             // Awesome boost changes velocity directly, ignoring mass: thrust*deltaTime per step.
-            if (boost && awesomeBoost) myBody.AddRelativeForce(inputVector*thrust*GetComponent<Rigidbody>().mass*Time.deltaTime, ForceMode.VelocityChange); // awesome boost
+            if (boost && awesomeBoost) myBody.AddRelativeForce(inputVector*thrust*Time.deltaTime, ForceMode.VelocityChange); // awesome boost
             else myBody.AddRelativeForce(inputVector*thrust);
         }
         else inputVector = Vector3.zero;
