@@ -17,7 +17,7 @@ public class XMLSpawn : MonoBehaviour
 		{
 			// Only elements named "coords" are read, and their x, y and z attributes give a local
 			// position.
-			if (reader.Name == "coords") // Node name
+			if (reader.NodeType == XmlNodeType.Element && reader.Name == "coords") // Node name
 			{
 				string x = reader.GetAttribute("x"); // Attributes
 				string y = reader.GetAttribute("y");
