@@ -59,9 +59,11 @@ public class Interact : MonoBehaviour
         }
 
         if (context == InteractContext.None) {
-            // Reused from the previous frame when DockingControl.current is null.
+            // Cleared when DockingControl.current is null.
             if (DockingControl.current != null) {
                 dockingAction = DockingControl.current.HaveDockingAction(false);
+            } else {
+                dockingAction = DockingAction.None;
             }
             if (dockingAction != DockingAction.None) {
                 context = InteractContext.Dock;
