@@ -407,7 +407,7 @@ public class Blackjack : MonoBehaviour
 			if (spawnItem)
 			{
 				var spawnInstance = Item.Spawn (spawnItem.name);
-				Zigfrak.playerInventory.AddItem (spawnInstance);
+				if (!Zigfrak.playerInventory.AddItem (spawnInstance)) spawnInstance.Recycle ();
 			}
 			InventoryUI.drawingAlternateToolbar = false;
 		}

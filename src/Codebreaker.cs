@@ -305,7 +305,7 @@ public class Codebreaker : MonoBehaviour
 		if (round == maxRounds && spawnItem)
 		{
 			Item spawned = Item.Spawn(spawnItem.name);
-			Zigfrak.playerInventory.AddItem(spawned);
+			if (!Zigfrak.playerInventory.AddItem(spawned)) spawned.Recycle();
 		}
 	}
 }

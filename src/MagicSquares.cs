@@ -300,7 +300,7 @@ public class MagicSquares : MonoBehaviour
 		if (round == maxRounds && spawnItem)
 		{
 			Item spawned = Item.Spawn(spawnItem.name);
-			Zigfrak.playerInventory.AddItem(spawned);
+			if (!Zigfrak.playerInventory.AddItem(spawned)) spawned.Recycle();
 		}
 	}
 }

@@ -254,7 +254,7 @@ public class MusicalMemory : MonoBehaviour
 		if (round == maxRounds && spawnItem)
 		{
 			Item spawnInstance = Item.Spawn(spawnItem.name);
-			Zigfrak.playerInventory.AddItem(spawnInstance);
+			if (!Zigfrak.playerInventory.AddItem(spawnInstance)) spawnInstance.Recycle();
 		}
 	}
 }

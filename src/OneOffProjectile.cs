@@ -40,9 +40,8 @@ public class OneOffProjectile : MonoBehaviour {
 		
 		TakeDamage td1 = unit.td;
 		Transform tFollow = unit.ta.combatTarget;
-		// With no combat target the activated projectile is left without setup or a deactivation
-		// timer.
-		if(tFollow == null) return;
+		// With no combat target the activated projectile goes straight back to the pool.
+		if(tFollow == null){ Recycler.Deactivate(p.gameObject); return; }
 		
 		p.GetComponent<Collider>().isTrigger = true;
 		

@@ -248,7 +248,7 @@ public class Roshambo : MonoBehaviour
 			if (spawnItem)
 			{
 				Item spawnInstance = Item.Spawn(spawnItem.name);
-				Zigfrak.playerInventory.AddItem(spawnInstance);
+				if (!Zigfrak.playerInventory.AddItem(spawnInstance)) spawnInstance.Recycle();
 			}
 
 			InventoryUI.drawingAlternateToolbar = false;

@@ -55,7 +55,8 @@ public class SkirmishSpawner : MonoBehaviour
 			return;
 		}
 		list.Add(sector.faction);
-		if (!sector.homeFactionOnly)
+		// The home faction fills a limit of 1, so no neighbour is looked for then.
+		if (!sector.homeFactionOnly && list.Count < Options.skirmishFactions)
 		{
 			Dictionary<Transform, bool> dictionary = new Dictionary<Transform, bool>();
 			// Seeds the visited set with the current system so its own colliders are not counted
@@ -88,9 +89,7 @@ public class SkirmishSpawner : MonoBehaviour
 						continue;
 					}
 					list.Add(component.faction);
-					// The home faction counts toward the limit. Equality is tested, so if
-					// Options.skirmishFactions is 1 or less the loop stops only when the colliders
-					// run out.
+					// The home faction counts toward the limit.
 					if (list.Count == Options.skirmishFactions)
 					{
 						break;

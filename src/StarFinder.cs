@@ -504,7 +504,7 @@ public class StarFinder : MonoBehaviour {
 		
 		if(spawnItem){
 			var it = Item.Spawn(spawnItem.name);
-			Zigfrak.playerInventory.AddItem(it);
+			if(!Zigfrak.playerInventory.AddItem(it)) it.Recycle();
 		}
 		
 		// Forces a new grid on the next tick.

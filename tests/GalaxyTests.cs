@@ -95,6 +95,14 @@ public class GalaxyTests
 	}
 
 	[Fact]
+	public void ASkirmishLimitOfOneFactionKeepsTheNeighboursFleetsAway()
+	{
+		string output = HostTests.Play("frames 120\nclick Game Options\nclick Skirmish factions -\nclick Skirmish factions -\nclick Done\n"
+			+ HostTests.NewGame + string.Concat(System.Linq.Enumerable.Repeat("wait 5\nscreen\n", 20)), null, Seed(101));
+		Assert.DoesNotContain(" is closing in!", output);
+	}
+
+	[Fact]
 	public void HostilesArriveNearThePlayerWithTheIncomingAlertAndAreGoneOnAJump()
 	{
 		string[] s = Screens("key M\nframes 3\nclick Beta Station\nkey M\nwait 10\nkey J\nwait 70\nscreen\nkey Tab\nframes 3\nscreen\nkey M\nframes 3\nclick Homestead\nkey M\nkey J\nwait 1\nscreen\n", null, Seed(101));
